@@ -1,0 +1,9 @@
+using UnityEngine;
+
+
+namespace DALTETEC.Norronor
+{
+	public class  WP8Bindings
+	{
+	}
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+/// <summary>
+/// Marks which logic area a page belongs to.
+/// </summary>
+public class UILogicArea : MonoBehaviour
+{
+    public LogicAreaManager.LogicArea pageLogicArea;
+}
