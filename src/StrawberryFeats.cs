@@ -47,6 +47,12 @@ public class StrawberryFeats : Manager<StrawberryFeats>
 
 	}
 
+	public enum Currency
+	{
+		Coins,
+		Fruits
+	}
+
 	public struct Feat
 	{
 		public string id;

@@ -264,7 +264,7 @@ public class StrawberryPlayer : NeverendingPlayer<StrawberryWorld, StrawberryEnv
 				return rb.position;
 			} else {
 				Vector3 pos = Vector3.zero, t = Vector3.zero;
-				trackData.Token.TrackBranch.EvaluateAt(trackData.TrackPosition, currentTrasversal, ref pos, ref t);
+				trackData.Token.TrackBranch.EvaluateAt(trackData.TrackPosition, currentTrasversal, out pos, out t);
 				pos.y = character.GetGroundPosition().y;
 				return pos;
 			}
@@ -289,7 +289,7 @@ public class StrawberryPlayer : NeverendingPlayer<StrawberryWorld, StrawberryEnv
 			// units per second.
 			currentTrasversal = Mathf.SmoothDamp(currentTrasversal, trackData.Trasversal*0.8f, ref trasversalVelocity, 0.08f, 80f, dt);
 			Vector3 pos = Vector3.zero, t = Vector3.zero;
-			trackData.Token.TrackBranch.EvaluateAt(trackData.TrackPosition, currentTrasversal, ref pos, ref t);
+			trackData.Token.TrackBranch.EvaluateAt(trackData.TrackPosition, currentTrasversal, out pos, out t);
 			return Matrix4x4.TRS(pos, Quaternion.LookRotation(t, Vector3.up), Vector3.one);
 		} else {
 			return Matrix4x4.TRS(transform.position, transform.rotation, Vector3.one);
@@ -632,11 +632,11 @@ public class StrawberryPlayer : NeverendingPlayer<StrawberryWorld, StrawberryEnv
 		switch (hit.type) {
 			case StrawberryBonus.Type.Fruit:
 				fruitsCount += hit.increment;
-				StrawberryFeats.Instance.TrackEvent(StrawberryFeats.Event.GatherCurrencyForMissions, (int)MissionCurrencyType.Fruits, hit.increment);
+				StrawberryFeats.Instance.TrackEvent(StrawberryFeats.Event.GatherCurrencyForMissions, (int)StrawberryFeats.Currency.Fruits, hit.increment);
 				break;
 			case StrawberryBonus.Type.Coin:
 				coinsCount += hit.increment;
-				StrawberryFeats.Instance.TrackEvent(StrawberryFeats.Event.GatherCurrencyForMissions, (int)MissionCurrencyType.Coins, hit.increment);
+				StrawberryFeats.Instance.TrackEvent(StrawberryFeats.Event.GatherCurrencyForMissions, (int)StrawberryFeats.Currency.Coins, hit.increment);
 				break;
 			case StrawberryBonus.Type.Butterfly:
 			{

@@ -1,0 +1,195 @@
+// Part of the headless stand-in for the Unity engine: Resources over the files under <program folder>/Resources, TextAsset and ScriptableObject.
+// A ScriptableObject asset is <path>.xml whose root's attributes and child elements name public fields or properties (an array or List: one child element per item; a class or struct: filled the same way).
+// Art is not shipped: a Sprite, Texture2D, AudioClip or Material is a blank placeholder (size, length 0) named after the path's last segment; a prefab GameObject is an inactive template with only its Transform.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Reflection;
+using System.Xml.Linq;
+
+namespace UnityEngine
+{
+	public class TextAsset : Object
+	{
+		internal TextAsset (string file)
+		{
+			bytes = File.ReadAllBytes (file);
+			text = File.ReadAllText (file);
+		}
+
+		public string text { get; private set; }
+		public byte[] bytes { get; private set; }
+	}
+
+	public class ResourceRequest : AsyncOperation
+	{
+		internal ResourceRequest (Object asset)
+		{
+			this.asset = asset;
+		}
+
+		public Object asset { get; private set; }
+	}
+
+	public class ScriptableObject : Object
+	{
+		public static ScriptableObject CreateInstance (Type type)
+		{
+			return (ScriptableObject)Activator.CreateInstance (type);
+		}
+
+		public static T CreateInstance<T> () where T : ScriptableObject
+		{
+			return (T)CreateInstance (typeof (T));
+		}
+	}
+
+	public static class Resources
+	{
+		static readonly Dictionary<string, Object> loaded = new Dictionary<string, Object> ();
+
+		// A loaded asset stays the same object while it lives, as in Unity.
+		public static Object Load (string path, Type systemTypeInstance)
+		{
+			string key = systemTypeInstance.FullName + ":" + path;
+			Object asset;
+			if (!loaded.TryGetValue (key, out asset) || asset == null)
+			{
+				asset = Read (path, systemTypeInstance);
+				loaded[key] = asset;
+			}
+			return asset;
+		}
+
+		// The request is done at once; a coroutine yielding it goes on in the next frame.
+		public static ResourceRequest LoadAsync (string path, Type type)
+		{
+			return new ResourceRequest (Load (path, type));
+		}
+
+		// Unity reloads an unloaded asset on its next use: the object stays valid here.
+		public static void UnloadAsset (Object assetToUnload)
+		{
+		}
+
+		public static AsyncOperation UnloadUnusedAssets ()
+		{
+			return new AsyncOperation ();
+		}
+
+		// Every GameObject, or component of the type, inactive ones too.
+		public static T[] FindObjectsOfTypeAll<T> () where T : Object
+		{
+			return Object.Collect (typeof (T), true).ConvertAll (o => (T)o).ToArray ();
+		}
+
+		static Object Read (string path, Type type)
+		{
+			string file = Path.Combine (AppContext.BaseDirectory, "Resources", path);
+			Object asset;
+			if (type == typeof (TextAsset))
+			{
+				string found = Array.Find (new string[] { ".xml", ".txt", ".bytes" }, ext => File.Exists (file + ext));
+				if (found == null)
+				{
+					return null;
+				}
+				asset = new TextAsset (file + found);
+			}
+			else if (typeof (ScriptableObject).IsAssignableFrom (type))
+			{
+				if (!File.Exists (file + ".xml"))
+				{
+					return null;
+				}
+				asset = (Object)Fill (ScriptableObject.CreateInstance (type), XDocument.Load (file + ".xml").Root);
+			}
+			else if (type == typeof (GameObject))
+			{
+				asset = new GameObject ("", false);
+			}
+			else if (type == typeof (Sprite))
+			{
+				asset = Sprite.Create (new Texture2D (0, 0, TextureFormat.RGBA32, false), new Rect (), new Vector2 (0.5f, 0.5f), 100f);
+			}
+			else if (type == typeof (Texture2D))
+			{
+				asset = new Texture2D (0, 0, TextureFormat.RGBA32, false);
+			}
+			else if (type == typeof (AudioClip))
+			{
+				asset = new AudioClip ();
+			}
+			else if (type == typeof (Material))
+			{
+				asset = new Material ();
+			}
+			else
+			{
+				return null;
+			}
+			asset.name = path.Substring (path.LastIndexOf ('/') + 1);
+			return asset;
+		}
+
+		static object Fill (object target, XElement element)
+		{
+			foreach (XAttribute attribute in element.Attributes ())
+			{
+				Set (target, attribute.Name.LocalName, null, attribute.Value);
+			}
+			foreach (XElement child in element.Elements ())
+			{
+				Set (target, child.Name.LocalName, child, child.Value);
+			}
+			return target;
+		}
+
+		static void Set (object target, string name, XElement element, string text)
+		{
+			FieldInfo field = target.GetType ().GetField (name, BindingFlags.Public | BindingFlags.Instance);
+			if (field != null)
+			{
+				field.SetValue (target, Value (field.FieldType, element, text));
+				return;
+			}
+			PropertyInfo property = target.GetType ().GetProperty (name, BindingFlags.Public | BindingFlags.Instance);
+			property.SetValue (target, Value (property.PropertyType, element, text));
+		}
+
+		static object Value (Type type, XElement element, string text)
+		{
+			if (type == typeof (string))
+			{
+				return text;
+			}
+			if (type.IsEnum)
+			{
+				return Enum.Parse (type, text);
+			}
+			if (type.IsPrimitive)
+			{
+				return Convert.ChangeType (text, type, CultureInfo.InvariantCulture);
+			}
+			if (type.IsArray || type.IsGenericType && type.GetGenericTypeDefinition () == typeof (List<>))
+			{
+				Type itemType = type.IsArray ? type.GetElementType () : type.GetGenericArguments ()[0];
+				IList items = (IList)Activator.CreateInstance (typeof (List<>).MakeGenericType (itemType));
+				foreach (XElement child in element.Elements ())
+				{
+					items.Add (Value (itemType, child, child.Value));
+				}
+				if (!type.IsArray)
+				{
+					return items;
+				}
+				Array array = Array.CreateInstance (itemType, items.Count);
+				items.CopyTo (array, 0);
+				return array;
+			}
+			return Fill (Activator.CreateInstance (type), element);
+		}
+	}
+}
