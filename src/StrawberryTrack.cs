@@ -297,7 +297,7 @@ public class StrawberryTrack : NeverendingTrack<StrawberryWorld, StrawberryEnv, 
 	{
 		// This flag is true when the game resumes after an obstacle hit rather than starting
 		// fresh. Scenery, tutorial and timed bonus state then carry on.
-		bool secondPartInit = ((int)StrawberryGame.StartGameFlags.FIRST_LOAD_COMPLETE == ((int)flags & (int)StrawberryGame.StartGameFlags.FIRST_LOAD_COMPLETE));
+		bool secondPartInit = ((int)StrawberryGame.StartGameFlags.FromSaveMe == ((int)flags & (int)StrawberryGame.StartGameFlags.FromSaveMe));
 
 		beginningTrackLen = 0.0f;
 		fruitsDoublingTrackLen = 0.0f;
@@ -382,7 +382,7 @@ public class StrawberryTrack : NeverendingTrack<StrawberryWorld, StrawberryEnv, 
 		if (!secondPartInit)
 		{
 			// Random.Range with ints excludes the maximum, so the step is 1..envCnt-2 and the
-			// scenery differs from the last quit. With envCnt 6, the step is 1 to 4.
+			// scenery differs from the last quit. With envCnt 8, the step is 1 to 6.
 			currentEnv = (currentEnv + UnityEngine.Random.Range(1, envCnt - 1)) % envCnt;
 			if (currentEnv == (int)StrawberryEnv.FromTree || currentEnv == (int)StrawberryEnv.FastRiver)
 			{

@@ -406,7 +406,7 @@ public class UIIngameMissionsPanel : MonoBehaviour
 		currentPrizeAnimIndex = 0;
 		missionsManager = StrawberryMissions.Instance;
 		StrawberryMissions.Mission[] missions = null;
-		missionsManager.GetActiveMissions(out missions);
+		missionsManager.GetActiveMissions(ref missions);
 		
 		rewardedCount = 0;
 		int panelIndex = 0;

@@ -1079,6 +1079,7 @@ public class UIStickerBookPage : MonoBehaviour
 		indexObject.SetActive(true);
 		pagesElementsObj.SetActive(false);
 		
+		if (null == decorationsPool) decorationsPool = new PoolCollection<UIStickerDecoration>();
 		decorationsPool.Initialize();
 		
 		// Decorations scroller is built via this callback, not here, so it waits on the stickers

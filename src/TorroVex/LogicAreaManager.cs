@@ -1,3 +1,4 @@
+global using LogicAreaManager = TorroVex.LogicAreaManager;
 using UnityEngine;
 
 namespace TorroVex

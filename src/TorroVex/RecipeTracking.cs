@@ -1,3 +1,4 @@
+global using RecipeTracking = TorroVex.RecipeTracking;
 namespace TorroVex
 {
 	/// <summary>

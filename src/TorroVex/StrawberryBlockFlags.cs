@@ -27,6 +27,8 @@ namespace TorroVex
 		BonusButterfly		    = (1<<14),
 	    BonusRainbow		    = (1<<15),
 	    BonusWateringCan	    = (1<<16),
-	    BonusStickerPack	    = (1<<17)
+	    BonusStickerPack	    = (1<<17),
+		LEVEL_1					= (1<<18),
+		LEVEL_6					= (1<<23)
 	}
 }

@@ -4,7 +4,7 @@ using UnityEngine;
 namespace TorroVex
 {
 	/// <summary>
-	/// Implicit values 0 to 5. Reordering changes what any stored number means.
+	/// Implicit values 0 to 7. Reordering changes what any stored number means.
 	/// </summary>
 	public enum StrawberryEnv
 	{
@@ -13,6 +13,8 @@ namespace TorroVex
 		Houses,
 		Autumn,
 		ShoreSide,
-		SnowyPlains
+		SnowyPlains,
+		FromTree,
+		FastRiver
 	}
 }

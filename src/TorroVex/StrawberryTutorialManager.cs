@@ -1,3 +1,4 @@
+global using StrawberryTutorialManager = TorroVex.StrawberryTutorialManager;
 using System;
 
 using DALTETEC.Currency;

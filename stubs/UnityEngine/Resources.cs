@@ -1,6 +1,10 @@
 // Part of the headless stand-in for the Unity engine: Resources over the files under <program folder>/Resources, TextAsset and ScriptableObject.
 // A ScriptableObject asset is <path>.xml whose root's attributes and child elements name public fields or properties (an array or List: one child element per item; a class or struct: filled the same way).
-// Art is not shipped: a Sprite, Texture2D, AudioClip or Material is a blank placeholder (size, length 0) named after the path's last segment; a prefab GameObject is an inactive template with only its Transform.
+// Art is not shipped: a Sprite, Texture2D, AudioClip or Material is a blank placeholder (size, length 0) named after the path's last segment.
+// A prefab GameObject is a prefab asset (EngineLoop.MakePrefab): its hierarchy comes from <path>.prefab.xml when there is one, else it is a
+// blank one with only its Transform. There each element below the root is a child GameObject: @name, optional @localPosition and
+// @localScale ("x,y,z"), @components (engine component type names, e.g. "SpriteRenderer BoxCollider2D"; the root may have them too);
+// a SpriteRenderer gets a blank placeholder sprite.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -108,11 +112,16 @@ namespace UnityEngine
 			}
 			else if (type == typeof (GameObject))
 			{
-				asset = new GameObject ("", false);
+				GameObject root = EngineLoop.MakePrefab (new GameObject ("", true));
+				if (File.Exists (file + ".prefab.xml"))
+				{
+					Build (root, XDocument.Load (file + ".prefab.xml").Root);
+				}
+				asset = root;
 			}
 			else if (type == typeof (Sprite))
 			{
-				asset = Sprite.Create (new Texture2D (0, 0, TextureFormat.RGBA32, false), new Rect (), new Vector2 (0.5f, 0.5f), 100f);
+				asset = BlankSprite ();
 			}
 			else if (type == typeof (Texture2D))
 			{
@@ -132,6 +141,45 @@ namespace UnityEngine
 			}
 			asset.name = path.Substring (path.LastIndexOf ('/') + 1);
 			return asset;
+		}
+
+		static Sprite BlankSprite ()
+		{
+			return Sprite.Create (new Texture2D (0, 0, TextureFormat.RGBA32, false), new Rect (), new Vector2 (0.5f, 0.5f), 100f);
+		}
+
+		// The components of the element on the object, then its child elements as child objects.
+		static void Build (GameObject go, XElement element)
+		{
+			string components = (string)element.Attribute ("components") ?? "";
+			foreach (string name in components.Split (new char[] { ' ', ',' }, StringSplitOptions.RemoveEmptyEntries))
+			{
+				Component c = go.AddComponent (typeof (Object).Assembly.GetType ("UnityEngine." + name, true));
+				if (c is SpriteRenderer)
+				{
+					Sprite sprite = BlankSprite ();
+					sprite.name = go.name;
+					((SpriteRenderer)c).sprite = sprite;
+				}
+			}
+			foreach (XElement childElement in element.Elements ())
+			{
+				GameObject child = new GameObject ((string)childElement.Attribute ("name"), true);
+				child.transform.SetParent (go.transform, false);
+				child.transform.localPosition = Vector ((string)childElement.Attribute ("localPosition"), Vector3.zero);
+				child.transform.localScale = Vector ((string)childElement.Attribute ("localScale"), Vector3.one);
+				Build (child, childElement);
+			}
+		}
+
+		static Vector3 Vector (string text, Vector3 missing)
+		{
+			if (text == null)
+			{
+				return missing;
+			}
+			float[] v = Array.ConvertAll (text.Split (new char[] { ' ', ',' }, StringSplitOptions.RemoveEmptyEntries), part => float.Parse (part, CultureInfo.InvariantCulture));
+			return new Vector3 (v[0], v[1], v[2]);
 		}
 
 		static object Fill (object target, XElement element)

@@ -8,6 +8,7 @@ namespace TorroVex.Shop
 	[System.Flags]
 	internal enum ItemState
 	{
+		None = 0,
 		Owned = 1,
 		Equipped = 2,
 		Locked = 4,

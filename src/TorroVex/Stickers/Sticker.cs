@@ -138,7 +138,7 @@ namespace TorroVex.Stickers
 			if (null == manager)
 				return;
 
-			StickerDeck deck = manager.GetDeckById (deckId);
+			Deck deck = manager.GetDeckById (deckId);
 
 			List<Sticker> stickers = deck.GetStickersByPage (pageIndex);
 			foreach (var sticker in stickers) {

@@ -1,0 +1,7 @@
+using DALTETEC.Neverending;
+using TorroVex;
+
+public class StrawberryBranchData : NeverendingBranchData<StrawberryWorld, StrawberryEnv, StrawberryBlockData>
+{
+	public StrawberryEnvData currentEnvData;
+}
