@@ -8,16 +8,10 @@ public class IntrusiveList<T> : IEnumerable<T> where T : IntrusiveListNode<T>
 {
 	private T head;
 	private T tail;
-	private int count;
 
 	public T Head
 	{
 		get { return head; }
-	}
-
-	public int Count
-	{
-		get { return count; }
 	}
 
 	public void Add (T node)
@@ -33,7 +27,6 @@ public class IntrusiveList<T> : IEnumerable<T> where T : IntrusiveListNode<T>
 			head = node;
 		}
 		tail = node;
-		++count;
 	}
 
 	/// <summary>Unlinks the node; false when it was not in the list.</summary>
@@ -60,19 +53,7 @@ public class IntrusiveList<T> : IEnumerable<T> where T : IntrusiveListNode<T>
 			tail = node.prev;
 		}
 		node.prev = null;
-		--count;
 		return true;
-	}
-
-	public void Clear ()
-	{
-		for (T node = head; (object)node != null; node = node.next)
-		{
-			node.prev = null;
-		}
-		head = null;
-		tail = null;
-		count = 0;
 	}
 
 	public IEnumerator<T> GetEnumerator ()

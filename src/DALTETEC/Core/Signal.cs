@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Reflection;
+using System.Runtime.ExceptionServices;
 using UnityEngine;
 
 namespace DALTETEC.Core
@@ -24,24 +26,44 @@ namespace DALTETEC.Core
 			return new Signal ();
 		}
 
-		public void Invoke ()
-		{
-			foreach (Target t in targets.ToArray ())
-			{
-				if (t.target != null)
-				{
-					t.target.SendMessage (t.method, SendMessageOptions.DontRequireReceiver);
-				}
-			}
-		}
-
+		/// <summary>
+		/// Calls the method by name on every script of each target, active or not (a popup that is
+		/// covered, and so inactive, still hears that it left the stack), as SendMessage would: a
+		/// receiver without parameters is called without the argument.
+		/// </summary>
 		public void Invoke (object arg)
 		{
 			foreach (Target t in targets.ToArray ())
 			{
 				if (t.target != null)
 				{
-					t.target.SendMessage (t.method, arg, SendMessageOptions.DontRequireReceiver);
+					foreach (MonoBehaviour script in t.target.GetComponents<MonoBehaviour> ())
+					{
+						Call (script, t.method, arg);
+					}
+				}
+			}
+		}
+
+		static void Call (MonoBehaviour script, string method, object arg)
+		{
+			for (Type type = script.GetType (); type != typeof (MonoBehaviour); type = type.BaseType)
+			{
+				foreach (MethodInfo m in type.GetMethods (BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+				{
+					ParameterInfo[] ps = m.GetParameters ();
+					if (m.Name == method && (ps.Length == 0 || (ps.Length == 1 && (arg == null ? !ps[0].ParameterType.IsValueType : ps[0].ParameterType.IsInstanceOfType (arg)))))
+					{
+						try
+						{
+							m.Invoke (script, ps.Length == 0 ? null : new object[] { arg });
+						}
+						catch (TargetInvocationException e)
+						{
+							ExceptionDispatchInfo.Capture (e.InnerException).Throw ();
+						}
+						return;
+					}
 				}
 			}
 		}

@@ -6,7 +6,7 @@ using System.Text;
 namespace DALTETEC.Core
 {
 	/// <summary>
-	/// The snapshot sent to and read back from the cloud: typed values by key.
+	/// The snapshot sent to and read back from the cloud: typed values by key, written into a store by WriteTo.
 	/// ToString gives one "type|key|value" line per value (key and text escaped); the string constructor reads it back.
 	/// </summary>
 	public class StreamedPersistentData
@@ -46,44 +46,25 @@ namespace DALTETEC.Core
 			values[key] = new KeyValuePair<char, string> ('s', value);
 		}
 
-		public int GetInt (string key, int defaultValue)
-		{
-			return values.ContainsKey (key) ? int.Parse (values[key].Value, CultureInfo.InvariantCulture) : defaultValue;
-		}
-
-		public float GetFloat (string key, float defaultValue)
-		{
-			return values.ContainsKey (key) ? float.Parse (values[key].Value, CultureInfo.InvariantCulture) : defaultValue;
-		}
-
-		public bool GetBool (string key, bool defaultValue)
-		{
-			return values.ContainsKey (key) ? values[key].Value == "1" : defaultValue;
-		}
-
-		public string GetString (string key, string defaultValue)
-		{
-			return values.ContainsKey (key) ? values[key].Value : defaultValue;
-		}
-
 		/// <summary>Writes every value into the store under its own key and type.</summary>
 		public void WriteTo (IPersistentData data)
 		{
 			foreach (KeyValuePair<string, KeyValuePair<char, string>> entry in values)
 			{
+				string value = entry.Value.Value;
 				switch (entry.Value.Key)
 				{
 				case 'i':
-					data.SetInt (entry.Key, GetInt (entry.Key, 0));
+					data.SetInt (entry.Key, int.Parse (value, CultureInfo.InvariantCulture));
 					break;
 				case 'f':
-					data.SetFloat (entry.Key, GetFloat (entry.Key, 0.0f));
+					data.SetFloat (entry.Key, float.Parse (value, CultureInfo.InvariantCulture));
 					break;
 				case 'b':
-					data.SetBool (entry.Key, GetBool (entry.Key, false));
+					data.SetBool (entry.Key, value == "1");
 					break;
 				default:
-					data.SetString (entry.Key, entry.Value.Value);
+					data.SetString (entry.Key, value);
 					break;
 				}
 			}

@@ -11,7 +11,7 @@ namespace DALTETEC.XML
 	{
 		public string tagName;
 		public List<XMLNode> children = new List<XMLNode> ();
-		public Dictionary<string, string> attributes = new Dictionary<string, string> ();
+		internal readonly Dictionary<string, string> attributes = new Dictionary<string, string> ();
 
 		public bool HasAttribute (string name)
 		{
