@@ -1,0 +1,234 @@
+// Stands in for the editor's scene and prefab data: helpers that build scene objects in code (shared by MainScene,
+// its two halves and the tests), and that tap buttons and press keys through the stand-in's Input.
+using System;
+using System.Reflection;
+using UnityEngine;
+
+public static class SceneKit
+{
+	public const int UILayer = 31;
+
+	// Buttons get free places on a grid over the UI camera's view, so each one can be tapped on its own.
+	const int SlotColumns = 16, SlotRows = 24;
+	const float SlotSpace = 0.4f, ButtonSize = 0.35f;
+	static int nextSlot;
+
+	/// <summary>Buttons made from here on are placed from the first grid place again (each scene build starts over).</summary>
+	public static void ResetSlots ()
+	{
+		nextSlot = 0;
+	}
+
+	/// <summary>The object at path under parent (parent itself for ""), making each missing segment, with the components it lacks.</summary>
+	public static GameObject Child (Transform parent, string path, params Type[] components)
+	{
+		Transform t = parent;
+		foreach (string segment in path.Split (new char[] { '/' }, StringSplitOptions.RemoveEmptyEntries))
+		{
+			Transform next = t.FindChild (segment);
+			if (next == null)
+			{
+				next = new GameObject (segment).transform;
+				next.SetParent (t, false);
+			}
+			t = next;
+		}
+		foreach (Type type in components)
+		{
+			if (t.gameObject.GetComponent (type) == null)
+			{
+				t.gameObject.AddComponent (type);
+			}
+		}
+		return t.gameObject;
+	}
+
+	public static T Add<T> (Transform parent, string path) where T : Component
+	{
+		return Child (parent, path, typeof (T)).GetComponent<T> ();
+	}
+
+	public static UITextField Text (Transform parent, string path)
+	{
+		return Add<UITextField> (parent, path);
+	}
+
+	/// <summary>A sprite renderer showing a blank sprite named after the object.</summary>
+	public static SpriteRenderer Sprite (Transform parent, string path)
+	{
+		SpriteRenderer r = Add<SpriteRenderer> (parent, path);
+		r.sprite = BlankSprite (r.name);
+		return r;
+	}
+
+	public static UINineSlice NineSlice (Transform parent, string path, float width, float height)
+	{
+		UINineSlice n = Child (parent, path, typeof (SpriteRenderer), typeof (UINineSlice)).GetComponent<UINineSlice> ();
+		n.width = width;
+		n.height = height;
+		return n;
+	}
+
+	public static ParticleSystem Particles (Transform parent, string path)
+	{
+		return Child (parent, path, typeof (ParticleSystem), typeof (ParticleSystemRenderer)).GetComponent<ParticleSystem> ();
+	}
+
+	/// <summary>An Animation holding clips of the given length; the first one is its default clip.</summary>
+	public static Animation Anim (Transform parent, string path, float length, params string[] clips)
+	{
+		return Anim (parent, path, length, WrapMode.Default, clips);
+	}
+
+	/// <summary>With ClampForever a clip keeps playing past its end, where scripts wait for normalizedTime to reach 1.</summary>
+	public static Animation Anim (Transform parent, string path, float length, WrapMode wrap, params string[] clips)
+	{
+		Animation anim = Add<Animation> (parent, path);
+		foreach (string name in clips)
+		{
+			AnimationClip clip = new AnimationClip ();
+			clip.name = name;
+			clip.length = length;
+			clip.wrapMode = wrap;
+			anim.AddClip (clip, name);
+			if (anim.clip == null)
+			{
+				anim.clip = clip;
+			}
+		}
+		return anim;
+	}
+
+	/// <summary>A message the clip sends to its object when it plays past time.</summary>
+	public static void AnimEvent (Animation anim, string clip, float time, string function)
+	{
+		anim[clip].clip.AddEvent (new AnimationEvent { time = time, functionName = function });
+	}
+
+	/// <summary>
+	/// A UIButton on layer 31 with a box collider, at a free place of the grid when it is new; its release calls
+	/// handler on target (when given) with the button, as the scene's signal did.
+	/// </summary>
+	public static UIButton Button (Transform parent, string path, GameObject target = null, string handler = null)
+	{
+		GameObject go = Child (parent, path);
+		UIButton button = go.GetComponent<UIButton> ();
+		if (button == null)
+		{
+			go.layer = UILayer;
+			go.AddComponent<BoxCollider2D> ().size = new Vector2 (ButtonSize, ButtonSize);
+			button = go.AddComponent<UIButton> ();
+			int slot = nextSlot++ % (SlotColumns * SlotRows);
+			go.transform.position = new Vector3 (-3f + (slot % SlotColumns) * SlotSpace, 4.6f - (slot / SlotColumns) * SlotSpace, 0f);
+		}
+		if (handler != null)
+		{
+			button.onReleaseEvent.AddTarget (target, handler);
+		}
+		return button;
+	}
+
+	/// <summary>
+	/// A button over the whole view behind the others of its depth (a popup's BlockButton, a swipe area); it goes
+	/// right under the page or popup root, since a deeper button under a point is taken first.
+	/// </summary>
+	public static UIButton Area (Transform parent, string path, GameObject target = null, string handler = null)
+	{
+		UIButton button = Button (parent, path, target, handler);
+		button.GetComponent<BoxCollider2D> ().size = new Vector2 (20f, 20f);
+		button.transform.position = new Vector3 (0f, 0f, 1f);
+		return button;
+	}
+
+	public static Sprite BlankSprite (string name)
+	{
+		return (Sprite)Resources.Load ("ui/" + name, typeof (Sprite));
+	}
+
+	public static Sprite[] BlankSprites (string prefix, int count)
+	{
+		Sprite[] sprites = new Sprite[count];
+		for (int i = 0; i < count; i++)
+		{
+			sprites[i] = BlankSprite (prefix + i);
+		}
+		return sprites;
+	}
+
+	/// <summary>A prefab asset (never active; Instantiate makes live copies) with these components.</summary>
+	public static GameObject Prefab (string name, params Type[] components)
+	{
+		GameObject go = EngineLoop.MakePrefab (new GameObject (name));
+		foreach (Type type in components)
+		{
+			go.AddComponent (type);
+		}
+		return go;
+	}
+
+	/// <summary>Gives each unset public AudioClip field of the component a blank clip named after the field.</summary>
+	public static void BlankClips (Component c)
+	{
+		foreach (FieldInfo f in c.GetType ().GetFields (BindingFlags.Public | BindingFlags.Instance))
+		{
+			if (f.FieldType == typeof (AudioClip) && f.GetValue (c) == null)
+			{
+				f.SetValue (c, Resources.Load ("sounds/" + f.Name, typeof (AudioClip)));
+			}
+		}
+	}
+
+	// --------------------------------------------------------------------
+	// input
+	// --------------------------------------------------------------------
+
+	/// <summary>Where the button's collider centre is on the screen of the UI camera.</summary>
+	public static Vector2 ScreenPoint (UIButton button)
+	{
+		BoxCollider2D box = button.GetComponent<BoxCollider2D> ();
+		Vector3 world = button.transform.TransformPoint (box != null ? (Vector3)box.offset : Vector3.zero);
+		return UIManager.Instance.UICamera.WorldToScreenPoint (world);
+	}
+
+	/// <summary>The active button of that name that a tap on its centre reaches now, or null.</summary>
+	public static UIButton FindButton (string name)
+	{
+		foreach (UIButton b in UnityEngine.Object.FindObjectsOfType<UIButton> ())
+		{
+			if (b.name == name && b.State != UIButton.StateType.Disabled && UIManager.Instance.GetFirstButtonUnder (ScreenPoint (b)) == b)
+			{
+				return b;
+			}
+		}
+		return null;
+	}
+
+	/// <summary>A finger down at the screen point for one frame and up the next.</summary>
+	public static void Tap (Vector2 screenPoint)
+	{
+		Input.SetTouches (new Touch { fingerId = 0, position = screenPoint, phase = TouchPhase.Began });
+		EngineLoop.Step ();
+		Input.SetTouches (new Touch { fingerId = 0, position = screenPoint, phase = TouchPhase.Ended });
+		EngineLoop.Step ();
+	}
+
+	/// <summary>Taps the named button (see FindButton); false when no such button takes a tap now.</summary>
+	public static bool Tap (string buttonName)
+	{
+		UIButton button = FindButton (buttonName);
+		if (button != null)
+		{
+			Tap (ScreenPoint (button));
+		}
+		return button != null;
+	}
+
+	/// <summary>The key down for one frame and up the next.</summary>
+	public static void Press (KeyCode key)
+	{
+		Input.SetKey (key, true);
+		EngineLoop.Step ();
+		Input.SetKey (key, false);
+		EngineLoop.Step ();
+	}
+}
