@@ -210,6 +210,12 @@ public class StrawberryDataLoader : Manager<StrawberryDataLoader>
 		return items.Find (item => item.fruitType == fruitType && item.type == type);
 	}
 
+	/// <summary>The fruit's items of the type, in the data's order.</summary>
+	public List<IShopItem> GetItemsFromFruitype (FruitType fruitType, ItemType type)
+	{
+		return items.FindAll (item => item.fruitType == fruitType && item.type == type);
+	}
+
 	public Pack GetPack (string id)
 	{
 		Pack pack;

@@ -88,17 +88,19 @@ public class StrawberryShopItemsManager : Manager<StrawberryShopItemsManager>
 		return StrawberryDataLoader.Instance.GetItemFromFruitype (fruitType, type) as T;
 	}
 
-	/// <summary>Every dress, in fruit order (the data loader gives one dress per fruit).</summary>
+	/// <summary>The fruit's dresses, its first one (the one its unlock gives) first.</summary>
+	private static List<Dress> GetDresses (FruitType fruitType)
+	{
+		return StrawberryDataLoader.Instance.GetItemsFromFruitype (fruitType, ItemType.Dress).ConvertAll (item => (Dress)item);
+	}
+
+	/// <summary>Every dress, in fruit order.</summary>
 	private static List<Dress> GetAllDresses ()
 	{
 		List<Dress> dresses = new List<Dress> ();
 		for (int i = 0, n = ShopUtils.GetFruitsCount (); i < n; i++)
 		{
-			Dress dress = GetItem<Dress> (ShopUtils.GetFruitTypeByIndex (i), ItemType.Dress);
-			if (null != dress)
-			{
-				dresses.Add (dress);
-			}
+			dresses.AddRange (GetDresses (ShopUtils.GetFruitTypeByIndex (i)));
 		}
 		return dresses;
 	}
@@ -106,7 +108,7 @@ public class StrawberryShopItemsManager : Manager<StrawberryShopItemsManager>
 	/// <summary>The fruit's dress to show: the equipped one, else an owned one, else its first.</summary>
 	private static Dress GetDressForFruit (FruitType fruitType)
 	{
-		List<Dress> dresses = GetAllDresses ().FindAll (dress => dress.fruitType == fruitType);
+		List<Dress> dresses = GetDresses (fruitType);
 		return dresses.Find (dress => dress.equipped) ?? dresses.Find (dress => dress.owned) ?? dresses[0];
 	}
 
@@ -121,10 +123,12 @@ public class StrawberryShopItemsManager : Manager<StrawberryShopItemsManager>
 	{
 		for (int i = 0, n = ShopUtils.GetFruitsCount (); i < n; i++)
 		{
-			IShopItem other = StrawberryDataLoader.Instance.GetItemFromFruitype (ShopUtils.GetFruitTypeByIndex (i), item.type);
-			if (null != other && other != item && other.equipped)
+			foreach (IShopItem other in StrawberryDataLoader.Instance.GetItemsFromFruitype (ShopUtils.GetFruitTypeByIndex (i), item.type))
 			{
-				other.Unequip ();
+				if (other != item && other.equipped)
+				{
+					other.Unequip ();
+				}
 			}
 		}
 	}
@@ -150,7 +154,7 @@ public class StrawberryShopItemsManager : Manager<StrawberryShopItemsManager>
 		{
 			FruitType fruitType = ShopUtils.GetFruitTypeByIndex (i);
 			UnlockFruit unlockFruit = GetItem<UnlockFruit> (fruitType, ItemType.UnlockFruit);
-			IShopItem item = unlockFruit.unlocked ? (IShopItem)GetAllDresses ().Find (dress => dress.fruitType == fruitType && !dress.owned)
+			IShopItem item = unlockFruit.unlocked ? (IShopItem)GetDresses (fruitType).Find (dress => !dress.owned)
 				: (unlockFruit.comingSoon || !unlockFruit.buyable ? null : unlockFruit);
 			if (null != item && item.price <= coins)
 			{
@@ -302,9 +306,10 @@ public class StrawberryShopItemsManager : Manager<StrawberryShopItemsManager>
 		return GetSelectedDress ().fruitType;
 	}
 
+	/// <summary>The selected fruit's next or previous dress, round its list.</summary>
 	private Dress StepDress (int step)
 	{
-		List<Dress> dresses = GetAllDresses ();
+		List<Dress> dresses = GetDresses (GetSelectedCharacterFruit ());
 		selectedDress = dresses[(dresses.IndexOf (GetSelectedDress ()) + step + dresses.Count) % dresses.Count];
 		return selectedDress;
 	}

@@ -116,15 +116,18 @@ public class ShopTests : IDisposable
 		StrawberryGame strawberryGame = game.AddComponent<StrawberryGame> ();
 		game.AddComponent<StrawberryIngameSounds> ();
 
-		// The shop's items: one dress, puppy skin and fruit box per fruit.
+		// The shop's items: every dress of the data, one puppy skin and fruit box per fruit.
 		foreach (FruitType fruitType in new FruitType[] { FruitType.Strawberry, FruitType.Orange, FruitType.Cherry })
 		{
 			string fruit = fruitType.ToString ().ToLower ();
-			GameObject dress = At (scene, "ShopItems/dress_" + fruit);
-			StrawberryShopItem dressItem = dress.AddComponent<StrawberryShopItem> ();
-			dressItem.type = ItemType.Dress;
-			dressItem.id = "dress_" + fruit;
-			dress.AddComponent<StrawberryDress> ().fruitType = fruitType;
+			foreach (string id in FruitType.Cherry == fruitType ? new string[] { "dress_cherry" } : new string[] { "dress_" + fruit, "dress_" + fruit + "_2" })
+			{
+				GameObject dress = At (scene, "ShopItems/" + id);
+				StrawberryShopItem dressItem = dress.AddComponent<StrawberryShopItem> ();
+				dressItem.type = ItemType.Dress;
+				dressItem.id = id;
+				dress.AddComponent<StrawberryDress> ().fruitType = fruitType;
+			}
 			GameObject skin = At (scene, "ShopItems/puppy_" + fruit);
 			skin.AddComponent<StrawberryShopItem> ().type = ItemType.PuppySkin;
 			skin.AddComponent<StrawberryPuppySkin> ().fruitType = fruitType;
@@ -360,21 +363,34 @@ public class ShopTests : IDisposable
 		Assert.Equal ("", errors.ToString ());
 	}
 
+	/// <summary>The arrows go round the character's own dresses; the buy button pays the shown one's price.</summary>
 	[Fact]
-	public void BuyingTheDressOfAnUnlockedCharacterEquipsIt ()
+	public void BuysAnotherDressOfTheCharacterWithCoins ()
 	{
-		// Orange was unlocked in an earlier run, without its dress.
-		EncryptedPlayerPrefs.SetInt ("unlock_orange_state", 1);
-		EncryptedPlayerPrefs.SetBool ("unlock_orange_unlocked", true);
 		BuildScene ();
+		SetCoins (499);
 		OpenShop (1);
-		ScrollTo (FruitType.Orange);
+		ShopButton ("ShopElements/LeftAnchor/LeftButton").Release ();
+		EngineLoop.Advance (5);
+		Assert.Equal ("dress_strawberry_2", shop.GetSelectedDress ().id);
+		Assert.Equal ("dress_strawberry_2", player.GetComponentInChildren<StrawberryShopItem> ().id);
 
-		ShopButton ("ShopElements/CenterAnchor/BuyButton").Release ();
+		UIButton buy = ShopButton ("ShopElements/CenterAnchor/BuyButton");
+		buy.Release ();
+		Assert.Equal (499, Coins);
+		Assert.False (Item<Dress> ("dress_strawberry_2").owned);
+		Assert.Equal ("GoToInAppPopup", ui.FrontPopup.name);
 
-		Assert.True (Item<Dress> ("dress_orange").owned);
-		Assert.True (Item<Dress> ("dress_orange").equipped);
+		SetCoins (600);
+		buy.Release ();
+		Assert.Equal (100, Coins);
+		Assert.True (Item<Dress> ("dress_strawberry_2").owned);
+		Assert.True (Item<Dress> ("dress_strawberry_2").equipped);
 		Assert.False (Item<Dress> ("dress_strawberry").equipped);
+
+		ShopButton ("ShopElements/RightAnchor/RightButton").Release ();
+		EngineLoop.Advance (5);
+		Assert.Equal ("dress_strawberry", shop.GetSelectedDress ().id);
 		Assert.Equal ("", errors.ToString ());
 	}
 
