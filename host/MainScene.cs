@@ -9,7 +9,6 @@ public static class MainScene
 		public UIManager ui;
 		public Camera uiCamera;
 		public StrawberryGame game;
-		/// <summary>Null until the run half builds the player.</summary>
 		public GameObject player;
 		public Camera gameCamera;
 		public RunScene.Objects run;

@@ -1,5 +1,5 @@
 // Stands in for the run half of the main scene (built in code, since scenes are not written): the managers,
-// the game object and the world objects the UI reads. For now only the managers the UI needs to start.
+// the game object with the managers that share it, and the run's world (RunWorld: track, player, puppy, camera).
 using System;
 using System.Collections.Generic;
 using TorroVex;
@@ -10,9 +10,9 @@ public static class RunScene
 	public sealed class Objects
 	{
 		public StrawberryGame game;
-		/// <summary>Null until the run half builds the player.</summary>
 		public GameObject player;
 		public Camera camera;
+		public RunWorld.Objects world;
 	}
 
 	/// <summary>Builds the objects inactive, sets what the scene held, then activates them in order (Awake sees the values).</summary>
@@ -38,7 +38,6 @@ public static class RunScene
 			typeof (StrawberryOmniataManager), typeof (StrawberryAppsFlyerManager), typeof (StrawberryChartboostManager),
 			typeof (StrawberryCoinsServiceManager), typeof (StrawberryCloudManager), typeof (GooglePlayServicesManager),
 			typeof (StrawberryDailyEventsManager), typeof (RateItManager) });
-		services.GetComponent<RateItManager> ().storeUrl = "market://details?id=com.norronor.berryrush";
 		make ("NorronorAPI", new Type[] { typeof (NorronorAPIManager) }).tag = "NorronorAPI";
 		make ("Feats", new Type[] { typeof (StrawberryFeats), typeof (StrawberryMissions), typeof (StrawberryAchievements) });
 		make ("DataLoader", new Type[] { typeof (StrawberryDataLoader) });
@@ -49,7 +48,11 @@ public static class RunScene
 		shopItems.allCharsSmall = SceneKit.Sprite (shop.transform, "AllCharsSmall").transform;
 		shopItems.allCharsBig.gameObject.SetActive (false);
 
-		StrawberryStickersManager stickers = make ("StickersManager", new Type[] { typeof (StrawberryStickersManager) }).GetComponent<StrawberryStickersManager> ();
+		// The game object, with the managers that hear the OnStartGame it sends to itself.
+		GameObject game = make ("StrawberryGame", new Type[] {
+			typeof (StrawberryGame), typeof (StrawberryIngameSounds), typeof (BonusesManager), typeof (StrawberryBoostsManager),
+			typeof (StrawberryRecipesManager), typeof (StrawberryStickersManager) });
+		StrawberryStickersManager stickers = game.GetComponent<StrawberryStickersManager> ();
 		stickers.stickerBackground = SceneKit.Prefab ("StickerBackground", typeof (MeshRenderer));
 		SceneKit.Child (stickers.stickerBackground.transform, "card_plane_shadow", typeof (MeshRenderer));
 		stickers.stickerPlus = SceneKit.Prefab ("StickerPlus");
@@ -66,8 +69,6 @@ public static class RunScene
 			stickers.stickerPackTextures[i] = Texture ("stickerPack" + i);
 		}
 
-		make ("RecipesManager", new Type[] { typeof (StrawberryRecipesManager) });
-
 		StrawberryTutorialManager tutorial = make ("TutorialManager", new Type[] { typeof (StrawberryTutorialManager) }).GetComponent<StrawberryTutorialManager> ();
 		tutorial.handPrefab = SceneKit.Prefab ("TutorialHand", typeof (SpriteRenderer));
 		tutorial.linePrefab = SceneKit.Prefab ("TutorialLine", typeof (SpriteRenderer));
@@ -79,8 +80,6 @@ public static class RunScene
 			SceneKit.Sprite (tutorial.arrowKeysPrefab.transform, key + "/Key");
 		}
 
-		GameObject game = make ("StrawberryGame", new Type[] {
-			typeof (StrawberryGame), typeof (StrawberryIngameSounds), typeof (BonusesManager), typeof (StrawberryBoostsManager) });
 		SceneKit.BlankClips (game.GetComponent<StrawberryIngameSounds> ());
 		game.GetComponent<BonusesManager> ().butterflyStripesEnd = SceneKit.Prefab ("ButterflyStripes");
 		StrawberryBonus.Type[] boostTypes = { StrawberryBonus.Type.DoubleFruits, StrawberryBonus.Type.Butterfly, StrawberryBonus.Type.Rainbow, StrawberryBonus.Type.WateringCan };
@@ -91,11 +90,13 @@ public static class RunScene
 		sceneLight.tag = "SceneLight";
 		SceneKit.Child (sceneLight.transform, "ShopLight");
 
+		RunWorld.Objects world = RunWorld.Build (game.GetComponent<StrawberryGame> (), make);
+
 		foreach (GameObject go in made)
 		{
 			go.SetActive (true);
 		}
-		return new Objects { game = game.GetComponent<StrawberryGame> () };
+		return new Objects { game = game.GetComponent<StrawberryGame> (), player = world.player.gameObject, camera = world.camera.GetComponent<Camera> (), world = world };
 	}
 
 	static Texture Texture (string name)

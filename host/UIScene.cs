@@ -470,7 +470,9 @@ public static class UIScene
 		p.indexScroller = Scroller (p.indexObject.transform, "IndexScroller", true, new Vector2 (0f, 1.2f));
 		p.indexElementPrefab = IndexElementPrefab ();
 		p.decorationsObject = Child (t, "Decorations");
-		p.decorationsScroller = Scroller (p.decorationsObject.transform, "DecorationsScroller", false, Vector2.zero);
+		// The book lays its decorations one snap step apart (rightward here); snap index i brings the i-th of the decks' five to the middle.
+		p.decorationsScroller = Scroller (p.decorationsObject.transform, "DecorationsScroller", false, new Vector2 (-1.2f, 0f));
+		p.decorationsScroller.snapEndXInterval = 4;
 		p.decorationsScroller.transform.localPosition = new Vector3 (0f, -3.5f, 0f);
 		p.pagesElementsObj = Child (t, "PagesElements");
 		p.pageIndicator = Add<UIPageIndicators> (p.pagesElementsObj.transform, "PageIndicator");
@@ -484,7 +486,7 @@ public static class UIScene
 		p.loadingObj = Sprite (t, "Loading").gameObject;
 		p.pagePlaceholder = Child (t, "CenterAnchor/PagePlaceholder").transform;
 		p.pageAnimated = Anim (t, "CenterAnchor/PageAnimated", 0.5f, "PageTurn");
-		p.pageAnimated.gameObject.AddComponent<MeshRenderer> ();
+		p.pageAnimated.gameObject.AddComponent<MeshRenderer> ().sharedMaterial = (Material)Resources.Load ("stickers/pageTurn", typeof (Material));
 		p.tfTap = Text (t, "CenterAnchor/tfTap");
 		p.stickerTapFx = Particles (t, "CenterAnchor/StickerTapFx");
 		p.fingerParticles = Particles (t, "FingerParticles");

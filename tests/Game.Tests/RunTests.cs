@@ -1,0 +1,409 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using TorroVex;
+using UnityEngine;
+using Xunit;
+using Flags = TorroVex.StrawberryBlockFlags;
+using State = StrawberryCharacter.State;
+
+/// <summary>
+/// The run's jobs through the game's own scripts, on the main scene that the host builds (MainScene.Build):
+/// the start page's play button or StrawberryGame.StartGame, the arrow keys through the stand-in's Input, the
+/// save-me popup's button. Then the rules the runner rests on: the choice of blocks, the lanes' edges and the
+/// input buffer, the late dodge.
+/// </summary>
+[Collection ("Engine")]
+public class RunTests : IDisposable
+{
+	private readonly string dataPath = Path.Combine (Path.GetTempPath (), "runtests-" + Guid.NewGuid ().ToString ("N"));
+	private readonly StringWriter errors = new StringWriter ();
+	private readonly TextWriter standardError = Console.Error;
+	private readonly MainScene.Objects scene;
+	private readonly StrawberryPlayer player;
+	private readonly StrawberryCharacter character;
+	private readonly StrawberryTrack track;
+	private readonly StrawberryBlock[] allBlocks;
+
+	/// <summary>The main scene on a profile past its tutorials (a run is a plain run and a crash offers the save-me).</summary>
+	public RunTests ()
+	{
+		EngineLoop.Reset ();
+		Directory.CreateDirectory (dataPath);
+		EngineLoop.PersistentDataPath = dataPath;
+		Console.SetError (errors);
+		UnityEngine.Random.seed = 7;
+		foreach (string key in new string[] { "firstTimeTutorial", "ingameTutorialActive", "stickerTutorialActive", "cooklabTutorialActive" })
+		{
+			EncryptedPlayerPrefs.SetInt (key, 1);
+		}
+		scene = MainScene.Build ();
+		EngineLoop.Advance (60);
+		player = scene.game.player;
+		character = player.GetComponent<StrawberryCharacter> ();
+		track = scene.run.world.track;
+		allBlocks = (StrawberryBlock[])track.blocks[0].blocks;
+	}
+
+	public void Dispose ()
+	{
+		EngineLoop.Reset ();
+		Console.SetError (standardError);
+		Directory.Delete (dataPath, true);
+	}
+
+	#region Helpers
+	/// <summary>From now on the track is made of these blocks of the set only.</summary>
+	private void Only (params string[] names)
+	{
+		track.blocks[0].blocks = Array.FindAll (allBlocks, block => Array.IndexOf (names, block.name) >= 0);
+	}
+
+	/// <summary>A run as the start page starts one, without the start scene: she runs from the next fixed step.</summary>
+	private void Run ()
+	{
+		scene.ui.GoToPage ("IngamePage");
+		scene.game.StartGame (false);
+		Until (() => State.Running == character.GetState (), 0.1f);
+	}
+
+	private static void Until (Func<bool> condition, float seconds)
+	{
+		for (int frames = (int)(seconds * 60f); frames > 0 && !condition (); frames--)
+		{
+			EngineLoop.Step ();
+		}
+		Assert.True (condition ());
+	}
+
+	/// <summary>The next block pushed is the boost's (its bonus in the centre lane, where she runs), and she runs until she rides it.</summary>
+	private void Ride (Flags boost, State ride)
+	{
+		StrawberryBranchData branch = track.GetRootBranchData ();
+		branch.wantedFlags = (int)boost;
+		branch.invalidFlags = 0;
+		Until (() => ride == character.GetState (), 12f);
+	}
+
+	private void NoErrors ()
+	{
+		Assert.True (errors.ToString ().Length == 0, errors.ToString ());
+	}
+	#endregion
+
+	#region Jobs
+	[Fact]
+	public void ARunStartsFromThePlayButtonAndKeepsRunningOnATrackThatExtends ()
+	{
+		Only ("Meadow");
+		Assert.True (SceneKit.Tap ("PlayButton"));
+		Assert.Equal ("IngamePage", scene.ui.ActivePageName);
+		Assert.Equal (StrawberryGame.GameState.Running, scene.game.GetState ());
+		Until (() => State.StartScene == character.GetState (), 0.1f);
+		Until (() => State.Running == character.GetState (), 3f);
+
+		EngineLoop.AdvanceSeconds (15f);
+		Assert.True (player.GetMeters () > 190f);
+		Assert.True (character.IsOnGround ());
+		// Built ahead of her by the track's length; cleared behind her but for the block before hers.
+		Assert.True (track.track.Length >= player.GetTrackPosition () + track.trackLenght - 1f);
+		StrawberryBlock first = (StrawberryBlock)track.GetRootBranchData ().GetFirstBlock ();
+		Assert.Same (player.GetActiveBlock ().prevBlockInBranch, first);
+		Assert.InRange (UnityEngine.Object.FindObjectsOfType<StrawberryBlock> ().Length, 6, 8);
+		NoErrors ();
+	}
+
+	[Fact]
+	public void SheSwitchesLanesUndoesASwitchJumpsAndSlides ()
+	{
+		Only ("Meadow");
+		Run ();
+		SceneKit.Press (KeyCode.RightArrow);
+		EngineLoop.AdvanceSeconds (0.3f);
+		Assert.Equal (2, character.GetCurrentLane ());
+		Assert.Equal (1.5f, player.transform.position.x, 2);
+
+		// Left, and right again while still on the way: back to the lane she left.
+		SceneKit.Press (KeyCode.LeftArrow);
+		Assert.True (player.transform.position.x < 1.5f);
+		SceneKit.Press (KeyCode.RightArrow);
+		EngineLoop.AdvanceSeconds (0.3f);
+		Assert.Equal (2, character.GetCurrentLane ());
+		Assert.Equal (1.5f, player.transform.position.x, 2);
+
+		SceneKit.Press (KeyCode.UpArrow);
+		Assert.Equal (State.Jumping, character.GetState ());
+		float top = 0f;
+		Until (() =>
+		{
+			top = Mathf.Max (top, player.transform.position.y);
+			return character.IsOnGround ();
+		}, 1f);
+		Assert.InRange (top, 1.2f, 1.45f);
+		Assert.Equal (State.Running, character.GetState ());
+
+		CapsuleCollider capsule = player.GetComponent<CapsuleCollider> ();
+		SceneKit.Press (KeyCode.DownArrow);
+		Assert.Equal (State.EvadingDown, character.GetState ());
+		Assert.Equal (0.8f, capsule.height, 3);
+		EngineLoop.AdvanceSeconds (0.7f);
+		Assert.Equal (State.Running, character.GetState ());
+		Assert.Equal (1.6f, capsule.height, 3);
+		NoErrors ();
+	}
+
+	[Fact]
+	public void SheAndThePuppyCollectFruitsAndCoins ()
+	{
+		Only ("Meadow");
+		Run ();
+		EngineLoop.AdvanceSeconds (10f);
+
+		// A meadow has coins in the centre lane, where she runs, and fruits in the side lanes: those of the
+		// right lane are the puppy's, who runs at her right; those of the left lane nobody takes.
+		StrawberryBlock passed = (StrawberryBlock)player.GetActiveBlock ().prevBlockInBranch;
+		foreach (StrawberryBonus bonus in passed.GetBonuses ())
+		{
+			if (!bonus.IsAirBonus ())
+			{
+				Assert.Equal (bonus.transform.localPosition.x < 0f, bonus.gameObject.activeSelf);
+			}
+		}
+		Assert.True (player.GetCoins () >= 27);
+		Assert.True (player.GetFruits () >= 6);
+		NoErrors ();
+	}
+
+	[Fact]
+	public void SheRidesTheButterflyTheRainbowBridgeAndTheWateringCan ()
+	{
+		Only ("Meadow", "Boosts");
+		Run ();
+		EngineLoop.AdvanceSeconds (5f);
+
+		// The butterfly takes her up over the fruits shown in the air, and puts her down a block after them.
+		Ride (Flags.BonusButterfly, State.OnButterfly);
+		int fruits = player.GetFruits ();
+		Until (() => player.transform.position.y > 3.9f, 2f);
+		Until (() => State.Running == character.GetState (), 20f);
+		Assert.True (player.GetFruits () >= fruits + 10);
+		Until (() => character.IsOnGround (), 2f);
+		Until (() => UnityEngine.Object.FindObjectsOfType<StrawberryBigButterfly> ().Length == 0, 2f);
+
+		// Over the bridge she can't change lanes, and the magnet brings her the coins of the side lanes.
+		Ride (Flags.BonusRainbow, State.OnRainbowBridge);
+		int coins = player.GetCoins ();
+		Until (() => player.transform.position.y > 4f, 3f);
+		SceneKit.Press (KeyCode.LeftArrow);
+		Assert.Equal (1, character.GetCurrentLane ());
+		Until (() => State.Running == character.GetState (), 5f);
+		Assert.True (player.GetCoins () >= coins + 20);
+		Until (() => character.IsOnGround (), 2f);
+		Assert.Empty (UnityEngine.Object.FindObjectsOfType<StrawberryRainbowBridge> ());
+
+		// The spring flower throws her along its coins, each worth the boost's value.
+		Ride (Flags.BonusWateringCan, State.OnWateringCan);
+		coins = player.GetCoins ();
+		Until (() => State.Running == character.GetState (), 3f);
+		Assert.True (player.GetCoins () >= coins + 10 * (int)StrawberryBoostsManager.Instance.GetBoostValue (StrawberryBonus.Type.WateringCan));
+		Until (() => character.IsOnGround (), 2f);
+		Assert.Empty (UnityEngine.Object.FindObjectsOfType<StrawberrySpringFlower> ());
+		NoErrors ();
+	}
+
+	[Fact]
+	public void SheCrashesOnAnObstacle ()
+	{
+		Only ("Wall");
+		Run ();
+		Until (() => player.HasCollidedWithObstacle (), 3f);
+		Assert.Equal (State.ObstacleHit, character.GetState ());
+		Assert.Equal ("Wall", player.GetLastKillingObstacle ());
+		Assert.Equal ("NotifySaveMe", scene.ui.FrontPopup.name);
+		float meters = player.GetMeters ();
+		EngineLoop.AdvanceSeconds (1f);
+		Assert.Equal (meters, player.GetMeters ());
+		NoErrors ();
+	}
+
+	[Fact]
+	public void SaveMeContinuesTheRunWithItsMeters ()
+	{
+		Only ("Wall");
+		StrawberryPersistentData.Instance.SetTotalCoins (500);
+		Run ();
+		Until (() => player.HasCollidedWithObstacle (), 3f);
+		float meters = player.GetMeters ();
+
+		Only ("Meadow");
+		// With a video to watch, the coins' button is the one beside the video's.
+		Until (() => SceneKit.FindButton ("BuyButton") != null || SceneKit.FindButton ("SaveMeButton") != null, 2f);
+		Assert.True (SceneKit.Tap ("BuyButton") || SceneKit.Tap ("SaveMeButton"));
+		Assert.Equal (400, StrawberryPersistentData.Instance.GetTotalCoins ());
+		// The flash plays, then the track is built again and she runs on from where her meters were.
+		Until (() => State.Running == character.GetState (), 5f);
+		Assert.Equal (1, player.GetSaveMeCounter ());
+		Assert.InRange (player.GetMeters (), meters, meters + 1f);
+		EngineLoop.AdvanceSeconds (3f);
+		Assert.True (player.GetMeters () > meters + 35f);
+		Assert.False (player.HasCollidedWithObstacle ());
+		Assert.Equal ("IngamePage", scene.ui.ActivePageName);
+		NoErrors ();
+	}
+
+	[Fact]
+	public void TheRunEndsOnTheRewardPageWithItsTakings ()
+	{
+		Only ("Meadow");
+		Run ();
+		EngineLoop.AdvanceSeconds (6f);
+		Only ("Wall");
+		Until (() => player.HasCollidedWithObstacle (), 10f);
+		int meters = Mathf.RoundToInt (player.GetMeters ());
+		Assert.True (player.GetCoins () > 0 && player.GetFruits () > 0);
+
+		// The save-me offer runs out (the missions popup may add the prize of a mission she completed to her
+		// takings); the reward page banks them.
+		StrawberryPersistentData data = StrawberryPersistentData.Instance;
+		int bankedCoins = 0, bankedFruits = 0;
+		Until (() =>
+		{
+			if ("RewardPage" == scene.ui.ActivePageName)
+			{
+				return true;
+			}
+			bankedCoins = data.GetTotalCoins ();
+			bankedFruits = data.GetFruitQuantity (TorroVex.Shop.FruitType.Strawberry);
+			return false;
+		}, 10f);
+		Assert.Equal (bankedCoins + player.GetCoins (), data.GetTotalCoins ());
+		Assert.Equal (bankedFruits + player.GetFruits (), data.GetFruitQuantity (TorroVex.Shop.FruitType.Strawberry));
+		Assert.Equal (meters, data.GetBestMeters ());
+
+		// Home, once the page's panels have come in (a tap before that is ignored).
+		Until (() =>
+		{
+			SceneKit.Tap ("HomeButton");
+			return "StartPage" == scene.ui.ActivePageName;
+		}, 8f);
+		Assert.Equal (StrawberryGame.GameState.Offgame, scene.game.GetState ());
+		NoErrors ();
+	}
+	#endregion
+
+	#region Rules
+	[Fact]
+	public void BlocksAreChosenByEnvironmentWantedAndInvalidFlagsAndDifficulty ()
+	{
+		const int obstacles = (int)(Flags.ObstacleOnLeft | Flags.ObstacleOnCenter | Flags.ObstacleOnRight);
+		Only ("Meadow");
+		Run ();
+		// She has run 11 s: the difficulty (seconds run) lets the bar (from 10) come.
+		EngineLoop.AdvanceSeconds (11f);
+		track.blocks[0].blocks = allBlocks;
+		StrawberryBranchData branch = track.GetRootBranchData ();
+		Assert.Contains ("Bar(Clone)", Push (branch, obstacles, 0, 40));
+
+		// A new run starts at difficulty 0: only the hurdle has all of the wanted flags.
+		scene.game.QuitGame ();
+		Run ();
+		branch = track.GetRootBranchData ();
+		Assert.Equal (new string[] { "Hurdle(Clone)" }, Push (branch, obstacles, 0, 20));
+		// No block with an invalid flag: with obstacles in the centre lane barred, meadows and boosts only.
+		foreach (string name in Push (branch, 0, (int)Flags.ObstacleOnCenter, 40))
+		{
+			Assert.Contains (name, new string[] { "Meadow(Clone)", "Boosts(Clone)" });
+		}
+		// A block of another environment is never chosen.
+		StrawberryBlock garden = Array.Find (allBlocks, block => "Garden" == block.name);
+		garden.data.environments = Array.FindAll ((StrawberryEnv[])Enum.GetValues (typeof (StrawberryEnv)), env => env != branch.GetCurrentEnvironment ());
+		Assert.DoesNotContain ("Garden(Clone)", Push (branch, (int)Flags.ObstacleOnCenter, 0, 30));
+		garden.data.environments = new StrawberryEnv[] { branch.GetCurrentEnvironment () };
+		Assert.Contains ("Garden(Clone)", Push (branch, (int)Flags.ObstacleOnCenter, 0, 30));
+		// Wanted flags that no block has are given up rather than stopping the track.
+		branch.wantedFlags = (int)Flags.Relax;
+		Assert.NotNull (track.PushBlock (0, branch, 1, 0));
+		NoErrors ();
+	}
+
+	/// <summary>The names of count blocks pushed one by one with these flags (the branch's wanted, the given invalid).</summary>
+	private string[] Push (StrawberryBranchData branch, int wanted, int invalid, int count)
+	{
+		SortedSet<string> names = new SortedSet<string> ();
+		for (int i = 0; i < count; i++)
+		{
+			branch.wantedFlags = wanted;
+			names.Add (track.PushBlock (0, branch, 1, invalid).name);
+		}
+		string[] result = new string[names.Count];
+		names.CopyTo (result);
+		return result;
+	}
+
+	[Fact]
+	public void LanesEndAtTheTrackEdgesAndAPressThatComesTooEarlyWaitsATenthOfASecond ()
+	{
+		Only ("Meadow");
+		Run ();
+		for (int i = 0; i < 2; i++)
+		{
+			SceneKit.Press (KeyCode.LeftArrow);
+			EngineLoop.AdvanceSeconds (0.3f);
+		}
+		Assert.Equal (0, character.GetCurrentLane ());
+		Assert.Equal (-1.5f, player.transform.position.x, 2);
+		for (int i = 0; i < 3; i++)
+		{
+			SceneKit.Press (KeyCode.RightArrow);
+			EngineLoop.AdvanceSeconds (0.3f);
+		}
+		Assert.Equal (2, character.GetCurrentLane ());
+		Assert.Equal (1.5f, player.transform.position.x, 2);
+
+		// Up in the air: pressed less than a tenth of a second before the landing, she jumps again on landing;
+		// pressed at the top of the jump, it is forgotten by then.
+		SceneKit.Press (KeyCode.UpArrow);
+		Until (() => player.rigidbody.velocity.y < 0f && player.transform.position.y < 0.8f, 1f);
+		Input.SetKey (KeyCode.UpArrow, true);
+		EngineLoop.Step ();
+		Assert.False (character.IsOnGround ());
+		Input.SetKey (KeyCode.UpArrow, false);
+		EngineLoop.AdvanceSeconds (0.15f);
+		Assert.Equal (State.Jumping, character.GetState ());
+		Assert.True (player.rigidbody.velocity.y > 0f);
+		Until (() => player.rigidbody.velocity.y < 0f, 1f);
+		SceneKit.Press (KeyCode.UpArrow);
+		Until (() => character.IsOnGround (), 1f);
+		EngineLoop.Advance (3);
+		Assert.Equal (State.Running, character.GetState ());
+		NoErrors ();
+	}
+
+	[Fact]
+	public void AWallMetWhileAlreadyLeavingItsLaneIsNoCrash ()
+	{
+		Only ("Wall");
+		Run ();
+		// The first wall stands 12 m into the first block, she starts at 5: she leaves the centre lane a
+		// moment before she meets it.
+		Until (() => player.GetTrackPosition () >= 10.6f, 1f);
+		Input.SetKey (KeyCode.LeftArrow, true);
+		EngineLoop.Step ();
+		Input.SetKey (KeyCode.LeftArrow, false);
+		// The wall's face (at 11.5, she is 0.35 thick) holds her up until she is past its edge (at -0.6), then
+		// she runs on.
+		float held = 0f;
+		Until (() =>
+		{
+			Vector3 position = player.transform.position;
+			held = position.x > -0.95f ? position.z : held;
+			return position.x <= -0.95f;
+		}, 0.5f);
+		Assert.InRange (held, 11.1f, 11.16f);
+		EngineLoop.AdvanceSeconds (1f);
+		Assert.False (player.HasCollidedWithObstacle ());
+		Assert.True (player.GetTrackPosition () > 20f);
+		NoErrors ();
+	}
+	#endregion
+}

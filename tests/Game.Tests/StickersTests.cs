@@ -1,0 +1,368 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using TorroVex.Stickers;
+using Xunit;
+
+/// <summary>
+/// The sticker packs, the sticker book and its decorations, in the whole main scene, driven by taps, drags and
+/// swipes through the stand-in's Input.
+/// </summary>
+[Collection ("Engine")]
+public class StickersTests : IDisposable
+{
+	private readonly string dataPath;
+	private readonly StringWriter errors = new StringWriter ();
+	private readonly TextWriter standardError = Console.Error;
+	private MainScene.Objects scene;
+	private UIStickerBookPage book;
+	private UIStickerPacksPage packs;
+	private readonly List<Deck> decks = new List<Deck> ();
+
+	public StickersTests ()
+	{
+		EngineLoop.Reset ();
+		dataPath = Path.Combine (Path.GetTempPath (), "stickerstests-" + Guid.NewGuid ().ToString ("N"));
+		Directory.CreateDirectory (dataPath);
+		EngineLoop.PersistentDataPath = dataPath;
+		Console.SetError (errors);
+	}
+
+	public void Dispose ()
+	{
+		EngineLoop.Reset ();
+		Console.SetError (standardError);
+		Directory.Delete (dataPath, true);
+	}
+
+	/// <summary>A player past the tutorials, on the start page.</summary>
+	private void StartGame ()
+	{
+		EncryptedPlayerPrefs.SetInt ("firstTimeTutorial", 1);
+		EncryptedPlayerPrefs.SetInt ("stickerTutorialActive", 1);
+		scene = MainScene.Build ();
+		// The start page locks its input for a moment after it shows.
+		EngineLoop.AdvanceSeconds (0.5f);
+		book = scene.uiRoot.GetComponentsInChildren<UIStickerBookPage> (true)[0];
+		packs = scene.uiRoot.GetComponentsInChildren<UIStickerPacksPage> (true)[0];
+		StrawberryStickersManager.Instance.GetAllDecks (decks);
+	}
+
+	/// <summary>Every sticker but those named owned and attached already.</summary>
+	private void OwnStickersBut (params string[] missing)
+	{
+		List<Sticker> stickers = new List<Sticker> ();
+		decks.ForEach (d => d.GetAllStickers (stickers));
+		foreach (Sticker s in stickers.FindAll (s => Array.IndexOf (missing, s.id) < 0))
+		{
+			s.GiveToPlayer ();
+			s.toBeAttached = false;
+		}
+	}
+
+	private static int Coins
+	{
+		get { return StrawberryPersistentData.Instance.GetTotalCoins (); }
+	}
+
+	private Sticker StickerById (string id)
+	{
+		List<Sticker> all = new List<Sticker> ();
+		decks.ForEach (d => d.GetAllStickers (all));
+		return all.Find (s => s.id == id);
+	}
+
+	private List<StickerDecoration> Decorations ()
+	{
+		List<StickerDecoration> all = new List<StickerDecoration> ();
+		decks.ForEach (d => d.GetAllDecorations (all));
+		return all;
+	}
+
+	/// <summary>Runs frames until done holds or the time is up; tells whether it holds.</summary>
+	private static bool Within (float seconds, Func<bool> done)
+	{
+		for (float t = 0f; !done () && t < seconds; t += 1f / 60f)
+		{
+			EngineLoop.Step ();
+		}
+		return done ();
+	}
+
+	private void Touch (TouchPhase phase, Vector3 world)
+	{
+		Vector3 s = scene.uiCamera.WorldToScreenPoint (world);
+		Input.SetTouches (new Touch { fingerId = 0, phase = phase, position = new Vector2 (s.x, s.y) });
+		EngineLoop.Step ();
+	}
+
+	/// <summary>Taps the named button once it shows and takes taps (pages and popups take a few frames to come in).</summary>
+	private static void Press (string button)
+	{
+		Assert.True (Within (3f, () => SceneKit.FindButton (button) != null), button);
+		SceneKit.Tap (button);
+		EngineLoop.Advance (5);
+	}
+
+	private void TapAt (Vector3 world)
+	{
+		SceneKit.Tap ((Vector2)scene.uiCamera.WorldToScreenPoint (world));
+	}
+
+	/// <summary>A finger down at from, held, nudged up (a decoration leaves the scroller upward), moved to to and lifted.</summary>
+	private void Drag (Vector3 from, Vector3 to, int holdFrames = 0)
+	{
+		Touch (TouchPhase.Began, from);
+		for (int i = 0; i < holdFrames; i++)
+		{
+			Touch (TouchPhase.Stationary, from);
+		}
+		Touch (TouchPhase.Moved, from + new Vector3 (0f, 0.1f, 0f));
+		Touch (TouchPhase.Moved, to);
+		Touch (TouchPhase.Ended, to);
+		EngineLoop.Advance (5);
+	}
+
+	/// <summary>A swipe across the middle of the book's page.</summary>
+	private void Swipe (float fromX, float toX)
+	{
+		Touch (TouchPhase.Began, new Vector3 (fromX, 0.5f, 0f));
+		Touch (TouchPhase.Moved, new Vector3 ((fromX + toX) / 2f, 0.5f, 0f));
+		Touch (TouchPhase.Ended, new Vector3 (toX, 0.5f, 0f));
+		EngineLoop.AdvanceSeconds (1f);
+	}
+
+	private bool OnPage (string deckId, int page)
+	{
+		Deck deck = book.GetCurrentDeck ();
+		return !book.isLoading && book.pagesElementsObj.activeSelf && deck.id == deckId && deck.GetPagesRoot ().CurrentPageIndex () == page;
+	}
+
+	private void OpenDeck (string id)
+	{
+		UIStickerIndexObject row = Array.Find (UnityEngine.Object.FindObjectsOfType<UIStickerIndexObject> (), r => r.deck.id == id);
+		SceneKit.Tap (SceneKit.ScreenPoint (row.btElement));
+		Assert.True (Within (2f, () => OnPage (id, 0)));
+	}
+
+	private static UIButton CardButton ()
+	{
+		return SceneKit.FindButton ("btCollect") ?? SceneKit.FindButton ("btSell");
+	}
+
+	/// <summary>
+	/// Opens the pack on the packs page with a tap and collects (or sells) its cards one by one until none is
+	/// left or a new sticker's card takes the player to the book; gives the number of cards taken.
+	/// </summary>
+	private int OpenPackAndTakeCards ()
+	{
+		EngineLoop.AdvanceSeconds (1.5f);
+		TapAt (Vector3.zero);
+		Assert.True (Within (6f, () => CardButton () != null));
+		int cards = 0;
+		for (UIButton card = CardButton (); card != null && cards < 10; card = CardButton ())
+		{
+			int left = packs.StackSize;
+			SceneKit.Tap (SceneKit.ScreenPoint (card));
+			Assert.True (Within (8f, () => packs.StackSize < left));
+			// A card counted up still takes taps for a moment (a tap would skip the next card); a new sticker's leaves.
+			Within (1f, () => scene.ui.ActivePageName != "StickerPacksPage");
+			cards++;
+		}
+		return cards;
+	}
+
+	/// <summary>From the start page through the book's packs button.</summary>
+	private void GoToPacksPage ()
+	{
+		Press ("StickerBookButton");
+		Press ("StickerButton");
+		Assert.Equal ("StickerPacksPage", scene.ui.ActivePageName);
+	}
+
+	/// <summary>A bought medium pack deals a missing sticker last; its card's "stick" opens the book on its page to attach it.</summary>
+	private void GetANewStickerFromABoughtPack (string deckId)
+	{
+		StrawberryPersistentData.Instance.GiveStickerPack (StrawberryStickersManager.StickerPackType.Medium, 1);
+		GoToPacksPage ();
+		Assert.Equal (4, OpenPackAndTakeCards ());
+		Assert.True (Within (3f, () => scene.ui.ActivePageName == "StickerBookPage" && book.pagesElementsObj.activeSelf));
+		Assert.Equal (deckId, book.GetCurrentDeck ().id);
+		Assert.True (book.IsAttachingSticker ());
+	}
+
+	[Fact]
+	public void OpensABigAMediumAndASmallPackAndGetsTheirCards ()
+	{
+		StartGame ();
+		OwnStickersBut ();
+		StrawberryStickersManager.Instance.bonusCoinProbability = 100;
+		foreach (StrawberryStickersManager.StickerPackType type in new[] { StrawberryStickersManager.StickerPackType.Small, StrawberryStickersManager.StickerPackType.Medium, StrawberryStickersManager.StickerPackType.Big })
+		{
+			StrawberryPersistentData.Instance.GiveStickerPack (type);
+		}
+		GoToPacksPage ();
+
+		// Biggest first: 3 decorations, a sticker and a special one (both owned: sold for 100 and 200 coins); then
+		// 2 decorations, a sticker and a 25 coins bonus; then 2 decorations and the bonus.
+		int[,] expected = { { 5, 300, 3 }, { 4, 125, 2 }, { 3, 25, 2 } };
+		for (int pack = 0; pack < 3; pack++)
+		{
+			int coins = Coins, decorations = Decorations ().Sum (d => d.numOwn);
+			Assert.Equal (expected[pack, 0], OpenPackAndTakeCards ());
+			Assert.Equal (expected[pack, 1], Coins - coins);
+			Assert.Equal (expected[pack, 2], Decorations ().Sum (d => d.numOwn) - decorations);
+		}
+		Assert.Equal (0, StrawberryPersistentData.Instance.GetStickerPacksCount ());
+		Assert.True (packs.tfNoMoreStickers.gameObject.activeInHierarchy);
+		Assert.Equal ("", errors.ToString ());
+	}
+
+	[Fact]
+	public void AttachesANewStickerInTheBookAndEarnsACoinPerTap ()
+	{
+		StartGame ();
+		OwnStickersBut ("d1_ladybug", "d1_snail");
+		GetANewStickerFromABoughtPack ("deck1");
+		Sticker got = StickerById ("d1_ladybug").owned ? StickerById ("d1_ladybug") : StickerById ("d1_snail");
+
+		// The sticker grows in for a second, then takes taps for three.
+		EngineLoop.AdvanceSeconds (1.5f);
+		int coins = Coins;
+		for (int tap = 0; tap < 5; tap++)
+		{
+			TapAt (Vector3.zero);
+			EngineLoop.AdvanceSeconds (0.35f);
+		}
+		Assert.True (Within (4f, () => !book.isLoading));
+
+		Assert.Equal (5, Coins - coins);
+		Assert.True (got.owned && !got.toBeAttached);
+		UIDeckSticker[] onPage = book.GetCurrentDeck ().GetPagesRoot ().pages[0].stickers;
+		Assert.Single (Array.FindAll (onPage, s => s.questionMark.activeSelf));
+		Assert.False (Array.Find (onPage, s => s.sticker == got).questionMark.activeSelf);
+		Assert.Null (scene.ui.FrontPopup);
+		Assert.Equal ("", errors.ToString ());
+	}
+
+	[Fact]
+	public void CompletesAPageAndCollectsItsPrizeOnce ()
+	{
+		StartGame ();
+		OwnStickersBut ("d2_bone");
+		GetANewStickerFromABoughtPack ("deck2");
+		Assert.True (Within (6f, () => scene.ui.FrontPopup != null && scene.ui.FrontPopup.name == "PageCompletedPopup"));
+
+		int coins = Coins;
+		Press ("BtCollect");
+		Assert.True (Within (8f, () => scene.ui.FrontPopup == null));
+		Assert.Equal (100, Coins - coins);
+
+		// Back on the index and into the deck again: the page's prize is not offered twice.
+		Press ("BackButton");
+		OpenDeck ("deck2");
+		EngineLoop.Advance (10);
+		Assert.Null (scene.ui.FrontPopup);
+		Assert.Equal ("", errors.ToString ());
+	}
+
+	[Fact]
+	public void PlacesMovesAndRemovesDecorationsUpToThePageLimit ()
+	{
+		StartGame ();
+		StickerDecoration flower = Decorations ().Find (d => d.id == "d1_flower");
+		StickerDecoration star = Decorations ().Find (d => d.id == "d1_star");
+		for (int i = 0; i < 11; i++)
+		{
+			flower.GiveToPlayer ();
+		}
+		star.GiveToPlayer ();
+		Press ("StickerBookButton");
+		OpenDeck ("deck1");
+		Func<StickerDecoration, Vector3> inScroller = deco => Array.Find (book.decorationsScroller.GetComponentsInChildren<UIStickerDecoration> (), d => d.decoration == deco).transform.position;
+
+		// The star, then flowers, dragged from the scroller onto the page until it holds ten.
+		Drag (inScroller (star), new Vector3 (-2f, 2f, 0f));
+		for (int n = 1; n < 10; n++)
+		{
+			Drag (inScroller (flower), new Vector3 (-2f + (n % 5), n < 5 ? 2f : 0.5f, 0f));
+		}
+		Assert.Equal (10, book.CurrentDecorationsCountOnPage ());
+		Assert.Equal (0, star.numPlaceable);
+		Assert.Equal (2, flower.numPlaceable);
+
+		// An eleventh is stopped at the scroller with a notice.
+		Drag (inScroller (flower), new Vector3 (0f, -1f, 0f));
+		Assert.Equal (10, book.CurrentDecorationsCountOnPage ());
+		Assert.Equal (2, flower.numPlaceable);
+		Assert.True (scene.ui.IsPopupInStack ("NotifyDecorationsPopup"));
+		Assert.True (Within (5f, () => scene.ui.FrontPopup == null));
+
+		// The star, held, follows the finger on the page; dragged off the page it goes back to the scroller.
+		StickerDecoration.PlacedDecoration[] placed = null;
+		star.GetPlacedDecorations ("deck1", 0, ref placed);
+		Vector2 before = placed[0].position;
+		Drag (new Vector3 (-2f, 2f, 0f), new Vector3 (1f, -1.5f, 0f), 6);
+		Assert.Equal (1, star.GetPlacedDecorations ("deck1", 0, ref placed));
+		Assert.True ((placed[0].position - before - new Vector2 (3f, -3.5f)).magnitude < 0.02f);
+		Drag (new Vector3 (1f, -1.5f, 0f), new Vector3 (1f, -4.8f, 0f), 6);
+		Assert.Equal (0, star.GetPlacedDecorations ("deck1", 0, ref placed));
+		Assert.Equal (1, star.numPlaceable);
+		Assert.Equal (9, book.CurrentDecorationsCountOnPage ());
+		Assert.Equal ("", errors.ToString ());
+	}
+
+	[Fact]
+	public void BrowsesTheDecksAndTheirPages ()
+	{
+		StartGame ();
+		Press ("StickerBookButton");
+		UIStickerIndexObject[] rows = UnityEngine.Object.FindObjectsOfType<UIStickerIndexObject> ();
+		Assert.Equal (new[] { "By the sea", "In the garden" }, Array.ConvertAll (rows, r => r.tfName.text).OrderBy (n => n).ToArray ());
+
+		OpenDeck ("deck1");
+		// Right to left turns forward, past the deck's last page into the next deck; left to right turns back.
+		Swipe (1.5f, -1.5f);
+		Assert.True (OnPage ("deck1", 1));
+		Swipe (1.5f, -1.5f);
+		Assert.True (Within (2f, () => OnPage ("deck2", 0)));
+		Swipe (-1.5f, 1.5f);
+		Assert.True (Within (2f, () => OnPage ("deck1", 1)));
+
+		Press ("BackButton");
+		Assert.True (book.indexObject.activeInHierarchy);
+		OpenDeck ("deck2");
+		Press ("BackButton");
+		Press ("BackButton");
+		Assert.Equal ("StartPage", scene.ui.ActivePageName);
+		Assert.Equal ("", errors.ToString ());
+	}
+
+	[Fact]
+	public void PacksDealFromThePagesReachedMissingStickersFirstWhenBoughtAndNoCardTwice ()
+	{
+		StartGame ();
+		OwnStickersBut ("d1_snail", "d2_shell", "d2_mermaid");
+		StrawberryStickersManager stickers = StrawberryStickersManager.Instance;
+		Func<List<Sticker>, string[]> ids = list => list.Select (s => s.id).OrderBy (id => id).ToArray ();
+
+		// A bought pack's stickers are the missing ones while there are some.
+		List<Sticker> picked = new List<Sticker> ();
+		stickers.PickStickers (2, false, true, picked);
+		Assert.Equal (new[] { "d1_snail", "d2_shell" }, ids (picked));
+		picked.Clear ();
+		stickers.PickStickers (1, true, true, picked);
+		Assert.Equal ("d2_mermaid", picked[0].id);
+
+		// Any pack's come from each deck's pages up to its first one with a missing sticker, each another.
+		picked.Clear ();
+		stickers.PickStickers (6, false, false, picked);
+		Assert.Equal (new[] { "d1_ladybug", "d1_snail", "d2_boat", "d2_bone", "d2_puppy", "d2_shell" }, ids (picked));
+
+		List<StickerDecoration> decorations = new List<StickerDecoration> ();
+		stickers.PickDecorations (5, decorations);
+		Assert.Equal (5, decorations.Distinct ().Count ());
+	}
+}
