@@ -973,9 +973,9 @@ public class UIStickerPacksPage : MonoBehaviour {
 		// own reward sound.
 		if(!addingIcoFlyers) {
 			if(playSpecial) {
-				Manager<UIRoot>.Get().GetComponent<StrawberryInterfaceSounds>().PlayCardCollect ( );
-			} else {
 				Manager<UIRoot>.Get().GetComponent<StrawberryInterfaceSounds>().PlaySpecialCard ( );
+			} else {
+				Manager<UIRoot>.Get().GetComponent<StrawberryInterfaceSounds>().PlayCardCollect ( );
 			}
 		}
 
