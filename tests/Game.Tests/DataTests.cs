@@ -1,6 +1,4 @@
 using System;
-using System.Collections.Generic;
-using System.IO;
 using UnityEngine;
 using TorroVex.Shop;
 using Xunit;
@@ -9,62 +7,8 @@ using Xunit;
 /// The game's data, saves and languages, through the whole main scene as the host builds it: the data read at
 /// start, the player's totals kept over a restart, the cloud save restored on a fresh install, the language switch.
 /// </summary>
-[Collection ("Engine")]
-public class DataTests : IDisposable
+public class DataTests : Game
 {
-	private readonly List<string> dataPaths = new List<string> ();
-	private readonly StringWriter errors = new StringWriter ();
-	private readonly TextWriter standardError = Console.Error;
-	private MainScene.Objects scene;
-
-	public DataTests ()
-	{
-		Console.SetError (errors);
-	}
-
-	public void Dispose ()
-	{
-		EngineLoop.Reset ();
-		Console.SetError (standardError);
-		foreach (string path in dataPaths)
-		{
-			Directory.Delete (path, true);
-		}
-	}
-
-	#region Game
-	/// <summary>A new install: an empty persistent data folder, holding only the given files of another one.</summary>
-	private string Install (params string[] files)
-	{
-		string path = Path.Combine (Path.GetTempPath (), "datatests-" + Guid.NewGuid ().ToString ("N"));
-		Directory.CreateDirectory (path);
-		foreach (string file in files)
-		{
-			File.Copy (file, Path.Combine (path, Path.GetFileName (file)));
-		}
-		dataPaths.Add (path);
-		return path;
-	}
-
-	/// <summary>The game starts on that data, the tutorials over, and waits until the start page takes taps.</summary>
-	private void Start (string dataPath)
-	{
-		EngineLoop.Reset ();
-		EngineLoop.PersistentDataPath = dataPath;
-		foreach (string key in new string[] { "firstTimeTutorial", "cooklabTutorialActive", "ingameTutorialActive", "stickerTutorialActive" })
-		{
-			EncryptedPlayerPrefs.SetInt (key, 1);
-		}
-		scene = MainScene.Build ();
-		EngineLoop.AdvanceSeconds (0.5f);
-	}
-
-	private void Tap (string button)
-	{
-		Assert.True (SceneKit.Tap (button), button);
-		EngineLoop.AdvanceSeconds (0.5f);
-	}
-
 	/// <summary>Signs in to Google Play as the options popup's achievements button does.</summary>
 	private void SignIn ()
 	{
@@ -72,12 +16,6 @@ public class DataTests : IDisposable
 		Tap ("AchievementsButton");
 		Tap ("CloseButton");
 		Assert.True (StrawberryCloudManager.Instance.CloudRequestDone);
-	}
-
-	private static void Buy (string product)
-	{
-		InAppUtils.PurchaseProduct (product);
-		InAppUtils.CompletePendingPurchase (true);
 	}
 
 	private static StrawberryPersistentData Data
@@ -97,12 +35,11 @@ public class DataTests : IDisposable
 		Tap ("CloseButton");
 		return text;
 	}
-	#endregion
 
 	[Fact]
 	public void TheGameLoadsItsDataAtStart ()
 	{
-		Start (Install ());
+		Start ();
 		StrawberryDataLoader loader = StrawberryDataLoader.Instance;
 
 		Assert.True (ShopUtils.GetFruitsCount () >= 2);
@@ -127,14 +64,13 @@ public class DataTests : IDisposable
 		Assert.NotEmpty (loader.decks);
 		Assert.Equal ("en", loader.GetLocaleCode ());
 		Assert.Equal ("Yes", loader.GetLocaleString ("yes"));
-		Assert.Equal ("", errors.ToString ());
+		NoErrors ();
 	}
 
 	[Fact]
 	public void CoinsFruitsAndBestMetersSurviveARestart ()
 	{
-		string install = Install ();
-		Start (install);
+		Start ();
 		// Coins and fruits before the run, so that none of the totals is zero.
 		Buy ("coins_small");
 		Buy ("purchase_all_chars");
@@ -144,24 +80,23 @@ public class DataTests : IDisposable
 			EngineLoop.AdvanceSeconds (1f);
 		}
 		Assert.Equal ("RewardPage", scene.ui.ActivePageName);
-		int coins = Data.GetTotalCoins ();
+		int coins = Coins;
 		int[] fruits = Fruits ();
 		int best = Data.GetBestMeters ();
 		Assert.True (best > 0);
 
-		Start (install);
+		Start ();
 
-		Assert.Equal (coins, Data.GetTotalCoins ());
+		Assert.Equal (coins, Coins);
 		Assert.Equal (fruits, Fruits ());
 		Assert.Equal (best, Data.GetBestMeters ());
-		Assert.Equal ("", errors.ToString ());
+		NoErrors ();
 	}
 
 	[Fact]
 	public void ACloudSaveRestoredOnAFreshInstallGivesBackWhatWasOwned ()
 	{
-		string first = Install ();
-		Start (first);
+		Start ();
 		SignIn ();
 		Buy ("purchase_all_chars");
 		IShopItem orange = StrawberryDataLoader.Instance.GetItemFromFruitype (FruitType.Orange, ItemType.UnlockFruit);
@@ -170,10 +105,11 @@ public class DataTests : IDisposable
 		int packs = Data.GetStickerPacksCount ();
 
 		// Another device: its own prefs, the same Google Play account. Coins bought there before signing in stay.
-		Start (Install (PlayGamesPlugin.FilePath));
+		Install (PlayGamesPlugin.FilePath);
+		Start ();
 		Assert.False (StrawberryDataLoader.Instance.GetItemFromId (orange.id).owned);
 		Buy ("coins_small");
-		int coins = Data.GetTotalCoins ();
+		int coins = Coins;
 		SignIn ();
 		Tap ("InAppButton");
 
@@ -181,18 +117,17 @@ public class DataTests : IDisposable
 		Assert.True (StrawberryDataLoader.Instance.GetPack ("purchase_all_chars").owned);
 		Assert.Equal (fruits, Fruits ());
 		Assert.Equal (packs, Data.GetStickerPacksCount ());
-		Assert.Equal (coins, Data.GetTotalCoins ());
-		Assert.Equal ("", errors.ToString ());
+		Assert.Equal (coins, Coins);
+		NoErrors ();
 	}
 
 	[Fact]
 	public void ChangingTheLanguageChangesTheTexts ()
 	{
-		string install = Install ();
-		Start (install);
+		Start ();
 		// The player chose Spanish in an earlier run; the choice is kept.
 		StrawberryDataLoader.Instance.ForceChangeLanguage ("es");
-		Start (install);
+		Start ();
 		Assert.Equal ("Para padres", OptionsText ("ForParentButton/buttonText"));
 
 		// The start page's selector as a switch, with what the scene lacks for one (its type, its flags, the call to
@@ -207,13 +142,13 @@ public class DataTests : IDisposable
 
 		Assert.Equal ("For parents", OptionsText ("ForParentButton/buttonText"));
 		Assert.Equal ("en", StrawberryDataLoader.ForcedLang);
-		Assert.Equal ("", errors.ToString ());
+		NoErrors ();
 	}
 
 	[Fact]
 	public void UnknownIdsKeysAndLanguagesGiveNothingOrEnglish ()
 	{
-		Start (Install ());
+		Start ();
 		StrawberryDataLoader loader = StrawberryDataLoader.Instance;
 
 		Assert.Null (loader.GetPack ("no_such_pack"));
@@ -227,7 +162,7 @@ public class DataTests : IDisposable
 	[Fact]
 	public void AShorterRunKeepsTheBestMeters ()
 	{
-		Start (Install ());
+		Start ();
 		Data.SetBestMeters (500);
 		Data.SetBestMeters (200);
 		Assert.Equal (500, Data.GetBestMeters ());

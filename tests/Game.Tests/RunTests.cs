@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using TorroVex;
 using UnityEngine;
 using Xunit;
@@ -13,67 +12,30 @@ using State = StrawberryCharacter.State;
 /// save-me popup's button. Then the rules the runner rests on: the choice of blocks, the lanes' edges and the
 /// input buffer, the late dodge.
 /// </summary>
-[Collection ("Engine")]
-public class RunTests : IDisposable
+public class RunTests : Game
 {
-	private readonly string dataPath = Path.Combine (Path.GetTempPath (), "runtests-" + Guid.NewGuid ().ToString ("N"));
-	private readonly StringWriter errors = new StringWriter ();
-	private readonly TextWriter standardError = Console.Error;
-	private readonly MainScene.Objects scene;
 	private readonly StrawberryPlayer player;
 	private readonly StrawberryCharacter character;
 	private readonly StrawberryTrack track;
-	private readonly StrawberryBlock[] allBlocks;
 
 	/// <summary>The main scene on a profile past its tutorials (a run is a plain run and a crash offers the save-me).</summary>
 	public RunTests ()
 	{
-		EngineLoop.Reset ();
-		Directory.CreateDirectory (dataPath);
-		EngineLoop.PersistentDataPath = dataPath;
-		Console.SetError (errors);
 		UnityEngine.Random.seed = 7;
-		foreach (string key in new string[] { "firstTimeTutorial", "ingameTutorialActive", "stickerTutorialActive", "cooklabTutorialActive" })
-		{
-			EncryptedPlayerPrefs.SetInt (key, 1);
-		}
-		scene = MainScene.Build ();
-		EngineLoop.Advance (60);
+		Start ();
+		EngineLoop.AdvanceSeconds (0.5f);
 		player = scene.game.player;
 		character = player.GetComponent<StrawberryCharacter> ();
 		track = scene.run.world.track;
-		allBlocks = (StrawberryBlock[])track.blocks[0].blocks;
-	}
-
-	public void Dispose ()
-	{
-		EngineLoop.Reset ();
-		Console.SetError (standardError);
-		Directory.Delete (dataPath, true);
 	}
 
 	#region Helpers
-	/// <summary>From now on the track is made of these blocks of the set only.</summary>
-	private void Only (params string[] names)
-	{
-		track.blocks[0].blocks = Array.FindAll (allBlocks, block => Array.IndexOf (names, block.name) >= 0);
-	}
-
 	/// <summary>A run as the start page starts one, without the start scene: she runs from the next fixed step.</summary>
 	private void Run ()
 	{
 		scene.ui.GoToPage ("IngamePage");
 		scene.game.StartGame (false);
-		Until (() => State.Running == character.GetState (), 0.1f);
-	}
-
-	private static void Until (Func<bool> condition, float seconds)
-	{
-		for (int frames = (int)(seconds * 60f); frames > 0 && !condition (); frames--)
-		{
-			EngineLoop.Step ();
-		}
-		Assert.True (condition ());
+		Assert.True (Within (0.1f, () => State.Running == character.GetState ()));
 	}
 
 	/// <summary>The next block pushed is the boost's (its bonus in the centre lane, where she runs), and she runs until she rides it.</summary>
@@ -82,12 +44,7 @@ public class RunTests : IDisposable
 		StrawberryBranchData branch = track.GetRootBranchData ();
 		branch.wantedFlags = (int)boost;
 		branch.invalidFlags = 0;
-		Until (() => ride == character.GetState (), 12f);
-	}
-
-	private void NoErrors ()
-	{
-		Assert.True (errors.ToString ().Length == 0, errors.ToString ());
+		Assert.True (Within (12f, () => ride == character.GetState ()));
 	}
 	#endregion
 
@@ -99,8 +56,8 @@ public class RunTests : IDisposable
 		Assert.True (SceneKit.Tap ("PlayButton"));
 		Assert.Equal ("IngamePage", scene.ui.ActivePageName);
 		Assert.Equal (StrawberryGame.GameState.Running, scene.game.GetState ());
-		Until (() => State.StartScene == character.GetState (), 0.1f);
-		Until (() => State.Running == character.GetState (), 3f);
+		Assert.True (Within (0.1f, () => State.StartScene == character.GetState ()));
+		Assert.True (Within (3f, () => State.Running == character.GetState ()));
 
 		EngineLoop.AdvanceSeconds (15f);
 		Assert.True (player.GetMeters () > 190f);
@@ -134,11 +91,11 @@ public class RunTests : IDisposable
 		SceneKit.Press (KeyCode.UpArrow);
 		Assert.Equal (State.Jumping, character.GetState ());
 		float top = 0f;
-		Until (() =>
+		Assert.True (Within (1f, () =>
 		{
 			top = Mathf.Max (top, player.transform.position.y);
 			return character.IsOnGround ();
-		}, 1f);
+		}));
 		Assert.InRange (top, 1.2f, 1.45f);
 		Assert.Equal (State.Running, character.GetState ());
 
@@ -184,29 +141,29 @@ public class RunTests : IDisposable
 		// The butterfly takes her up over the fruits shown in the air, and puts her down a block after them.
 		Ride (Flags.BonusButterfly, State.OnButterfly);
 		int fruits = player.GetFruits ();
-		Until (() => player.transform.position.y > 3.9f, 2f);
-		Until (() => State.Running == character.GetState (), 20f);
+		Assert.True (Within (2f, () => player.transform.position.y > 3.9f));
+		Assert.True (Within (20f, () => State.Running == character.GetState ()));
 		Assert.True (player.GetFruits () >= fruits + 10);
-		Until (() => character.IsOnGround (), 2f);
-		Until (() => UnityEngine.Object.FindObjectsOfType<StrawberryBigButterfly> ().Length == 0, 2f);
+		Assert.True (Within (2f, () => character.IsOnGround ()));
+		Assert.True (Within (2f, () => UnityEngine.Object.FindObjectsOfType<StrawberryBigButterfly> ().Length == 0));
 
 		// Over the bridge she can't change lanes, and the magnet brings her the coins of the side lanes.
 		Ride (Flags.BonusRainbow, State.OnRainbowBridge);
 		int coins = player.GetCoins ();
-		Until (() => player.transform.position.y > 4f, 3f);
+		Assert.True (Within (3f, () => player.transform.position.y > 4f));
 		SceneKit.Press (KeyCode.LeftArrow);
 		Assert.Equal (1, character.GetCurrentLane ());
-		Until (() => State.Running == character.GetState (), 5f);
+		Assert.True (Within (5f, () => State.Running == character.GetState ()));
 		Assert.True (player.GetCoins () >= coins + 20);
-		Until (() => character.IsOnGround (), 2f);
+		Assert.True (Within (2f, () => character.IsOnGround ()));
 		Assert.Empty (UnityEngine.Object.FindObjectsOfType<StrawberryRainbowBridge> ());
 
 		// The spring flower throws her along its coins, each worth the boost's value.
 		Ride (Flags.BonusWateringCan, State.OnWateringCan);
 		coins = player.GetCoins ();
-		Until (() => State.Running == character.GetState (), 3f);
+		Assert.True (Within (3f, () => State.Running == character.GetState ()));
 		Assert.True (player.GetCoins () >= coins + 10 * (int)StrawberryBoostsManager.Instance.GetBoostValue (StrawberryBonus.Type.WateringCan));
-		Until (() => character.IsOnGround (), 2f);
+		Assert.True (Within (2f, () => character.IsOnGround ()));
 		Assert.Empty (UnityEngine.Object.FindObjectsOfType<StrawberrySpringFlower> ());
 		NoErrors ();
 	}
@@ -216,7 +173,7 @@ public class RunTests : IDisposable
 	{
 		Only ("Wall");
 		Run ();
-		Until (() => player.HasCollidedWithObstacle (), 3f);
+		Assert.True (Within (3f, () => player.HasCollidedWithObstacle ()));
 		Assert.Equal (State.ObstacleHit, character.GetState ());
 		Assert.Equal ("Wall", player.GetLastKillingObstacle ());
 		Assert.Equal ("NotifySaveMe", scene.ui.FrontPopup.name);
@@ -232,16 +189,16 @@ public class RunTests : IDisposable
 		Only ("Wall");
 		StrawberryPersistentData.Instance.SetTotalCoins (500);
 		Run ();
-		Until (() => player.HasCollidedWithObstacle (), 3f);
+		Assert.True (Within (3f, () => player.HasCollidedWithObstacle ()));
 		float meters = player.GetMeters ();
 
 		Only ("Meadow");
 		// With a video to watch, the coins' button is the one beside the video's.
-		Until (() => SceneKit.FindButton ("BuyButton") != null || SceneKit.FindButton ("SaveMeButton") != null, 2f);
+		Assert.True (Within (2f, () => SceneKit.FindButton ("BuyButton") != null || SceneKit.FindButton ("SaveMeButton") != null));
 		Assert.True (SceneKit.Tap ("BuyButton") || SceneKit.Tap ("SaveMeButton"));
-		Assert.Equal (400, StrawberryPersistentData.Instance.GetTotalCoins ());
+		Assert.Equal (400, Coins);
 		// The flash plays, then the track is built again and she runs on from where her meters were.
-		Until (() => State.Running == character.GetState (), 5f);
+		Assert.True (Within (5f, () => State.Running == character.GetState ()));
 		Assert.Equal (1, player.GetSaveMeCounter ());
 		Assert.InRange (player.GetMeters (), meters, meters + 1f);
 		EngineLoop.AdvanceSeconds (3f);
@@ -258,7 +215,7 @@ public class RunTests : IDisposable
 		Run ();
 		EngineLoop.AdvanceSeconds (6f);
 		Only ("Wall");
-		Until (() => player.HasCollidedWithObstacle (), 10f);
+		Assert.True (Within (10f, () => player.HasCollidedWithObstacle ()));
 		int meters = Mathf.RoundToInt (player.GetMeters ());
 		Assert.True (player.GetCoins () > 0 && player.GetFruits () > 0);
 
@@ -266,7 +223,7 @@ public class RunTests : IDisposable
 		// takings); the reward page banks them.
 		StrawberryPersistentData data = StrawberryPersistentData.Instance;
 		int bankedCoins = 0, bankedFruits = 0;
-		Until (() =>
+		Assert.True (Within (10f, () =>
 		{
 			if ("RewardPage" == scene.ui.ActivePageName)
 			{
@@ -275,17 +232,17 @@ public class RunTests : IDisposable
 			bankedCoins = data.GetTotalCoins ();
 			bankedFruits = data.GetFruitQuantity (TorroVex.Shop.FruitType.Strawberry);
 			return false;
-		}, 10f);
+		}));
 		Assert.Equal (bankedCoins + player.GetCoins (), data.GetTotalCoins ());
 		Assert.Equal (bankedFruits + player.GetFruits (), data.GetFruitQuantity (TorroVex.Shop.FruitType.Strawberry));
 		Assert.Equal (meters, data.GetBestMeters ());
 
 		// Home, once the page's panels have come in (a tap before that is ignored).
-		Until (() =>
+		Assert.True (Within (8f, () =>
 		{
 			SceneKit.Tap ("HomeButton");
 			return "StartPage" == scene.ui.ActivePageName;
-		}, 8f);
+		}));
 		Assert.Equal (StrawberryGame.GameState.Offgame, scene.game.GetState ());
 		NoErrors ();
 	}
@@ -363,7 +320,7 @@ public class RunTests : IDisposable
 		// Up in the air: pressed less than a tenth of a second before the landing, she jumps again on landing;
 		// pressed at the top of the jump, it is forgotten by then.
 		SceneKit.Press (KeyCode.UpArrow);
-		Until (() => player.rigidbody.velocity.y < 0f && player.transform.position.y < 0.8f, 1f);
+		Assert.True (Within (1f, () => player.rigidbody.velocity.y < 0f && player.transform.position.y < 0.8f));
 		Input.SetKey (KeyCode.UpArrow, true);
 		EngineLoop.Step ();
 		Assert.False (character.IsOnGround ());
@@ -371,9 +328,9 @@ public class RunTests : IDisposable
 		EngineLoop.AdvanceSeconds (0.15f);
 		Assert.Equal (State.Jumping, character.GetState ());
 		Assert.True (player.rigidbody.velocity.y > 0f);
-		Until (() => player.rigidbody.velocity.y < 0f, 1f);
+		Assert.True (Within (1f, () => player.rigidbody.velocity.y < 0f));
 		SceneKit.Press (KeyCode.UpArrow);
-		Until (() => character.IsOnGround (), 1f);
+		Assert.True (Within (1f, () => character.IsOnGround ()));
 		EngineLoop.Advance (3);
 		Assert.Equal (State.Running, character.GetState ());
 		NoErrors ();
@@ -386,19 +343,19 @@ public class RunTests : IDisposable
 		Run ();
 		// The first wall stands 12 m into the first block, she starts at 5: she leaves the centre lane a
 		// moment before she meets it.
-		Until (() => player.GetTrackPosition () >= 10.6f, 1f);
+		Assert.True (Within (1f, () => player.GetTrackPosition () >= 10.6f));
 		Input.SetKey (KeyCode.LeftArrow, true);
 		EngineLoop.Step ();
 		Input.SetKey (KeyCode.LeftArrow, false);
 		// The wall's face (at 11.5, she is 0.35 thick) holds her up until she is past its edge (at -0.6), then
 		// she runs on.
 		float held = 0f;
-		Until (() =>
+		Assert.True (Within (0.5f, () =>
 		{
 			Vector3 position = player.transform.position;
 			held = position.x > -0.95f ? position.z : held;
 			return position.x <= -0.95f;
-		}, 0.5f);
+		}));
 		Assert.InRange (held, 11.1f, 11.16f);
 		EngineLoop.AdvanceSeconds (1f);
 		Assert.False (player.HasCollidedWithObstacle ());

@@ -6,44 +6,10 @@ using Xunit;
 
 /// <summary>
 /// The player's data saved encrypted and read back after the game is restarted, and the daily streak counted
-/// at each session begin (the start, and each return from a pause).
+/// at each session begin (the start, and each return from a pause) past the new day that the missions' test takes.
 /// </summary>
-[Collection ("Engine")]
-public class SessionsAndSavesTests : IDisposable
+public class SessionsAndSavesTests : Game
 {
-	private readonly string dataPath;
-
-	public SessionsAndSavesTests ()
-	{
-		EngineLoop.Reset ();
-		dataPath = Path.Combine (Path.GetTempPath (), "sessionstests-" + Guid.NewGuid ().ToString ("N"));
-		Directory.CreateDirectory (dataPath);
-		EngineLoop.PersistentDataPath = dataPath;
-	}
-
-	public void Dispose ()
-	{
-		EngineLoop.Reset ();
-		Directory.Delete (dataPath, true);
-	}
-
-	/// <summary>A restart: the engine forgets everything and PlayerPrefs is read again from its file.</summary>
-	private void Restart ()
-	{
-		EngineLoop.Reset ();
-		EngineLoop.PersistentDataPath = dataPath;
-	}
-
-	private static void StartGame ()
-	{
-		GameObject game = new GameObject ("Game");
-		game.SetActive (false);
-		game.AddComponent<SessionsManager> ();
-		game.AddComponent<StrawberryDailyEventsManager> ();
-		game.SetActive (true);
-		EngineLoop.Step ();
-	}
-
 	private static void PauseAndComeBack ()
 	{
 		EngineLoop.SendApplicationPause (true);
@@ -63,7 +29,8 @@ public class SessionsAndSavesTests : IDisposable
 		saved.SetUtcDate ("ldk", day);
 		saved.Save ();
 
-		Restart ();
+		// A restart: the engine forgets everything and PlayerPrefs is read again from its file.
+		EngineLoop.Reset ();
 
 		EncryptedPersistentData data = new EncryptedPersistentData ();
 		Assert.Equal (1250, data.GetInt ("coins", 0));
@@ -74,22 +41,19 @@ public class SessionsAndSavesTests : IDisposable
 		Assert.Equal (day, data.GetUtcDate ("ldk"));
 		Assert.False (data.HasKey ("never_set"));
 		Assert.Equal (0, data.GetUtcDate ("never_set").Ticks);
-		string file = File.ReadAllText (Path.Combine (dataPath, "PlayerPrefs.json"));
+		string file = File.ReadAllText (Path.Combine (EngineLoop.PersistentDataPath, "PlayerPrefs.json"));
 		Assert.DoesNotContain ("coins", file);
 		Assert.DoesNotContain ("animals", file);
 	}
 
 	[Fact]
-	public void ANewDayAtASessionBeginExtendsTheStreakAndASameDayReturnDoesNot ()
+	public void ASameDayReturnKeepsTheStreakAndThreeDaysAwayBreakIt ()
 	{
 		EncryptedPlayerPrefs.SetInt ("dck", 2);
 		EncryptedPlayerPrefs.SetUtcDate ("ldk", DateTime.UtcNow.AddDays (-1));
-		StartGame ();
-
+		Start ();
 		StrawberryDailyEventsManager daily = StrawberryDailyEventsManager.Instance;
 		Assert.Equal (3, daily.DaysInARow);
-		Assert.True (daily.DailyPopupHasToShow);
-		Assert.True (daily.HasToGiveDailyMissions);
 		Assert.True ((DateTime.UtcNow - SessionsManager.Instance.GetCurrentSessionBegin ()).TotalSeconds < 60);
 
 		daily.DailyPopupHasToShow = false;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using UnityEngine;
 using TorroVex.Stickers;
@@ -10,41 +9,16 @@ using Xunit;
 /// The sticker packs, the sticker book and its decorations, in the whole main scene, driven by taps, drags and
 /// swipes through the stand-in's Input.
 /// </summary>
-[Collection ("Engine")]
-public class StickersTests : IDisposable
+public class StickersTests : Game
 {
-	private readonly string dataPath;
-	private readonly StringWriter errors = new StringWriter ();
-	private readonly TextWriter standardError = Console.Error;
-	private MainScene.Objects scene;
-	private UIStickerBookPage book;
-	private UIStickerPacksPage packs;
+	private readonly UIStickerBookPage book;
+	private readonly UIStickerPacksPage packs;
 	private readonly List<Deck> decks = new List<Deck> ();
 
+	/// <summary>A player past the tutorials, on the start page.</summary>
 	public StickersTests ()
 	{
-		EngineLoop.Reset ();
-		dataPath = Path.Combine (Path.GetTempPath (), "stickerstests-" + Guid.NewGuid ().ToString ("N"));
-		Directory.CreateDirectory (dataPath);
-		EngineLoop.PersistentDataPath = dataPath;
-		Console.SetError (errors);
-	}
-
-	public void Dispose ()
-	{
-		EngineLoop.Reset ();
-		Console.SetError (standardError);
-		Directory.Delete (dataPath, true);
-	}
-
-	/// <summary>A player past the tutorials, on the start page.</summary>
-	private void StartGame ()
-	{
-		EncryptedPlayerPrefs.SetInt ("firstTimeTutorial", 1);
-		EncryptedPlayerPrefs.SetInt ("stickerTutorialActive", 1);
-		scene = MainScene.Build ();
-		// The start page locks its input for a moment after it shows.
-		EngineLoop.AdvanceSeconds (0.5f);
+		Start ();
 		book = scene.uiRoot.GetComponentsInChildren<UIStickerBookPage> (true)[0];
 		packs = scene.uiRoot.GetComponentsInChildren<UIStickerPacksPage> (true)[0];
 		StrawberryStickersManager.Instance.GetAllDecks (decks);
@@ -62,11 +36,6 @@ public class StickersTests : IDisposable
 		}
 	}
 
-	private static int Coins
-	{
-		get { return StrawberryPersistentData.Instance.GetTotalCoins (); }
-	}
-
 	private Sticker StickerById (string id)
 	{
 		List<Sticker> all = new List<Sticker> ();
@@ -79,59 +48,6 @@ public class StickersTests : IDisposable
 		List<StickerDecoration> all = new List<StickerDecoration> ();
 		decks.ForEach (d => d.GetAllDecorations (all));
 		return all;
-	}
-
-	/// <summary>Runs frames until done holds or the time is up; tells whether it holds.</summary>
-	private static bool Within (float seconds, Func<bool> done)
-	{
-		for (float t = 0f; !done () && t < seconds; t += 1f / 60f)
-		{
-			EngineLoop.Step ();
-		}
-		return done ();
-	}
-
-	private void Touch (TouchPhase phase, Vector3 world)
-	{
-		Vector3 s = scene.uiCamera.WorldToScreenPoint (world);
-		Input.SetTouches (new Touch { fingerId = 0, phase = phase, position = new Vector2 (s.x, s.y) });
-		EngineLoop.Step ();
-	}
-
-	/// <summary>Taps the named button once it shows and takes taps (pages and popups take a few frames to come in).</summary>
-	private static void Press (string button)
-	{
-		Assert.True (Within (3f, () => SceneKit.FindButton (button) != null), button);
-		SceneKit.Tap (button);
-		EngineLoop.Advance (5);
-	}
-
-	private void TapAt (Vector3 world)
-	{
-		SceneKit.Tap ((Vector2)scene.uiCamera.WorldToScreenPoint (world));
-	}
-
-	/// <summary>A finger down at from, held, nudged up (a decoration leaves the scroller upward), moved to to and lifted.</summary>
-	private void Drag (Vector3 from, Vector3 to, int holdFrames = 0)
-	{
-		Touch (TouchPhase.Began, from);
-		for (int i = 0; i < holdFrames; i++)
-		{
-			Touch (TouchPhase.Stationary, from);
-		}
-		Touch (TouchPhase.Moved, from + new Vector3 (0f, 0.1f, 0f));
-		Touch (TouchPhase.Moved, to);
-		Touch (TouchPhase.Ended, to);
-		EngineLoop.Advance (5);
-	}
-
-	/// <summary>A swipe across the middle of the book's page.</summary>
-	private void Swipe (float fromX, float toX)
-	{
-		Touch (TouchPhase.Began, new Vector3 (fromX, 0.5f, 0f));
-		Touch (TouchPhase.Moved, new Vector3 ((fromX + toX) / 2f, 0.5f, 0f));
-		Touch (TouchPhase.Ended, new Vector3 (toX, 0.5f, 0f));
-		EngineLoop.AdvanceSeconds (1f);
 	}
 
 	private bool OnPage (string deckId, int page)
@@ -177,8 +93,8 @@ public class StickersTests : IDisposable
 	/// <summary>From the start page through the book's packs button.</summary>
 	private void GoToPacksPage ()
 	{
-		Press ("StickerBookButton");
-		Press ("StickerButton");
+		Tap ("StickerBookButton");
+		Tap ("StickerButton");
 		Assert.Equal ("StickerPacksPage", scene.ui.ActivePageName);
 	}
 
@@ -196,7 +112,6 @@ public class StickersTests : IDisposable
 	[Fact]
 	public void OpensABigAMediumAndASmallPackAndGetsTheirCards ()
 	{
-		StartGame ();
 		OwnStickersBut ();
 		StrawberryStickersManager.Instance.bonusCoinProbability = 100;
 		foreach (StrawberryStickersManager.StickerPackType type in new[] { StrawberryStickersManager.StickerPackType.Small, StrawberryStickersManager.StickerPackType.Medium, StrawberryStickersManager.StickerPackType.Big })
@@ -217,13 +132,12 @@ public class StickersTests : IDisposable
 		}
 		Assert.Equal (0, StrawberryPersistentData.Instance.GetStickerPacksCount ());
 		Assert.True (packs.tfNoMoreStickers.gameObject.activeInHierarchy);
-		Assert.Equal ("", errors.ToString ());
+		NoErrors ();
 	}
 
 	[Fact]
 	public void AttachesANewStickerInTheBookAndEarnsACoinPerTap ()
 	{
-		StartGame ();
 		OwnStickersBut ("d1_ladybug", "d1_snail");
 		GetANewStickerFromABoughtPack ("deck1");
 		Sticker got = StickerById ("d1_ladybug").owned ? StickerById ("d1_ladybug") : StickerById ("d1_snail");
@@ -244,34 +158,32 @@ public class StickersTests : IDisposable
 		Assert.Single (Array.FindAll (onPage, s => s.questionMark.activeSelf));
 		Assert.False (Array.Find (onPage, s => s.sticker == got).questionMark.activeSelf);
 		Assert.Null (scene.ui.FrontPopup);
-		Assert.Equal ("", errors.ToString ());
+		NoErrors ();
 	}
 
 	[Fact]
 	public void CompletesAPageAndCollectsItsPrizeOnce ()
 	{
-		StartGame ();
 		OwnStickersBut ("d2_bone");
 		GetANewStickerFromABoughtPack ("deck2");
 		Assert.True (Within (6f, () => scene.ui.FrontPopup != null && scene.ui.FrontPopup.name == "PageCompletedPopup"));
 
 		int coins = Coins;
-		Press ("BtCollect");
+		Tap ("BtCollect");
 		Assert.True (Within (8f, () => scene.ui.FrontPopup == null));
 		Assert.Equal (100, Coins - coins);
 
 		// Back on the index and into the deck again: the page's prize is not offered twice.
-		Press ("BackButton");
+		Tap ("BackButton");
 		OpenDeck ("deck2");
 		EngineLoop.Advance (10);
 		Assert.Null (scene.ui.FrontPopup);
-		Assert.Equal ("", errors.ToString ());
+		NoErrors ();
 	}
 
 	[Fact]
 	public void PlacesMovesAndRemovesDecorationsUpToThePageLimit ()
 	{
-		StartGame ();
 		StickerDecoration flower = Decorations ().Find (d => d.id == "d1_flower");
 		StickerDecoration star = Decorations ().Find (d => d.id == "d1_star");
 		for (int i = 0; i < 11; i++)
@@ -279,7 +191,7 @@ public class StickersTests : IDisposable
 			flower.GiveToPlayer ();
 		}
 		star.GiveToPlayer ();
-		Press ("StickerBookButton");
+		Tap ("StickerBookButton");
 		OpenDeck ("deck1");
 		Func<StickerDecoration, Vector3> inScroller = deco => Array.Find (book.decorationsScroller.GetComponentsInChildren<UIStickerDecoration> (), d => d.decoration == deco).transform.position;
 
@@ -311,39 +223,38 @@ public class StickersTests : IDisposable
 		Assert.Equal (0, star.GetPlacedDecorations ("deck1", 0, ref placed));
 		Assert.Equal (1, star.numPlaceable);
 		Assert.Equal (9, book.CurrentDecorationsCountOnPage ());
-		Assert.Equal ("", errors.ToString ());
+		NoErrors ();
 	}
 
 	[Fact]
 	public void BrowsesTheDecksAndTheirPages ()
 	{
-		StartGame ();
-		Press ("StickerBookButton");
+		Tap ("StickerBookButton");
 		UIStickerIndexObject[] rows = UnityEngine.Object.FindObjectsOfType<UIStickerIndexObject> ();
 		Assert.Equal (new[] { "By the sea", "In the garden" }, Array.ConvertAll (rows, r => r.tfName.text).OrderBy (n => n).ToArray ());
 
 		OpenDeck ("deck1");
+		Vector3 right = new Vector3 (1.5f, 0.5f, 0f), left = new Vector3 (-1.5f, 0.5f, 0f);
 		// Right to left turns forward, past the deck's last page into the next deck; left to right turns back.
-		Swipe (1.5f, -1.5f);
+		Swipe (right, left);
 		Assert.True (OnPage ("deck1", 1));
-		Swipe (1.5f, -1.5f);
+		Swipe (right, left);
 		Assert.True (Within (2f, () => OnPage ("deck2", 0)));
-		Swipe (-1.5f, 1.5f);
+		Swipe (left, right);
 		Assert.True (Within (2f, () => OnPage ("deck1", 1)));
 
-		Press ("BackButton");
+		Tap ("BackButton");
 		Assert.True (book.indexObject.activeInHierarchy);
 		OpenDeck ("deck2");
-		Press ("BackButton");
-		Press ("BackButton");
+		Tap ("BackButton");
+		Tap ("BackButton");
 		Assert.Equal ("StartPage", scene.ui.ActivePageName);
-		Assert.Equal ("", errors.ToString ());
+		NoErrors ();
 	}
 
 	[Fact]
 	public void PacksDealFromThePagesReachedMissingStickersFirstWhenBoughtAndNoCardTwice ()
 	{
-		StartGame ();
 		OwnStickersBut ("d1_snail", "d2_shell", "d2_mermaid");
 		StrawberryStickersManager stickers = StrawberryStickersManager.Instance;
 		Func<List<Sticker>, string[]> ids = list => list.Select (s => s.id).OrderBy (id => id).ToArray ();
