@@ -47,12 +47,9 @@ public class SessionsManager : Manager<SessionsManager>
 
 		StrawberryDailyEventsManager dailyEvents = Manager<StrawberryDailyEventsManager>.Get ();
 		StrawberryAppsFlyerManager appsFlyer = Manager<StrawberryAppsFlyerManager>.Get ();
-		if (dailyEvents != null)
-		{
-			dailyEvents.gameObject.SendMessage ("OnSessionBegin", SendMessageOptions.DontRequireReceiver);
-		}
+		dailyEvents.gameObject.SendMessage ("OnSessionBegin", SendMessageOptions.DontRequireReceiver);
 		// One message per GameObject: SendMessage reaches every behaviour on it.
-		if (appsFlyer != null && (dailyEvents == null || appsFlyer.gameObject != dailyEvents.gameObject))
+		if (appsFlyer != null && appsFlyer.gameObject != dailyEvents.gameObject)
 		{
 			appsFlyer.gameObject.SendMessage ("OnSessionBegin", SendMessageOptions.DontRequireReceiver);
 		}

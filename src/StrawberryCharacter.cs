@@ -59,7 +59,7 @@ public class StrawberryCharacter : MonoBehaviour
 	protected TrackData trackData;
 	protected Rigidbody rb;
 	protected CapsuleCollider capsule;
-	protected float standingHeight = 1.0f;
+	protected float standingHeight;
 	protected Vector3 standingCenter;
 	protected State state = State.Idle;
 	protected bool startPending;
@@ -278,11 +278,8 @@ public class StrawberryCharacter : MonoBehaviour
 
 	protected void SetSliding (bool sliding)
 	{
-		if (null != capsule)
-		{
-			capsule.height = sliding ? standingHeight * slideHeight : standingHeight;
-			capsule.center = sliding ? standingCenter - Vector3.up * (standingHeight * (1.0f - slideHeight) * 0.5f) : standingCenter;
-		}
+		capsule.height = sliding ? standingHeight * slideHeight : standingHeight;
+		capsule.center = sliding ? standingCenter - Vector3.up * (standingHeight * (1.0f - slideHeight) * 0.5f) : standingCenter;
 	}
 
 	protected void EndSlide ()
@@ -540,11 +537,8 @@ public class StrawberryCharacter : MonoBehaviour
 		rb = GetComponent<Rigidbody> ();
 		rb.useGravity = false;
 		capsule = GetComponent<CapsuleCollider> ();
-		if (null != capsule)
-		{
-			standingHeight = capsule.height;
-			standingCenter = capsule.center;
-		}
+		standingHeight = capsule.height;
+		standingCenter = capsule.center;
 		groundPoint = transform.position;
 	}
 

@@ -4,6 +4,7 @@ using UnityEngine;
 /// Interstitials at the screen changes of TriggerPoint. None during a run, none to purchasers, and none
 /// until lockwallSeconds have passed since the last one or since the run ended.
 /// </summary>
+[RequireComponent(typeof(AdNetwork))]
 public class StrawberryChartboostManager : Manager<StrawberryChartboostManager>
 {
 	public enum TriggerPoint
@@ -37,10 +38,6 @@ public class StrawberryChartboostManager : Manager<StrawberryChartboostManager>
 	{
 		base.Awake ();
 		ads = GetComponent<AdNetwork> ();
-		if (ads == null)
-		{
-			ads = gameObject.AddComponent<AdNetwork> ();
-		}
 		lockwallStart = Time.realtimeSinceStartup;
 	}
 

@@ -5,6 +5,7 @@ using System;
 /// Rewarded videos: free coins from the start page and the shop, at most maxVideosPerDay watched videos a
 /// day, and a save-me video for the first maxSaveMeVideosPerRun save-mes of a run.
 /// </summary>
+[RequireComponent(typeof(AdNetwork))]
 public class StrawberryCoinsServiceManager : Manager<StrawberryCoinsServiceManager>
 {
 	private const string kVideoCounterKey = "coins_service_video_counter";
@@ -26,10 +27,6 @@ public class StrawberryCoinsServiceManager : Manager<StrawberryCoinsServiceManag
 	{
 		base.Awake ();
 		ads = GetComponent<AdNetwork> ();
-		if (ads == null)
-		{
-			ads = gameObject.AddComponent<AdNetwork> ();
-		}
 	}
 
 	/// <summary>Videos watched today (UTC); the count starts again each day.</summary>
@@ -105,18 +102,11 @@ public class StrawberryCoinsServiceManager : Manager<StrawberryCoinsServiceManag
 			StrawberryDataLoader.Instance.SaveData ();
 		}
 
-		StrawberryOmniataManager omniata = StrawberryOmniataManager.Instance;
-		if (omniata != null)
-		{
-			omniata.TrackVideoAds (watched, coins);
-		}
+		StrawberryOmniataManager.Instance.TrackVideoAds (watched, coins);
 
 		// The page on show refreshes its coin counter and its video button.
-		UIPage page = UIManager.Instance != null ? UIManager.Instance.ActivePage : null;
-		if (page != null)
-		{
-			page.SendMessage ("UpdateCoins", SendMessageOptions.DontRequireReceiver);
-			page.SendMessage ("RefreshAdsVideoButton", SendMessageOptions.DontRequireReceiver);
-		}
+		UIPage page = UIManager.Instance.ActivePage;
+		page.SendMessage ("UpdateCoins", SendMessageOptions.DontRequireReceiver);
+		page.SendMessage ("RefreshAdsVideoButton", SendMessageOptions.DontRequireReceiver);
 	}
 }

@@ -118,11 +118,8 @@ public class StrawberryDataLoader : Manager<StrawberryDataLoader>
 		ShopUtils.LoadFruitsOrder (shop.GetAttributeAsString ("fruitsOrder"));
 
 		StrawberryMissions missions = StrawberryMissions.Instance;
-		if (missions != null)
-		{
-			missions.ReadMissionsXml (Read ("data/missions"));
-			missions.Init ();
-		}
+		missions.ReadMissionsXml (Read ("data/missions"));
+		missions.Init ();
 
 		foreach (XMLNode node in Read ("data/game").children)
 		{
@@ -177,7 +174,8 @@ public class StrawberryDataLoader : Manager<StrawberryDataLoader>
 		}
 	}
 
-	private static XMLNode Read (string path)
+	/// <summary>The root element of the XML text asset at path.</summary>
+	public static XMLNode Read (string path)
 	{
 		TextAsset asset = (TextAsset)Resources.Load (path, typeof(TextAsset));
 		return new XMLReader ().read (asset.text).children[0];
@@ -257,14 +255,12 @@ public class StrawberryDataLoader : Manager<StrawberryDataLoader>
 	/// <summary>Loads the table of the language (Resources/languages/code); English when there is none.</summary>
 	public void ChangeLanguage (string language)
 	{
-		TextAsset asset = (TextAsset)Resources.Load ("languages/" + language, typeof(TextAsset));
-		if (asset == null)
+		if (Resources.Load ("languages/" + language, typeof(TextAsset)) == null)
 		{
 			language = "en";
-			asset = (TextAsset)Resources.Load ("languages/en", typeof(TextAsset));
 		}
 		texts.Clear ();
-		foreach (XMLNode node in new XMLReader ().read (asset.text).children[0].children)
+		foreach (XMLNode node in Read ("languages/" + language).children)
 		{
 			texts[node.GetAttributeAsString ("key")] = node.GetAttributeAsString ("value");
 		}
@@ -295,8 +291,7 @@ public class StrawberryDataLoader : Manager<StrawberryDataLoader>
 		SaveLocalData ();
 
 		GooglePlayServicesManager services = GooglePlayServicesManager.Instance;
-		StrawberryCloudManager cloud = StrawberryCloudManager.Instance;
-		if (services != null && services.IsLoggedIn && cloud != null && cloud.CloudRequestDone)
+		if (services.IsLoggedIn && StrawberryCloudManager.Instance.CloudRequestDone)
 		{
 			services.SaveOnSavedGames_UseUnmerged (kCloudFileName, Encoding.ASCII.GetBytes (syncData.ToString ()), delegate (bool success) {
 				Debug.Log ("Cloud save uploaded: " + success);
@@ -317,11 +312,7 @@ public class StrawberryDataLoader : Manager<StrawberryDataLoader>
 				syncData.SetInt ("pack_" + pack.id + "_owned", 1);
 			}
 		}
-		StrawberryBoostsManager boostsManager = StrawberryBoostsManager.Instance;
-		if (boostsManager != null)
-		{
-			boostsManager.Save (syncData);
-		}
+		StrawberryBoostsManager.Instance.Save (syncData);
 		foreach (Deck deck in GetDecks ())
 		{
 			deck.SaveData (syncData);
@@ -352,20 +343,12 @@ public class StrawberryDataLoader : Manager<StrawberryDataLoader>
 			item.ReloadData ();
 		}
 		StrawberryPersistentData.Instance.ReloadData ();
-		StrawberryBoostsManager boostsManager = StrawberryBoostsManager.Instance;
-		if (boostsManager != null)
-		{
-			boostsManager.ReloadData ();
-		}
+		StrawberryBoostsManager.Instance.ReloadData ();
 		foreach (Deck deck in GetDecks ())
 		{
 			deck.ReloadData ();
 		}
-		StrawberryTutorialManager tutorialManager = Manager<StrawberryTutorialManager>.Get ();
-		if (tutorialManager != null)
-		{
-			tutorialManager.OnReloadData ();
-		}
+		Manager<StrawberryTutorialManager>.Get ().OnReloadData ();
 
 		SaveLocalData ();
 	}
@@ -373,11 +356,7 @@ public class StrawberryDataLoader : Manager<StrawberryDataLoader>
 	private List<Deck> GetDecks ()
 	{
 		List<Deck> allDecks = new List<Deck> ();
-		StrawberryStickersManager stickersManager = StrawberryStickersManager.Instance;
-		if (stickersManager != null)
-		{
-			stickersManager.GetAllDecks (allDecks);
-		}
+		StrawberryStickersManager.Instance.GetAllDecks (allDecks);
 		return allDecks;
 	}
 }

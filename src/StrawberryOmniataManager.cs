@@ -49,11 +49,10 @@ public class StrawberryOmniataManager : Manager<StrawberryOmniataManager>
 		numRuns = 0;
 		implementation.TrackSessionBegin ();
 
-		StrawberryCloudManager cloud = StrawberryCloudManager.Instance;
 		Track (OmniataIds.Evt_User,
 			OmniataIds.Param_GameVersion, AndroidUtils.GetVersionName (),
 			OmniataIds.Param_UserIsHacker, Str (EncryptedPlayerPrefs.GetInt ("user_hacked_purchases", 0) == 1),
-			OmniataIds.Param_iCloudIsEnabled, Str (cloud != null && cloud.iCloudIsEnabled));
+			OmniataIds.Param_iCloudIsEnabled, Str (StrawberryCloudManager.Instance.iCloudIsEnabled));
 	}
 
 	private void EndSession ()

@@ -119,8 +119,7 @@ public class StrawberryRecipesManager : Manager<StrawberryRecipesManager>
 
 		foreach (CookbookTypes type in System.Enum.GetValues (typeof(CookbookTypes)))
 		{
-			TextAsset asset = (TextAsset)Resources.Load ("recipes/" + type.ToString ().ToLower (), typeof(TextAsset));
-			foreach (XMLNode node in new XMLReader ().read (asset.text).children[0].children)
+			foreach (XMLNode node in StrawberryDataLoader.Read ("recipes/" + type.ToString ().ToLower ()).children)
 			{
 				Recipe recipe = new Recipe ();
 				recipe.id = node.GetAttributeAsString ("id");

@@ -40,12 +40,12 @@ public class UIButton : MonoBehaviour
 
 	private void Start ()
 	{
-		BoxCollider2D box = GetComponent<BoxCollider2D> ();
-		Camera cam = UIManager.Instance.UICamera;
-		if (box == null || cam == null || (resizeOffset.horizontal == 0 && resizeOffset.vertical == 0))
+		if (resizeOffset.horizontal == 0 && resizeOffset.vertical == 0)
 		{
 			return;
 		}
+		BoxCollider2D box = GetComponent<BoxCollider2D> ();
+		Camera cam = UIManager.Instance.UICamera;
 		// World units per pixel, taken into the collider's local scale.
 		float unit = (cam.ScreenToWorldPoint (Vector3.right) - cam.ScreenToWorldPoint (Vector3.zero)).magnitude;
 		Vector3 scale = transform.lossyScale;
@@ -55,7 +55,7 @@ public class UIButton : MonoBehaviour
 
 	internal bool TakesInput ()
 	{
-		if (!enabled || state == StateType.Disabled || !gameObject.activeInHierarchy)
+		if (!enabled || state == StateType.Disabled)
 		{
 			return false;
 		}

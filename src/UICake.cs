@@ -163,24 +163,14 @@ public class UICake : MonoBehaviour
 		EncryptedPlayerPrefs.SetBool (kShownKey + recipe.id, true);
 	}
 
-	public void Show ()
-	{
-		Show (0);
-	}
-
 	/// <summary>Shows the cake drawn sortingOrderDelta orders off; Hide with the same delta puts them back.</summary>
-	public void Show (int sortingOrderDelta)
+	public void Show (int sortingOrderDelta = 0)
 	{
 		AddSortingOrder (sortingOrderDelta);
 		gameObject.SetActive (true);
 	}
 
-	public void Hide ()
-	{
-		Hide (0);
-	}
-
-	public void Hide (int sortingOrderDelta)
+	public void Hide (int sortingOrderDelta = 0)
 	{
 		AddSortingOrder (-sortingOrderDelta);
 		gameObject.SetActive (false);
@@ -286,7 +276,7 @@ public class UICake : MonoBehaviour
 	public void UpdateLab ()
 	{
 		UICookLabPage page = GetComponentInParent<UICookLabPage> ();
-		if (!inLab || confirmed || page == null)
+		if (!inLab || confirmed)
 		{
 			return;
 		}

@@ -24,10 +24,7 @@ public class UICookCategoriesPage : MonoBehaviour
 
 	private void OnShow (UIPage page)
 	{
-		if (StrawberryOmniataManager.Instance != null)
-		{
-			StrawberryOmniataManager.Instance.TrackUiMenu (OmniataIds.Page_CookbookCategories);
-		}
+		StrawberryOmniataManager.Instance.TrackUiMenu (OmniataIds.Page_CookbookCategories);
 
 		bool tutorial = IsTutorialActive ();
 		for (int i = 0; i < categoryButtons.Length; ++i)

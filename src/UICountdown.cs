@@ -2,13 +2,14 @@ using DALTETEC.Core;
 using UnityEngine;
 
 /// <summary>
-/// The resume countdown: activating it stops the game's clock and counts duration seconds down on
+/// The resume countdown: activating it stops the game's clock and counts three seconds down on
 /// the UI clock; then it deactivates, the game's clock runs again and onCountdownEnd fires.
 /// </summary>
 [AddComponentMenu("DALTETEC/UI/UICountdown")]
 public class UICountdown : MonoBehaviour
 {
-	public float duration = 3f;
+	private const float Duration = 3f;
+
 	/// <summary>Shows the whole seconds left.</summary>
 	public UITextField textField;
 	public Signal onCountdownEnd = Signal.Create<UICountdown> ();
@@ -35,13 +36,10 @@ public class UICountdown : MonoBehaviour
 
 	private void Update ()
 	{
-		float left = duration - (UIManager.Instance.UITimeSource.TotalTime - startTime);
+		float left = Duration - (UIManager.Instance.UITimeSource.TotalTime - startTime);
 		if (left > 0f)
 		{
-			if (textField != null)
-			{
-				textField.text = Mathf.CeilToInt (left).ToString ();
-			}
+			textField.text = Mathf.CeilToInt (left).ToString ();
 			return;
 		}
 		gameObject.SetActive (false);

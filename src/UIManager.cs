@@ -17,15 +17,13 @@ public class UIManager : Manager<UIManager>
 	}
 
 	private const int MouseId = -1;
+	/// <summary>Width over height of the screen the UI was laid out for.</summary>
+	private const float ReferenceAspect = 640f / 960f;
 
-	/// <summary>Name of the page shown at start.</summary>
-	public string startPage = "StartPage";
 	public Camera uiCamera;
 	public LayerMask uiLayers = 1 << 31;
 	/// <summary>While set, no button, scroller or back key takes input.</summary>
 	public bool disableInputs;
-	/// <summary>Screen size the UI was laid out for.</summary>
-	public Vector2 referenceResolution = new Vector2 (640f, 960f);
 
 	private UIPage activePage;
 	private readonly List<UIPage> history = new List<UIPage> ();
@@ -103,7 +101,7 @@ public class UIManager : Manager<UIManager>
 	{
 		if (activePage == null)
 		{
-			GoToPage (startPage);
+			GoToPage ("StartPage");
 		}
 	}
 
@@ -118,7 +116,7 @@ public class UIManager : Manager<UIManager>
 	public void GoToPage (string pageName)
 	{
 		UIPage page = Find<UIPage> (pageName);
-		if (page == null || page == activePage)
+		if (page == activePage)
 		{
 			return;
 		}
@@ -185,10 +183,6 @@ public class UIManager : Manager<UIManager>
 			return FrontPopup;
 		}
 		UIPopup popup = Find<UIPopup> (popupName);
-		if (popup == null)
-		{
-			return null;
-		}
 		HidePopup (FrontPopup);
 		popups.Add (popup);
 		UpdateGamePause ();
@@ -212,26 +206,23 @@ public class UIManager : Manager<UIManager>
 	}
 
 	/// <summary>Removes the front popup; the one under it is shown again.</summary>
-	public UIPopup PopPopup ()
+	public void PopPopup ()
 	{
 		UIPopup popup = FrontPopup;
 		if (popup != null)
 		{
 			RemovePopup (popup);
 		}
-		return popup;
 	}
 
 	/// <summary>Removes the named popup from wherever it is in the stack.</summary>
-	public bool RemovePopupFromStack (string popupName)
+	public void RemovePopupFromStack (string popupName)
 	{
 		UIPopup popup = popups.Find (p => p.name == popupName);
-		if (popup == null)
+		if (popup != null)
 		{
-			return false;
+			RemovePopup (popup);
 		}
-		RemovePopup (popup);
-		return true;
 	}
 
 	/// <summary>Raises a popup of the stack to the front; false when it is not in the stack.</summary>
@@ -485,12 +476,12 @@ public class UIManager : Manager<UIManager>
 	// --------------------------------------------------------------------
 
 	/// <summary>
-	/// The scale that keeps a UI element laid out for referenceResolution fitting this screen. The
+	/// The scale that keeps a UI element laid out for the reference aspect fitting this screen. The
 	/// UI camera keeps the height, so the factors follow the aspect ratio against the reference.
 	/// </summary>
 	public Vector3 GetScaling (UILayoutAndScaling.ScalingType type)
 	{
-		float aspect = (Screen.width * referenceResolution.y) / (Screen.height * referenceResolution.x);
+		float aspect = (float)Screen.width / Screen.height / ReferenceAspect;
 		float s;
 		switch (type)
 		{
@@ -519,14 +510,6 @@ public class UIManager : Manager<UIManager>
 
 	private T Find<T> (string objectName) where T : Component
 	{
-		foreach (T c in GetComponentsInChildren<T> (true))
-		{
-			if (c.name == objectName)
-			{
-				return c;
-			}
-		}
-		Debug.LogWarning ("UIManager: no " + typeof (T).Name + " named " + objectName);
-		return null;
+		return System.Array.Find (GetComponentsInChildren<T> (true), c => c.name == objectName);
 	}
 }

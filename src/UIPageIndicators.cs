@@ -7,9 +7,10 @@ using UnityEngine;
 [AddComponentMenu("DALTETEC/UI/UIPageIndicators")]
 public class UIPageIndicators : MonoBehaviour
 {
+	private const float Spacing = 0.3f;
+
 	/// <summary>A dot with a SpriteRenderer, copied once per page.</summary>
 	public GameObject indicator;
-	public float spacing = 0.3f;
 	public Sprite normalSprite;
 	public Sprite selectedSprite;
 
@@ -26,7 +27,7 @@ public class UIPageIndicators : MonoBehaviour
 		{
 			GameObject go = (GameObject)Instantiate (indicator);
 			go.transform.parent = transform;
-			go.transform.localPosition = new Vector3 ((i - (count - 1) * 0.5f) * spacing, 0f, 0f);
+			go.transform.localPosition = new Vector3 ((i - (count - 1) * 0.5f) * Spacing, 0f, 0f);
 			go.SetActive (true);
 			indicators.Add (go);
 		}

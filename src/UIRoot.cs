@@ -123,7 +123,7 @@ public class UIRoot : Manager<UIRoot>
 	{
 		UIGoToInAppPopup.categoryToGo = UIInAppPage.InAppCategories.Coins;
 		UIManager.Instance.PushPopup("GoToInAppPopup");
-		TrackPopup(OmniataIds.Popup_NotEnough_Coins);
+		StrawberryOmniataManager.Instance.TrackUiPopup(OmniataIds.Popup_NotEnough_Coins);
 	}
 
 	/// <summary>
@@ -132,7 +132,7 @@ public class UIRoot : Manager<UIRoot>
 	public void ShowNotEnoughFruitsPopup()
 	{
 		UIManager.Instance.PushPopup("GoToShopPopup").GetComponent<UIGoToShopPopup>().SetNextShopType(UIShopPage.ShopType.Fruit);
-		TrackPopup(OmniataIds.Popup_NotEnough_Fruits);
+		StrawberryOmniataManager.Instance.TrackUiPopup(OmniataIds.Popup_NotEnough_Fruits);
 	}
 
 	/// <summary>
@@ -143,25 +143,25 @@ public class UIRoot : Manager<UIRoot>
 		// The popup reads its text codes when it is enabled, so the code is set before the push.
 		transform.FindChild("NotificationPopup").GetComponent<UIGenericPopup>().descrTextCode = textCode;
 		UIManager.Instance.PushPopup("NotificationPopup");
-		TrackPopup(OmniataIds.Popup_Notification);
+		StrawberryOmniataManager.Instance.TrackUiPopup(OmniataIds.Popup_Notification);
 	}
 
 	public void ShowUnlockedItemsPopup()
 	{
 		UIManager.Instance.PushPopup("UnlockedPopup");
-		TrackPopup(OmniataIds.Popup_UnlockedItems);
+		StrawberryOmniataManager.Instance.TrackUiPopup(OmniataIds.Popup_UnlockedItems);
 	}
 
 	public void ShowNoMoreAdsPopup()
 	{
 		UIManager.Instance.PushPopup("NoMoreAdsPopup");
-		TrackPopup(OmniataIds.Popup_UnlockCharacters);
+		StrawberryOmniataManager.Instance.TrackUiPopup(OmniataIds.Popup_UnlockCharacters);
 	}
 
 	public void ShowGoodLuckPopup()
 	{
 		UIManager.Instance.PushPopup("GoodLuckPopup");
-		TrackPopup(OmniataIds.Popup_GoodLuck);
+		StrawberryOmniataManager.Instance.TrackUiPopup(OmniataIds.Popup_GoodLuck);
 	}
 
 	/// <summary>
@@ -205,14 +205,6 @@ public class UIRoot : Manager<UIRoot>
 		using (AndroidJavaClass jc = new AndroidJavaClass("com.norronor.berryrush.BerryRushActivity"))
 		{
 			jc.CallStatic("showQuitDialog");
-		}
-	}
-
-	private void TrackPopup(string popup)
-	{
-		if (StrawberryOmniataManager.Instance != null)
-		{
-			StrawberryOmniataManager.Instance.TrackUiPopup(popup);
 		}
 	}
 }

@@ -18,6 +18,11 @@ public class UIScroller : MonoBehaviour
 	}
 
 	private const int NoPointer = int.MinValue;
+	/// <summary>Part of the speed left after one second without a finger.</summary>
+	private const float Inertia = 0.05f;
+	/// <summary>Below this speed (units per second) it eases to the nearest snap position.</summary>
+	private const float SnapSpeed = 1f;
+	private const float EaseDuration = 0.3f;
 
 	/// <summary>The visible and touchable area, in this transform's space.</summary>
 	public Rect scrollArea = new Rect (-1f, -1f, 2f, 2f);
@@ -29,11 +34,6 @@ public class UIScroller : MonoBehaviour
 	public int snapEndXInterval;
 	public int snapStartYInterval;
 	public int snapEndYInterval;
-	/// <summary>Part of the speed left after one second without a finger.</summary>
-	public float inertia = 0.05f;
-	/// <summary>Below this speed (units per second) it eases to the nearest snap position.</summary>
-	public float snapSpeed = 1f;
-	public float easeDuration = 0.3f;
 	/// <summary>Fired with this scroller when the nearest X snap index changes under a drag or its inertia.</summary>
 	public Signal onSnapXChanged = Signal.Create<UIScroller> ();
 	/// <summary>Fired with the screen position of a tap in the area.</summary>
@@ -227,14 +227,14 @@ public class UIScroller : MonoBehaviour
 			if (easing)
 			{
 				easeTime += deltaTime;
-				float t = easeDuration > 0f ? Mathf.Clamp01 (easeTime / easeDuration) : 1f;
+				float t = Mathf.Clamp01 (easeTime / EaseDuration);
 				offset = Vector2.Lerp (easeFrom, easeTo, 1f - (1f - t) * (1f - t) * (1f - t));
 				easing = t < 1f;
 			}
 			else
 			{
 				offset += velocity * deltaTime;
-				velocity *= Mathf.Pow (inertia, deltaTime);
+				velocity *= Mathf.Pow (Inertia, deltaTime);
 				// Only an axis that drags or snaps is kept in OffsetRect.
 				Rect r = OffsetRect;
 				if ((xDragSets == DragActions.DragScroll || mSnapSpace.x != 0f) && (offset.x < r.xMin || offset.x > r.xMax))
@@ -257,7 +257,7 @@ public class UIScroller : MonoBehaviour
 				{
 					snapped.y = offset.y;
 				}
-				if (velocity.magnitude < snapSpeed && snapped != offset)
+				if (velocity.magnitude < SnapSpeed && snapped != offset)
 				{
 					EaseTo (snapped);
 				}

@@ -12,7 +12,7 @@ public class UIStickerDecoration : IntrusiveListNode<UIStickerDecoration>, IPool
 {
 	/// <summary>Sorting orders above the page's elements (question marks included) come first.</summary>
 	protected const int kAbovePageOrder = 26;
-	/// <summary>Seconds per unit of scale of ScaleTo(scale).</summary>
+	/// <summary>Seconds per unit of scale of ScaleTo by default.</summary>
 	protected const float kScaleTime = 0.5f;
 
 	public UIStickerBookPage bookPage;
@@ -46,16 +46,11 @@ public class UIStickerDecoration : IntrusiveListNode<UIStickerDecoration>, IPool
 		spriteRenderer.sortingOrder = baseSortingOrder + kAbovePageOrder + sortingOrderOffset;
 	}
 
-	public void ScaleTo (float scale)
-	{
-		ScaleTo (scale, kScaleTime, Vector3.zero, false);
-	}
-
 	/// <summary>
 	/// Eases the (uniform) scale to scale at timePerUnit seconds per unit of scale, moving by velocity per second
 	/// meanwhile; hideWhenScaled deactivates it at the end (a copy flying back to the scroller).
 	/// </summary>
-	public void ScaleTo (float scale, float timePerUnit, Vector3 velocity, bool hideWhenScaled)
+	public void ScaleTo (float scale, float timePerUnit = kScaleTime, Vector3 velocity = default(Vector3), bool hideWhenScaled = false)
 	{
 		scaling = true;
 		targetScale = scale;

@@ -44,14 +44,8 @@ namespace TorroVex
 
 		public void QuitGame ()
 		{
-			if (null != junctionBeginInstance)
-			{
-				junctionBeginInstance.SetActive (false);
-			}
-			if (null != junctionEndInstance)
-			{
-				junctionEndInstance.SetActive (false);
-			}
+			junctionBeginInstance.SetActive (false);
+			junctionEndInstance.SetActive (false);
 		}
 
 		protected void Initialize ()
@@ -61,22 +55,12 @@ namespace TorroVex
 				return;
 			}
 			initialized = true;
-			if (null != junctionBegin)
-			{
-				junctionBeginInstance = (GameObject)Instantiate (junctionBegin);
-			}
-			if (null != junctionEnd)
-			{
-				junctionEndInstance = (GameObject)Instantiate (junctionEnd);
-			}
+			junctionBeginInstance = (GameObject)Instantiate (junctionBegin);
+			junctionEndInstance = (GameObject)Instantiate (junctionEnd);
 		}
 
 		protected void PlaceAtEnd (GameObject junction, StrawberryBlock lastBlock)
 		{
-			if (null == junction)
-			{
-				return;
-			}
 			Vector3 position;
 			Quaternion rotation;
 			lastBlock.GetAnchor (0, out position, out rotation);

@@ -1,30 +1,22 @@
 // Stands in for the ad SDKs: Chartboost's interstitials and the rewarded-video network behind
-// StrawberryCoinsServiceManager. Nothing is shown; an interstitial is logged and listed, and a rewarded
-// video stays playing until a test or the host says whether it was watched to the end.
+// StrawberryCoinsServiceManager. Nothing is shown; an interstitial is logged, and a rewarded video stays
+// playing until a test or the host says whether it was watched to the end.
 using System;
-using System.Collections.Generic;
 
 using UnityEngine;
 
 public class AdNetwork : MonoBehaviour
 {
-	/// <summary>Stand-in only: whether the network has a video to give (a test or the host may clear it).</summary>
-	public bool hasVideo = true;
-
-	/// <summary>Stand-in only: the locations of the interstitials shown, oldest first.</summary>
-	public readonly List<string> shownInterstitials = new List<string> ();
-
 	private Action<bool> videoClosed;
 
 	public void ShowInterstitial (string location)
 	{
 		Debug.Log ("AdNetwork: interstitial at " + location);
-		shownInterstitials.Add (location);
 	}
 
 	public bool IsVideoAvailable
 	{
-		get { return hasVideo && videoClosed == null; }
+		get { return videoClosed == null; }
 	}
 
 	/// <summary>Stand-in only: a rewarded video is playing and waits for FinishVideo.</summary>

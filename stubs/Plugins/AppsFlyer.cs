@@ -22,13 +22,8 @@ public class UnitySdkAppsFlyerImplementation : AppsFlyerImplementation
 	/// <summary>Stand-in only: every event tracked since this component was added, oldest first.</summary>
 	public readonly List<TrackedEvent> events = new List<TrackedEvent> ();
 
-	public string DeveloperKey { get; private set; }
-	public string AppleAppId { get; private set; }
-
 	public override void Initialize (string developerKey, string appleAppId)
 	{
-		DeveloperKey = developerKey;
-		AppleAppId = appleAppId;
 	}
 
 	public override void TrackEvent (string eventName, string currencyCode, string value)

@@ -45,12 +45,7 @@ public class NorronorAPIManager : MonoBehaviour
 
 public class NorronorNewsManager
 {
-	private static readonly NorronorNewsManager instance = new NorronorNewsManager ();
-
-	public static NorronorNewsManager Instance
-	{
-		get { return instance; }
-	}
+	public static readonly NorronorNewsManager Instance = new NorronorNewsManager ();
 
 	public int TotalNews
 	{

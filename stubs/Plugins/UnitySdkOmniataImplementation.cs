@@ -15,16 +15,10 @@ public class UnitySdkOmniataImplementation : MonoBehaviour, OmniataImplementatio
 	/// <summary>Stand-in only: every event tracked since this component was added, oldest first.</summary>
 	public readonly List<TrackedEvent> events = new List<TrackedEvent> ();
 
-	public string ApiKey { get; private set; }
-	public string UserId { get; private set; }
-
 	public bool ProcessEvents { get; set; }
 
 	public void Initialize (string apiKey, string userId)
 	{
-		ApiKey = apiKey;
-		UserId = userId;
-		ProcessEvents = true;
 	}
 
 	/// <summary>The SDK's load event opens a session.</summary>

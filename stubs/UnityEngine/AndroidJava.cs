@@ -3,11 +3,11 @@ using System;
 
 namespace UnityEngine
 {
-	public class AndroidJavaObject : IDisposable
+	public class AndroidJavaClass : IDisposable
 	{
-		protected readonly string className;
+		readonly string className;
 
-		public AndroidJavaObject (string className, params object[] args)
+		public AndroidJavaClass (string className)
 		{
 			this.className = className;
 		}
@@ -24,13 +24,6 @@ namespace UnityEngine
 		}
 
 		public void Dispose ()
-		{
-		}
-	}
-
-	public class AndroidJavaClass : AndroidJavaObject
-	{
-		public AndroidJavaClass (string className) : base (className)
 		{
 		}
 	}

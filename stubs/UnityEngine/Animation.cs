@@ -38,6 +38,19 @@ namespace UnityEngine
 			events.Sort ((a, b) => a.time.CompareTo (b.time));
 		}
 
+		// Sends the events' messages to the player's object; an event that deactivates the object ends those after it.
+		internal static void SendEvents (Behaviour player, List<string> names)
+		{
+			foreach (string name in names)
+			{
+				if (!player.live)
+				{
+					break;
+				}
+				player.gameObject.SendMessage (name);
+			}
+		}
+
 		// Names of the events whose time lies in (from, to], 0 included when from is 0; a looping clip repeats them every length.
 		internal void CollectEvents (float from, float to, bool loop, List<string> names)
 		{
@@ -88,11 +101,6 @@ namespace UnityEngine
 	{
 		Dictionary<string, AnimationState> states = new Dictionary<string, AnimationState> ();
 		AnimationClip defaultClip;
-
-		public Animation ()
-		{
-			MediaTicker.Add (this);
-		}
 
 		public AnimationClip clip
 		{
@@ -218,15 +226,7 @@ namespace UnityEngine
 					StopState (state);
 				}
 			}
-			// An event that deactivates the object ends those after it.
-			foreach (string name in fired)
-			{
-				if (!live)
-				{
-					break;
-				}
-				gameObject.SendMessage (name);
-			}
+			AnimationClip.SendEvents (this, fired);
 		}
 	}
 }

@@ -6,8 +6,7 @@ namespace UnityEngine
 {
 	public enum AnimatorCullingMode
 	{
-		AlwaysAnimate = 0,
-		BasedOnRenderers = 1
+		AlwaysAnimate = 0
 	}
 
 	public struct AnimatorStateInfo
@@ -41,12 +40,7 @@ namespace UnityEngine
 		HashSet<int> triggers = new HashSet<int> ();
 		State current;
 		float time;
-		bool playback;
-
-		public Animator ()
-		{
-			MediaTicker.Add (this);
-		}
+		internal bool playback;
 
 		public float speed { get; set; } = 1f;
 		public AnimatorCullingMode cullingMode { get; set; }
@@ -141,8 +135,6 @@ namespace UnityEngine
 		{
 		}
 
-		internal bool InPlayback { get { return playback; } }
-
 		// As in Unity, an animator that is disabled or deactivated starts over from the default state with its triggers cleared.
 		void OnDisable ()
 		{
@@ -181,15 +173,7 @@ namespace UnityEngine
 				current = Find (current.next);
 				current.clip.CollectEvents (0f, time, current.clip.wrapMode == WrapMode.Loop, fired);
 			}
-			// An event that deactivates the object ends those after it.
-			foreach (string name in fired)
-			{
-				if (!live)
-				{
-					break;
-				}
-				gameObject.SendMessage (name);
-			}
+			AnimationClip.SendEvents (this, fired);
 		}
 	}
 

@@ -51,17 +51,12 @@ namespace UnityEngine
 		public const int SystemSetting = -2;
 	}
 
-	// Log goes to standard output, warnings, errors and exceptions to standard error.
+	// Log goes to standard output, errors and exceptions to standard error.
 	public static class Debug
 	{
 		public static void Log (object message)
 		{
 			Console.Out.WriteLine (Text (message));
-		}
-
-		public static void LogWarning (object message)
-		{
-			Console.Error.WriteLine (Text (message));
 		}
 
 		public static void LogError (object message)

@@ -1,20 +1,11 @@
 // Part of the headless stand-in for the Unity engine: AudioSource and AudioClip as time-driven state (nothing is heard).
 namespace UnityEngine
 {
+	// Art and sound are not shipped: every clip is a blank one (length 0).
 	public sealed class AudioClip : Object
 	{
 		internal AudioClip ()
 		{
-		}
-
-		public float length { get; private set; }
-
-		public static AudioClip Create (string name, int lengthSamples, int channels, int frequency, bool _3D, bool stream)
-		{
-			AudioClip clip = new AudioClip ();
-			clip.name = name;
-			clip.length = (float)lengthSamples / frequency;
-			return clip;
 		}
 	}
 
@@ -22,11 +13,6 @@ namespace UnityEngine
 	public class AudioSource : Behaviour
 	{
 		AudioClip playedClip;
-
-		public AudioSource ()
-		{
-			MediaTicker.Add (this);
-		}
 
 		// Another clip stops the source, as in Unity.
 		public AudioClip clip
@@ -81,23 +67,20 @@ namespace UnityEngine
 			Stop ();
 		}
 
+		// A blank clip ends at once: a source that does not loop stops on its next frame.
 		internal void Tick (float deltaTime)
 		{
 			if (!isPlaying)
 			{
 				return;
 			}
-			time += deltaTime;
-			if (time >= playedClip.length)
+			if (loop)
 			{
-				if (loop && playedClip.length > 0f)
-				{
-					time %= playedClip.length;
-				}
-				else if (!loop)
-				{
-					Stop ();
-				}
+				time += deltaTime;
+			}
+			else
+			{
+				Stop ();
 			}
 		}
 	}

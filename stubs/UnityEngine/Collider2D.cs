@@ -32,23 +32,8 @@ namespace UnityEngine
 		}
 	}
 
+	// Named by the game's code; no object here carries one.
 	public class PolygonCollider2D : Collider2D
 	{
-		// No sprite outline to trace here: a new polygon is the unit square.
-		public Vector2[] points { get; set; } = { new Vector2 (-0.5f, -0.5f), new Vector2 (0.5f, -0.5f), new Vector2 (0.5f, 0.5f), new Vector2 (-0.5f, 0.5f) };
-
-		internal override bool Contains (Vector2 p)
-		{
-			bool inside = false;
-			for (int i = 0, j = points.Length - 1; i < points.Length; j = i++)
-			{
-				Vector2 a = points[i], b = points[j];
-				if ((a.y > p.y) != (b.y > p.y) && p.x < (b.x - a.x) * (p.y - a.y) / (b.y - a.y) + a.x)
-				{
-					inside = !inside;
-				}
-			}
-			return inside;
-		}
 	}
 }

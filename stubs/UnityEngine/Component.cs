@@ -1,7 +1,5 @@
 // Part of the headless stand-in for the Unity engine: Component, Behaviour and MonoBehaviour (coroutines, messages, legacy shortcuts).
-using System;
 using System.Collections;
-using System.Reflection;
 
 namespace UnityEngine
 {
@@ -35,16 +33,6 @@ namespace UnityEngine
 		public T GetComponent<T> ()
 		{
 			return owner.GetComponent<T> ();
-		}
-
-		public Component GetComponent (Type type)
-		{
-			return owner.GetComponent (type);
-		}
-
-		public T[] GetComponents<T> ()
-		{
-			return owner.GetComponents<T> ();
 		}
 
 		public T GetComponentInChildren<T> ()
@@ -133,35 +121,12 @@ namespace UnityEngine
 	{
 		public Coroutine StartCoroutine (IEnumerator routine)
 		{
-			return Coroutines.Start (this, routine, null);
-		}
-
-		public Coroutine StartCoroutine (string methodName, object value = null)
-		{
-			MethodInfo m = Scripts.Pick (Scripts.Named (GetType (), methodName), value);
-			if (m == null || !typeof (IEnumerator).IsAssignableFrom (m.ReturnType))
-			{
-				Debug.LogError ("Coroutine '" + methodName + "' couldn't be started!");
-				return null;
-			}
-			object[] args = m.GetParameters ().Length == 0 ? null : new object[] { value };
-			return Coroutines.Start (this, (IEnumerator)m.Invoke (this, args), methodName);
-		}
-
-		// Stops the coroutines started by this name.
-		public void StopCoroutine (string methodName)
-		{
-			Coroutines.Stop (co => co.owner == this && co.method == methodName);
+			return Coroutines.Start (this, routine);
 		}
 
 		public void StopCoroutine (IEnumerator routine)
 		{
 			Coroutines.Stop (co => co.owner == this && co.routine == routine);
-		}
-
-		public void StopAllCoroutines ()
-		{
-			Coroutines.Stop (co => co.owner == this);
 		}
 	}
 }

@@ -9,17 +9,6 @@ namespace UnityEngine
 	{
 	}
 
-	// Waits in scaled time.
-	public sealed class WaitForSeconds : YieldInstruction
-	{
-		internal readonly float seconds;
-
-		public WaitForSeconds (float seconds)
-		{
-			this.seconds = seconds;
-		}
-	}
-
 	public sealed class WaitForFixedUpdate : YieldInstruction
 	{
 	}
@@ -31,25 +20,14 @@ namespace UnityEngine
 	// Operations of the stand-in complete at once.
 	public class AsyncOperation : YieldInstruction
 	{
-		public bool isDone
-		{
-			get { return true; }
-		}
-
-		public float progress
-		{
-			get { return 1f; }
-		}
 	}
 
 	public sealed class Coroutine : YieldInstruction
 	{
 		internal MonoBehaviour owner;
 		internal IEnumerator routine;
-		internal string method;
 		internal Wait wait;
 		internal int frame;
-		internal double until;
 		internal bool finished, stopped;
 		internal List<Coroutine> waiters;
 
@@ -61,7 +39,6 @@ namespace UnityEngine
 	internal enum Wait
 	{
 		Frame,
-		Seconds,
 		FixedUpdate,
 		EndOfFrame,
 		Nested
@@ -72,18 +49,14 @@ namespace UnityEngine
 		static readonly List<Coroutine> running = new List<Coroutine> ();
 
 		// Runs the routine to its first yield at once, as Unity does.
-		internal static Coroutine Start (MonoBehaviour owner, IEnumerator routine, string method)
+		internal static Coroutine Start (MonoBehaviour owner, IEnumerator routine)
 		{
-			if (routine == null)
-			{
-				throw new NullReferenceException ("routine is null");
-			}
 			if (!owner.gameObject.activeInHierarchy)
 			{
 				Debug.LogError ("Coroutine couldn't be started because the game object '" + owner.name + "' is inactive!");
 				return null;
 			}
-			Coroutine co = new Coroutine { owner = owner, routine = routine, method = method };
+			Coroutine co = new Coroutine { owner = owner, routine = routine };
 			running.Add (co);
 			Run (co);
 			return co;
@@ -135,11 +108,6 @@ namespace UnityEngine
 					(child.waiters ??= new List<Coroutine> ()).Add (co);
 					co.wait = Wait.Nested;
 				}
-				else if (current is WaitForSeconds)
-				{
-					co.wait = Wait.Seconds;
-					co.until = Time.now + ((WaitForSeconds)current).seconds;
-				}
 				else
 				{
 					// Null, an AsyncOperation (always done) or anything else: the next frame.
@@ -149,21 +117,12 @@ namespace UnityEngine
 			}
 		}
 
-		// Resumes the coroutines waiting for this point of the frame (Frame covers null, WaitForSeconds and AsyncOperation).
+		// Resumes the coroutines waiting for this point of the frame; those that yielded null wait for the next frame.
 		internal static void Resume (Wait point)
 		{
 			foreach (Coroutine co in running.ToArray ())
 			{
-				if (co.stopped || co.finished)
-				{
-					continue;
-				}
-				bool ready = co.wait == point;
-				if (point == Wait.Frame)
-				{
-					ready = Time.frameCount > co.frame && (co.wait == Wait.Frame || co.wait == Wait.Seconds && Time.now >= co.until);
-				}
-				if (ready)
+				if (!co.stopped && !co.finished && co.wait == point && (point != Wait.Frame || Time.frameCount > co.frame))
 				{
 					Run (co);
 				}
@@ -180,15 +139,6 @@ namespace UnityEngine
 					running.Remove (co);
 				}
 			}
-		}
-
-		internal static void Clear ()
-		{
-			foreach (Coroutine co in running)
-			{
-				co.stopped = true;
-			}
-			running.Clear ();
 		}
 	}
 }

@@ -31,27 +31,19 @@ namespace UnityEngine
 			Scripts.Compact ();
 			Scripts.CallStarts ();
 			float step = Time.fixedDeltaTime;
-			while (step > 0f && Time.fixedNow + step <= Time.now + 1e-6)
+			while (Time.fixedNow + step <= Time.now + 1e-6)
 			{
 				Time.fixedNow += step;
-				Time.inFixedStep = true;
-				try
-				{
-					Scripts.CallEach (l => l.FixedUpdate);
-					Physics.Simulate (step);
-					Coroutines.Resume (Wait.FixedUpdate);
-				}
-				finally
-				{
-					Time.inFixedStep = false;
-				}
+				Scripts.CallEach (l => l.FixedUpdate);
+				Physics.Simulate (step);
+				Coroutines.Resume (Wait.FixedUpdate);
 			}
 			Scripts.CallStarts ();
 			Scripts.CallEach (l => l.Update);
 			Coroutines.Resume (Wait.Frame);
-			MediaTicker.Tick (Time.deltaTime);
+			MediaTicker.Tick (Time.frameDelta);
 			Scripts.CallEach (l => l.LateUpdate);
-			Scripts.CallPreRender ();
+			Scripts.CallEach (l => l.OnPreRender, c => c.camera != null && c.camera.enabled);
 			Coroutines.Resume (Wait.EndOfFrame);
 			Object.ProcessPendingDestroys ();
 		}
@@ -91,7 +83,7 @@ namespace UnityEngine
 			}
 			GameObject.all.Clear ();
 			Scripts.all.Clear ();
-			Coroutines.Clear ();
+			Coroutines.Stop (co => true);
 			Object.ClearPendingDestroys ();
 			Time.Reset ();
 			Input.Reset ();
@@ -142,7 +134,7 @@ namespace UnityEngine
 			OnPreRender = Find (t, "OnPreRender", 0);
 			OnDisable = Find (t, "OnDisable", 0);
 			OnDestroy = Find (t, "OnDestroy", 0);
-			OnApplicationPause = Find (t, "OnApplicationPause", 1) ?? Find (t, "OnApplicationPause", 0);
+			OnApplicationPause = Find (t, "OnApplicationPause", 1);
 			OnApplicationQuit = Find (t, "OnApplicationQuit", 0);
 			looped = Start != null || FixedUpdate != null || Update != null || LateUpdate != null || OnPreRender != null
 				|| OnApplicationPause != null || OnApplicationQuit != null;
@@ -150,7 +142,7 @@ namespace UnityEngine
 
 		static MethodInfo Find (Type t, string name, int parameters)
 		{
-			foreach (MethodInfo m in Scripts.Methods (t, name, typeof (Component)))
+			foreach (MethodInfo m in Scripts.Methods (t, name))
 			{
 				if (m.GetParameters ().Length == parameters)
 				{
@@ -169,11 +161,11 @@ namespace UnityEngine
 		// The components with methods the player loop calls, in the order they were added.
 		internal static readonly List<Component> all = new List<Component> ();
 
-		// Instance methods of that name with at most one parameter, from the type up to (not including) stop.
-		internal static List<MethodInfo> Methods (Type t, string name, Type stop)
+		// Instance methods of that name with at most one parameter, declared below Component.
+		internal static List<MethodInfo> Methods (Type t, string name)
 		{
 			List<MethodInfo> found = new List<MethodInfo> ();
-			for (; t != null && t != stop; t = t.BaseType)
+			for (; t != typeof (Component); t = t.BaseType)
 			{
 				foreach (MethodInfo m in t.GetMethods (BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 				{
@@ -192,7 +184,7 @@ namespace UnityEngine
 			MethodInfo[] ms;
 			if (!named.TryGetValue (key, out ms))
 			{
-				ms = named[key] = Methods (t, name, typeof (MonoBehaviour)).ToArray ();
+				ms = named[key] = Methods (t, name).ToArray ();
 			}
 			return ms;
 		}
@@ -242,7 +234,7 @@ namespace UnityEngine
 			IEnumerator routine = result as IEnumerator;
 			if (routine != null && c is MonoBehaviour)
 			{
-				Coroutines.Start ((MonoBehaviour)c, routine, null);
+				Coroutines.Start ((MonoBehaviour)c, routine);
 			}
 		}
 
@@ -349,6 +341,20 @@ namespace UnityEngine
 			}
 		}
 
+		// Activates or deactivates the object when its activeInHierarchy now differs from was.
+		internal static void ActiveChanged (GameObject go, bool was)
+		{
+			bool now = go.activeInHierarchy;
+			if (now && !was)
+			{
+				Activate (go);
+			}
+			else if (was && !now)
+			{
+				Deactivate (go);
+			}
+		}
+
 		// OnDisable through the hierarchy; the objects' coroutines stop.
 		internal static void Deactivate (GameObject go)
 		{
@@ -378,30 +384,15 @@ namespace UnityEngine
 			}
 		}
 
-		// Enabled components of active objects that have started.
-		internal static void CallEach (Func<Life, MethodInfo> pick)
+		// Enabled components of active objects that have started (and pass the test, when there is one).
+		internal static void CallEach (Func<Life, MethodInfo> pick, Func<Component, bool> when = null)
 		{
 			foreach (Component c in all.ToArray ())
 			{
 				MethodInfo m = pick (c.life);
-				if (m != null && c.live && c.started && !c.destroyed)
+				if (m != null && c.live && c.started && !c.destroyed && (when == null || when (c)))
 				{
 					Call (c, m);
-				}
-			}
-		}
-
-		internal static void CallPreRender ()
-		{
-			foreach (Component c in all.ToArray ())
-			{
-				if (c.life.OnPreRender != null && c.live && !c.destroyed)
-				{
-					Camera cam = c.owner.GetComponent<Camera> ();
-					if (cam != null && cam.enabled)
-					{
-						Call (c, c.life.OnPreRender);
-					}
 				}
 			}
 		}
@@ -418,23 +409,13 @@ namespace UnityEngine
 			}
 		}
 
-		// how: 0 the object, 1 it and its children, 2 it and its parents.
-		internal static void Send (GameObject go, string methodName, object value, SendMessageOptions options, int how)
+		// To the object, then (upwards) to each of its parents.
+		internal static void Send (GameObject go, string methodName, object value, SendMessageOptions options, bool upwards)
 		{
 			bool received = false;
-			if (how == 1)
+			for (Transform t = go.transform; (object)t != null; t = upwards ? t.parent_ : null)
 			{
-				foreach (Transform t in go.GetComponentsInChildren<Transform> ())
-				{
-					received |= Deliver (t.owner, methodName, value);
-				}
-			}
-			else
-			{
-				for (Transform t = go.transform; (object)t != null; t = how == 2 ? t.parent_ : null)
-				{
-					received |= Deliver (t.owner, methodName, value);
-				}
+				received |= Deliver (t.owner, methodName, value);
 			}
 			if (!received && options == SendMessageOptions.RequireReceiver)
 			{

@@ -20,10 +20,6 @@ namespace UnityEngine
 		// A prefab asset (see EngineLoop.MakePrefab): out of the scene, its hierarchy is never active.
 		internal bool prefab;
 
-		public GameObject () : this ("New Game Object")
-		{
-		}
-
 		public GameObject (string name) : this (name, true)
 		{
 		}
@@ -78,15 +74,7 @@ namespace UnityEngine
 			}
 			bool was = activeInHierarchy;
 			active = value;
-			bool now = activeInHierarchy;
-			if (now && !was)
-			{
-				Scripts.Activate (this);
-			}
-			else if (was && !now)
-			{
-				Scripts.Deactivate (this);
-			}
+			Scripts.ActiveChanged (this, was);
 		}
 
 		public bool CompareTag (string tag)
@@ -108,14 +96,9 @@ namespace UnityEngine
 		// Adds the [RequireComponent] types first; Awake and OnEnable run at once when the object is active.
 		public Component AddComponent (Type componentType)
 		{
-			if (componentType.IsAbstract || !typeof (Component).IsAssignableFrom (componentType) || componentType == typeof (Transform))
-			{
-				Debug.LogError ("AddComponent: cannot add a component of type " + componentType.Name + " to " + objectName);
-				return null;
-			}
 			foreach (RequireComponent req in componentType.GetCustomAttributes (typeof (RequireComponent), true))
 			{
-				if (req.m_Type0 != null && GetComponent (req.m_Type0) == null)
+				if (GetComponent (req.m_Type0) == null)
 				{
 					AddComponent (req.m_Type0);
 				}
@@ -148,14 +131,7 @@ namespace UnityEngine
 
 		public T GetComponent<T> ()
 		{
-			foreach (Component c in components)
-			{
-				if (c is T)
-				{
-					return (T)(object)c;
-				}
-			}
-			return default (T);
+			return (T)(object)GetComponent (typeof (T));
 		}
 
 		public T[] GetComponents<T> ()
@@ -230,32 +206,18 @@ namespace UnityEngine
 		// Every MonoBehaviour of the object gets it, disabled ones too; an inactive object gets nothing.
 		public void SendMessage (string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
 		{
-			Scripts.Send (this, methodName, value, options, 0);
+			Scripts.Send (this, methodName, value, options, false);
 		}
 
 		public void SendMessage (string methodName, SendMessageOptions options)
 		{
-			Scripts.Send (this, methodName, null, options, 0);
+			Scripts.Send (this, methodName, null, options, false);
 		}
 
-		public void BroadcastMessage (string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-		{
-			Scripts.Send (this, methodName, value, options, 1);
-		}
-
-		public void BroadcastMessage (string methodName, SendMessageOptions options)
-		{
-			Scripts.Send (this, methodName, null, options, 1);
-		}
-
-		public void SendMessageUpwards (string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-		{
-			Scripts.Send (this, methodName, value, options, 2);
-		}
-
+		// The object, then each of its parents.
 		public void SendMessageUpwards (string methodName, SendMessageOptions options)
 		{
-			Scripts.Send (this, methodName, null, options, 2);
+			Scripts.Send (this, methodName, null, options, true);
 		}
 
 		public Animation animation
@@ -268,40 +230,15 @@ namespace UnityEngine
 			get { return GetComponent<Renderer> (); }
 		}
 
-		// An active object by name, or by a path of names ("a/b"; "/a/b" starts at a root).
+		// The first active object of that name.
 		public static GameObject Find (string name)
 		{
-			string[] path = name.Trim ('/').Split ('/');
-			foreach (GameObject go in all)
-			{
-				if (go.destroyed || go.objectName != path[path.Length - 1] || !go.activeInHierarchy)
-				{
-					continue;
-				}
-				Transform t = go.transform.parent_;
-				int i = path.Length - 2;
-				for (; i >= 0 && (object)t != null && t.owner.objectName == path[i]; i--)
-				{
-					t = t.parent_;
-				}
-				if (i < 0 && (!name.StartsWith ("/") || (object)t == null))
-				{
-					return go;
-				}
-			}
-			return null;
+			return Array.Find (FindObjectsOfType<GameObject> (), go => go.objectName == name);
 		}
 
 		public static GameObject FindGameObjectWithTag (string tag)
 		{
-			foreach (GameObject go in all)
-			{
-				if (!go.destroyed && go.tag == tag && go.activeInHierarchy)
-				{
-					return go;
-				}
-			}
-			return null;
+			return Array.Find (FindObjectsOfType<GameObject> (), go => go.tag == tag);
 		}
 	}
 }

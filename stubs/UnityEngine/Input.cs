@@ -19,31 +19,25 @@ namespace UnityEngine
 		public TouchPhase phase { get; set; }
 	}
 
-	// Unity's key codes (the ones a keyboard host passes).
+	// Unity's codes of the keys the game reads.
 	public enum KeyCode
 	{
-		None = 0,
-		Backspace = 8,
-		Return = 13,
 		Escape = 27,
 		Space = 32,
-		A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
 		UpArrow = 273,
 		DownArrow = 274,
 		RightArrow = 275,
 		LeftArrow = 276
 	}
 
-	// The Set* members are the stand-in's: keys, mouse buttons, mouse position and acceleration are held until set
-	// again; touches and axes count for the next frame only. As on a device, the first touch also drives the mouse
-	// (position, button 0).
+	// The Set* members are the stand-in's: keys and acceleration are held until set again; touches count for the
+	// next frame only. The first touch also drives the mouse (position, button 0); without touches it rests at the origin.
 	public static class Input
 	{
 		static HashSet<KeyCode> keysSet = new HashSet<KeyCode> (), keys = new HashSet<KeyCode> (), keysBefore = new HashSet<KeyCode> ();
-		static bool[] buttonsSet = new bool[3], buttons = new bool[3], buttonsBefore = new bool[3];
-		static Vector3 mouseSet, mouse, accelerationSet, accelerationNow;
+		static bool button, buttonBefore;
+		static Vector3 mouse, accelerationSet, accelerationNow;
 		static Touch[] touchesSet = new Touch[0], touches = new Touch[0];
-		static Dictionary<string, float> axesSet = new Dictionary<string, float> (), axes = new Dictionary<string, float> ();
 
 		public static void SetKey (KeyCode key, bool pressed)
 		{
@@ -57,16 +51,6 @@ namespace UnityEngine
 			}
 		}
 
-		public static void SetMouseButton (int button, bool pressed)
-		{
-			buttonsSet[button] = pressed;
-		}
-
-		public static void SetMousePosition (Vector3 position)
-		{
-			mouseSet = position;
-		}
-
 		public static void SetAcceleration (Vector3 acceleration)
 		{
 			accelerationSet = acceleration;
@@ -77,12 +61,6 @@ namespace UnityEngine
 			touchesSet = touches;
 		}
 
-		// E.g. "Mouse ScrollWheel".
-		public static void SetAxis (string axisName, float value)
-		{
-			axesSet[axisName] = value;
-		}
-
 		internal static void NextFrame ()
 		{
 			HashSet<KeyCode> k = keysBefore;
@@ -90,21 +68,12 @@ namespace UnityEngine
 			keys = k;
 			keys.Clear ();
 			keys.UnionWith (keysSet);
-			buttons.CopyTo (buttonsBefore, 0);
-			buttonsSet.CopyTo (buttons, 0);
-			mouse = mouseSet;
 			accelerationNow = accelerationSet;
 			touches = touchesSet;
 			touchesSet = new Touch[0];
-			if (touches.Length > 0)
-			{
-				mouse = touches[0].position;
-				buttons[0] |= touches[0].phase != TouchPhase.Ended && touches[0].phase != TouchPhase.Canceled;
-			}
-			Dictionary<string, float> a = axes;
-			axes = axesSet;
-			axesSet = a;
-			axesSet.Clear ();
+			buttonBefore = button;
+			button = touches.Length > 0 && touches[0].phase != TouchPhase.Ended && touches[0].phase != TouchPhase.Canceled;
+			mouse = touches.Length > 0 ? (Vector3)touches[0].position : Vector3.zero;
 		}
 
 		internal static void Reset ()
@@ -112,13 +81,9 @@ namespace UnityEngine
 			keysSet.Clear ();
 			keys.Clear ();
 			keysBefore.Clear ();
-			buttonsSet = new bool[3];
-			buttons = new bool[3];
-			buttonsBefore = new bool[3];
-			mouseSet = mouse = accelerationSet = accelerationNow = Vector3.zero;
+			button = buttonBefore = false;
+			mouse = accelerationSet = accelerationNow = Vector3.zero;
 			touchesSet = touches = new Touch[0];
-			axesSet.Clear ();
-			axes.Clear ();
 		}
 
 		public static int touchCount
@@ -138,22 +103,17 @@ namespace UnityEngine
 
 		public static bool GetMouseButton (int button)
 		{
-			return buttons[button];
+			return button == 0 && Input.button;
 		}
 
 		public static bool GetMouseButtonDown (int button)
 		{
-			return buttons[button] && !buttonsBefore[button];
+			return button == 0 && Input.button && !buttonBefore;
 		}
 
 		public static bool GetMouseButtonUp (int button)
 		{
-			return !buttons[button] && buttonsBefore[button];
-		}
-
-		public static bool GetKey (KeyCode key)
-		{
-			return keys.Contains (key);
+			return button == 0 && !Input.button && buttonBefore;
 		}
 
 		public static bool GetKeyDown (KeyCode key)
@@ -166,10 +126,10 @@ namespace UnityEngine
 			return !keys.Contains (key) && keysBefore.Contains (key);
 		}
 
+		// No axis is ever moved here.
 		public static float GetAxis (string axisName)
 		{
-			float v;
-			return axes.TryGetValue (axisName, out v) ? v : 0f;
+			return 0f;
 		}
 
 		public static Vector3 acceleration

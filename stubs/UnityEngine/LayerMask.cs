@@ -5,12 +5,6 @@ namespace UnityEngine
 	{
 		int mask;
 
-		public int value
-		{
-			get { return mask; }
-			set { mask = value; }
-		}
-
 		public static implicit operator int (LayerMask mask)
 		{
 			return mask.mask;
@@ -21,18 +15,10 @@ namespace UnityEngine
 			return new LayerMask { mask = intVal };
 		}
 
+		// The project's one named layer the game looks up: its UI layer.
 		public static int NameToLayer (string layerName)
 		{
-			// Unity's built-in layers, and the UI layer the game names.
-			switch (layerName)
-			{
-				case "Default": return 0;
-				case "TransparentFX": return 1;
-				case "Ignore Raycast": return 2;
-				case "Water": return 4;
-				case "UI_DALTETEC": return 31;
-				default: return -1;
-			}
+			return layerName == "UI_DALTETEC" ? 31 : -1;
 		}
 	}
 }

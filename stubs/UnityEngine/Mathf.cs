@@ -7,31 +7,24 @@ namespace UnityEngine
 	{
 		public const float PI = 3.14159274f;
 		public const float Infinity = float.PositiveInfinity;
-		public const float NegativeInfinity = float.NegativeInfinity;
 		public const float Deg2Rad = PI / 180f;
 		public const float Rad2Deg = 180f / PI;
-		public static readonly float Epsilon = float.Epsilon;
 
 		public static float Sin (float f) { return (float)Math.Sin (f); }
 		public static float Cos (float f) { return (float)Math.Cos (f); }
 		public static float Tan (float f) { return (float)Math.Tan (f); }
-		public static float Asin (float f) { return (float)Math.Asin (f); }
 		public static float Acos (float f) { return (float)Math.Acos (f); }
 		public static float Atan (float f) { return (float)Math.Atan (f); }
 		public static float Atan2 (float y, float x) { return (float)Math.Atan2 (y, x); }
 		public static float Sqrt (float f) { return (float)Math.Sqrt (f); }
 		public static float Pow (float f, float p) { return (float)Math.Pow (f, p); }
 		public static float Abs (float f) { return Math.Abs (f); }
-		public static int Abs (int value) { return Math.Abs (value); }
 
 		public static float Min (float a, float b) { return a < b ? a : b; }
 		public static int Min (int a, int b) { return a < b ? a : b; }
 		public static float Max (float a, float b) { return a > b ? a : b; }
 		public static int Max (int a, int b) { return a > b ? a : b; }
 
-		public static float Ceil (float f) { return (float)Math.Ceiling (f); }
-		public static float Floor (float f) { return (float)Math.Floor (f); }
-		public static float Round (float f) { return (float)Math.Round (f); }
 		public static int CeilToInt (float f) { return (int)Math.Ceiling (f); }
 		public static int FloorToInt (float f) { return (int)Math.Floor (f); }
 		public static int RoundToInt (float f) { return (int)Math.Round (f); }
@@ -57,21 +50,12 @@ namespace UnityEngine
 
 		public static float Clamp01 (float value)
 		{
-			if (value < 0f)
-				return 0f;
-			if (value > 1f)
-				return 1f;
-			return value;
+			return Clamp (value, 0f, 1f);
 		}
 
 		public static float Lerp (float from, float to, float t)
 		{
 			return from + (to - from) * Clamp01 (t);
-		}
-
-		public static float LerpAngle (float a, float b, float t)
-		{
-			return a + DeltaAngle (a, b) * Clamp01 (t);
 		}
 
 		public static float InverseLerp (float from, float to, float value)
@@ -86,18 +70,6 @@ namespace UnityEngine
 			if (Abs (target - current) <= maxDelta)
 				return target;
 			return current + Sign (target - current) * maxDelta;
-		}
-
-		public static float SmoothStep (float from, float to, float t)
-		{
-			t = Clamp01 (t);
-			t = -2f * t * t * t + 3f * t * t;
-			return to * t + from * (1f - t);
-		}
-
-		public static bool Approximately (float a, float b)
-		{
-			return Abs (b - a) < Max (1E-06f * Max (Abs (a), Abs (b)), Epsilon * 8f);
 		}
 
 		public static float SmoothDamp (float current, float target, ref float currentVelocity, float smoothTime, float maxSpeed, float deltaTime)
@@ -120,25 +92,6 @@ namespace UnityEngine
 				currentVelocity = (output - originalTo) / deltaTime;
 			}
 			return output;
-		}
-
-		public static float Repeat (float t, float length)
-		{
-			return Clamp (t - Floor (t / length) * length, 0f, length);
-		}
-
-		public static float PingPong (float t, float length)
-		{
-			t = Repeat (t, length * 2f);
-			return length - Abs (t - length);
-		}
-
-		public static float DeltaAngle (float current, float target)
-		{
-			float delta = Repeat (target - current, 360f);
-			if (delta > 180f)
-				delta -= 360f;
-			return delta;
 		}
 	}
 }

@@ -1,41 +1,26 @@
 // Part of the headless stand-in for the Unity engine: advances animations, animators and audio sources once per frame.
-using System.Collections.Generic;
-
 namespace UnityEngine
 {
 	internal static class MediaTicker
 	{
-		static readonly List<Behaviour> media = new List<Behaviour> ();
-
-		internal static void Add (Behaviour behaviour)
-		{
-			media.Add (behaviour);
-		}
-
 		// Enabled ones on active objects; animators in playback mode stay put; audio runs in unscaled time.
 		internal static void Tick (float deltaTime)
 		{
-			media.RemoveAll (b => b.destroyed);
-			foreach (Behaviour b in media.ToArray ())
+			foreach (Behaviour b in Object.FindObjectsOfType<Behaviour> ())
 			{
 				if (!b.live || b.destroyed)
 				{
 					continue;
 				}
-				Animation animation = b as Animation;
-				Animator animator = b as Animator;
-				if (animation != null)
+				if (b is Animation)
 				{
-					animation.Tick (deltaTime);
+					((Animation)b).Tick (deltaTime);
 				}
-				else if (animator != null)
+				else if (b is Animator && !((Animator)b).playback)
 				{
-					if (!animator.InPlayback)
-					{
-						animator.Update (deltaTime);
-					}
+					((Animator)b).Update (deltaTime);
 				}
-				else
+				else if (b is AudioSource)
 				{
 					((AudioSource)b).Tick (Time.unscaledDeltaTime);
 				}

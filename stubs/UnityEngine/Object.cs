@@ -10,7 +10,7 @@ namespace UnityEngine
 	public class Object
 	{
 		static int lastId;
-		static readonly List<KeyValuePair<Object, float>> pendingDestroys = new List<KeyValuePair<Object, float>> ();
+		static readonly List<Object> pendingDestroys = new List<Object> ();
 
 		int instanceId = ++lastId;
 		internal string objectName = "";
@@ -38,22 +38,6 @@ namespace UnityEngine
 			return instanceId;
 		}
 
-		public override bool Equals (object other)
-		{
-			Object o = other as Object;
-			return ((object)o != null || other == null) && Same (this, o);
-		}
-
-		public override int GetHashCode ()
-		{
-			return instanceId;
-		}
-
-		public override string ToString ()
-		{
-			return name + " (" + GetType ().FullName + ")";
-		}
-
 		// A destroyed object compares equal to null, as in Unity; two live references compare by identity.
 		static bool Same (Object a, Object b)
 		{
@@ -75,11 +59,6 @@ namespace UnityEngine
 			return !Same (x, y);
 		}
 
-		public static implicit operator bool (Object exists)
-		{
-			return !Same (exists, null);
-		}
-
 		public static Object Instantiate (Object original)
 		{
 			return Clone (original, false, Vector3.zero, Quaternion.identity);
@@ -90,12 +69,12 @@ namespace UnityEngine
 			return Clone (original, true, position, rotation);
 		}
 
-		// Takes effect at the end of the frame (or t seconds later); the object stays usable until then.
-		public static void Destroy (Object obj, float t = 0f)
+		// Takes effect at the end of the frame; the object stays usable until then.
+		public static void Destroy (Object obj)
 		{
 			if (obj != null)
 			{
-				pendingDestroys.Add (new KeyValuePair<Object, float> (obj, Time.time + t));
+				pendingDestroys.Add (obj);
 			}
 		}
 
@@ -155,18 +134,15 @@ namespace UnityEngine
 
 		internal static void ProcessPendingDestroys ()
 		{
+			// Objects that OnDestroy destroys in turn go too.
 			for (int i = 0; i < pendingDestroys.Count; i++)
 			{
-				KeyValuePair<Object, float> p = pendingDestroys[i];
-				if (p.Value <= Time.time)
+				if (pendingDestroys[i] != null)
 				{
-					pendingDestroys.RemoveAt (i--);
-					if (p.Key != null)
-					{
-						DestroyNow (p.Key);
-					}
+					DestroyNow (pendingDestroys[i]);
 				}
 			}
+			pendingDestroys.Clear ();
 		}
 
 		internal static void ClearPendingDestroys ()
@@ -180,11 +156,7 @@ namespace UnityEngine
 		{
 			GameObject go = obj as GameObject;
 			Component component = obj as Component;
-			if (component is Transform)
-			{
-				Debug.LogError ("Destroying the transform component is not allowed.");
-			}
-			else if (go != null)
+			if (go != null)
 			{
 				if (go.dying)
 				{
@@ -245,20 +217,8 @@ namespace UnityEngine
 
 		static Object Clone (Object original, bool place, Vector3 position, Quaternion rotation)
 		{
-			if (original == null)
-			{
-				throw new ArgumentException ("The Object you want to instantiate is null.");
-			}
 			Dictionary<object, object> map = new Dictionary<object, object> (ReferenceEqualityComparer.Instance);
-			GameObject srcRoot = original as GameObject ?? (original as Component)?.gameObject;
-			if (srcRoot == null)
-			{
-				Object asset = CreateFresh (original.GetType ());
-				map[original] = asset;
-				CopyState (original, asset, typeof (Object), map);
-				asset.objectName = original.objectName + "(Clone)";
-				return asset;
-			}
+			GameObject srcRoot = original as GameObject ?? ((Component)original).gameObject;
 			List<KeyValuePair<Component, Component>> pairs = new List<KeyValuePair<Component, Component>> ();
 			GameObject root = CloneTree (srcRoot, null, map, pairs);
 			root.objectName = srcRoot.objectName + "(Clone)";
@@ -266,7 +226,7 @@ namespace UnityEngine
 			root.transform.localRotation = place ? rotation : srcRoot.transform.rotation;
 			foreach (KeyValuePair<Component, Component> p in pairs)
 			{
-				CopyState (p.Key, p.Value, typeof (Component), map);
+				CopyState (p.Key, p.Value, map);
 			}
 			if (root.activeInHierarchy)
 			{
@@ -309,33 +269,17 @@ namespace UnityEngine
 			return go;
 		}
 
-		static Object CreateFresh (Type type)
-		{
-			if (type.GetConstructor (BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
-			{
-				return (Object)Activator.CreateInstance (type, true);
-			}
-			Object o = (Object)RuntimeHelpers.GetUninitializedObject (type);
-			o.instanceId = ++lastId;
-			o.objectName = "";
-			return o;
-		}
-
 		// The engine's own classes copy all their state; script classes copy what Unity serializes.
-		static void CopyState (object src, object dst, Type stop, Dictionary<object, object> map)
+		static void CopyState (Component src, Component dst, Dictionary<object, object> map)
 		{
-			for (Type level = src.GetType (); level != stop; level = level.BaseType)
+			for (Type level = src.GetType (); level != typeof (Component); level = level.BaseType)
 			{
 				bool engine = level.Assembly == typeof (Object).Assembly;
 				foreach (FieldInfo f in level.GetFields (BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 				{
 					if (engine)
 					{
-						// Read-only value fields (ids) belong to the fresh instance.
-						if (!(f.IsInitOnly && f.FieldType.IsValueType))
-						{
-							f.SetValue (dst, DeepCopy (f.GetValue (src), map));
-						}
+						f.SetValue (dst, DeepCopy (f.GetValue (src), map));
 					}
 					else if (IsSerializedField (f))
 					{
@@ -357,7 +301,7 @@ namespace UnityEngine
 				return map.TryGetValue (value, out mapped) ? mapped : value;
 			}
 			Type type = value.GetType ();
-			if (type.IsPrimitive || type.IsEnum || value is string || value is MemberInfo || value is Delegate || type.IsPointer)
+			if (type.IsPrimitive || type.IsEnum || value is string)
 			{
 				return value;
 			}
@@ -369,10 +313,6 @@ namespace UnityEngine
 			Array array = value as Array;
 			if (array != null)
 			{
-				if (array.Rank != 1)
-				{
-					return array.Clone ();
-				}
 				Array a = Array.CreateInstance (type.GetElementType (), array.Length);
 				map[value] = a;
 				for (int i = 0; i < array.Length; i++)

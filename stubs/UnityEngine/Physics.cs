@@ -8,21 +8,6 @@ namespace UnityEngine
 		public Vector3 point { get; internal set; }
 		public Vector3 normal { get; internal set; }
 		public float distance { get; internal set; }
-		public Collider collider { get; internal set; }
-
-		public Rigidbody rigidbody
-		{
-			get { return collider != null ? collider.attachedRigidbody : null; }
-		}
-
-		public Transform transform
-		{
-			get
-			{
-				Rigidbody rb = rigidbody;
-				return rb != null ? rb.transform : collider != null ? collider.transform : null;
-			}
-		}
 	}
 
 	public struct ContactPoint
@@ -30,8 +15,6 @@ namespace UnityEngine
 		public Vector3 point { get; internal set; }
 		// Points out of the other collider, towards this one.
 		public Vector3 normal { get; internal set; }
-		public Collider thisCollider { get; internal set; }
-		public Collider otherCollider { get; internal set; }
 	}
 
 	public class Collision
@@ -46,21 +29,14 @@ namespace UnityEngine
 		{
 			get { return rigidbody != null ? rigidbody.gameObject : collider.gameObject; }
 		}
-
-		public Transform transform
-		{
-			get { return rigidbody != null ? rigidbody.transform : collider.transform; }
-		}
 	}
 
 	public static class Physics
 	{
-		// Every layer but Ignore Raycast (2).
-		public const int DefaultRaycastLayers = ~(1 << 2);
 		// Solid shapes closer than this are in contact.
 		const float ContactOffset = 0.01f;
 
-		public static Vector3 gravity { get; set; } = new Vector3 (0f, -9.81f, 0f);
+		public static Vector3 gravity { get; } = new Vector3 (0f, -9.81f, 0f);
 
 		class Pair
 		{
@@ -74,18 +50,14 @@ namespace UnityEngine
 		static Dictionary<long, Pair> pairs = new Dictionary<long, Pair> ();
 
 		// Hits triggers too (Unity 4's default); a ray starting inside a collider does not hit it.
-		public static bool Raycast (Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
+		public static bool Raycast (Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask)
 		{
 			hitInfo = new RaycastHit ();
 			Vector3 dir = direction.normalized;
-			if (dir == Vector3.zero)
-			{
-				return false;
-			}
 			bool found = false;
 			foreach (Collider c in Object.FindObjectsOfType<Collider> ())
 			{
-				if (!c.enabled || 0 == (layerMask & (1 << c.gameObject.layer)))
+				if (0 == (layerMask & (1 << c.gameObject.layer)))
 				{
 					continue;
 				}
@@ -96,7 +68,7 @@ namespace UnityEngine
 				if (got && t <= maxDistance && (!found || t < hitInfo.distance))
 				{
 					found = true;
-					hitInfo = new RaycastHit { point = origin + dir * t, normal = n, distance = t, collider = c };
+					hitInfo = new RaycastHit { point = origin + dir * t, normal = n, distance = t };
 				}
 			}
 			return found;
@@ -174,11 +146,8 @@ namespace UnityEngine
 			List<Rigidbody> rbs = new List<Rigidbody> ();
 			foreach (Collider c in Object.FindObjectsOfType<Collider> ())
 			{
-				if (c.enabled)
-				{
-					cols.Add (c);
-					rbs.Add (c.attachedRigidbody);
-				}
+				cols.Add (c);
+				rbs.Add (c.attachedRigidbody);
 			}
 			foreach (Rigidbody body in bodies)
 			{
@@ -235,10 +204,10 @@ namespace UnityEngine
 					continue;
 				}
 				string msg = enter ? "OnCollisionEnter" : "OnCollisionStay";
-				Send (p.a, p.ra, msg, Hit (p.a, p.ra, p.b, p.rb, p.normal, p.point, true));
-				Send (p.b, p.rb, msg, Hit (p.b, p.rb, p.a, p.ra, -p.normal, p.point, true));
+				Send (p.a, p.ra, msg, Hit (p.ra, p.b, p.rb, p.normal, p.point, true));
+				Send (p.b, p.rb, msg, Hit (p.rb, p.a, p.ra, -p.normal, p.point, true));
 			}
-			// A pair ends with messages only while both sides are live (none when one is disabled or destroyed).
+			// A pair ends with messages only while both sides are live (none when one is deactivated or destroyed).
 			foreach (KeyValuePair<long, Pair> kv in before)
 			{
 				Pair p = kv.Value;
@@ -252,8 +221,8 @@ namespace UnityEngine
 					Send (p.b, p.rb, "OnTriggerExit", p.a);
 					continue;
 				}
-				Send (p.a, p.ra, "OnCollisionExit", Hit (p.a, p.ra, p.b, p.rb, p.normal, p.point, false));
-				Send (p.b, p.rb, "OnCollisionExit", Hit (p.b, p.rb, p.a, p.ra, -p.normal, p.point, false));
+				Send (p.a, p.ra, "OnCollisionExit", Hit (p.ra, p.b, p.rb, p.normal, p.point, false));
+				Send (p.b, p.rb, "OnCollisionExit", Hit (p.rb, p.a, p.ra, -p.normal, p.point, false));
 			}
 		}
 
@@ -405,16 +374,16 @@ namespace UnityEngine
 			return r + best;
 		}
 
-		static Collision Hit (Collider self, Rigidbody selfBody, Collider other, Rigidbody otherBody, Vector3 normal, Vector3 point, bool touching)
+		static Collision Hit (Rigidbody selfBody, Collider other, Rigidbody otherBody, Vector3 normal, Vector3 point, bool touching)
 		{
 			Vector3 v = (null != otherBody ? otherBody.impactVelocity : Vector3.zero) - (null != selfBody ? selfBody.impactVelocity : Vector3.zero);
-			ContactPoint[] contacts = touching ? new ContactPoint[] { new ContactPoint { point = point, normal = normal, thisCollider = self, otherCollider = other } } : new ContactPoint[0];
+			ContactPoint[] contacts = touching ? new ContactPoint[] { new ContactPoint { point = point, normal = normal } } : new ContactPoint[0];
 			return new Collision { collider = other, rigidbody = otherBody, contacts = contacts, relativeVelocity = v };
 		}
 
 		static bool Live (Collider c)
 		{
-			return c != null && c.Live;
+			return c != null && c.gameObject.activeInHierarchy;
 		}
 
 		// To the collider's object and, when the body sits on another object, to the body's object too.

@@ -3,10 +3,8 @@ namespace UnityEngine
 {
 	public static class Physics2D
 	{
-		public const int DefaultRaycastLayers = Physics.DefaultRaycastLayers;
-
 		// Fills results with the live colliders under the point whose layer is in the mask, in scene order.
-		public static int OverlapPointNonAlloc (Vector2 point, Collider2D[] results, int layerMask = DefaultRaycastLayers)
+		public static int OverlapPointNonAlloc (Vector2 point, Collider2D[] results, int layerMask)
 		{
 			int count = 0;
 			foreach (Collider2D c in Object.FindObjectsOfType<Collider2D> ())
@@ -21,12 +19,6 @@ namespace UnityEngine
 				}
 			}
 			return count;
-		}
-
-		public static Collider2D OverlapPoint (Vector2 point, int layerMask = DefaultRaycastLayers)
-		{
-			Collider2D[] one = new Collider2D[1];
-			return OverlapPointNonAlloc (point, one, layerMask) > 0 ? one[0] : null;
 		}
 	}
 }

@@ -51,17 +51,6 @@ namespace UnityEngine
 			return v == null ? defaultValue : int.Parse (v, CultureInfo.InvariantCulture);
 		}
 
-		public static void SetFloat (string key, float value)
-		{
-			Values[key] = new string[] { "float", value.ToString ("R", CultureInfo.InvariantCulture) };
-		}
-
-		public static float GetFloat (string key, float defaultValue = 0f)
-		{
-			string v = Get (key, "float");
-			return v == null ? defaultValue : float.Parse (v, CultureInfo.InvariantCulture);
-		}
-
 		public static void SetString (string key, string value)
 		{
 			Values[key] = new string[] { "string", value };

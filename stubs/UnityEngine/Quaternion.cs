@@ -1,12 +1,8 @@
 // Part of the headless stand-in for the Unity engine: Quaternion.
-using System.Globalization;
-
 namespace UnityEngine
 {
 	public struct Quaternion
 	{
-		public const float kEpsilon = 1E-06f;
-
 		public float x;
 		public float y;
 		public float z;
@@ -21,40 +17,6 @@ namespace UnityEngine
 		}
 
 		public static Quaternion identity { get { return new Quaternion (0f, 0f, 0f, 1f); } }
-
-		public Vector3 eulerAngles
-		{
-			get
-			{
-				// Unity's order: z, then x, then y (R = Ry * Rx * Rz); angles in 0..360.
-				float m10 = 2f * (x * y + w * z), m11 = 1f - 2f * (x * x + z * z), m12 = 2f * (y * z - w * x);
-				float cx = Mathf.Sqrt (m10 * m10 + m11 * m11);
-				float ex = Mathf.Atan2 (-m12, cx), ey, ez;
-				if (cx > 1E-04f)
-				{
-					ey = Mathf.Atan2 (2f * (x * z + w * y), 1f - 2f * (x * x + y * y));
-					ez = Mathf.Atan2 (m10, m11);
-				}
-				else
-				{
-					ey = Mathf.Atan2 (-2f * (x * z - w * y), 1f - 2f * (y * y + z * z));
-					ez = 0f;
-				}
-				return new Vector3 (MakePositive (ex * Mathf.Rad2Deg), MakePositive (ey * Mathf.Rad2Deg), MakePositive (ez * Mathf.Rad2Deg));
-			}
-			set
-			{
-				this = Euler (value);
-			}
-		}
-
-		static float MakePositive (float degrees)
-		{
-			degrees %= 360f;
-			if (degrees < 0f)
-				degrees += 360f;
-			return degrees >= 360f ? 0f : degrees + 0f;
-		}
 
 		public static Quaternion Euler (float x, float y, float z)
 		{
@@ -227,34 +189,6 @@ namespace UnityEngine
 				(1f - (yy + zz)) * point.x + (xy - wz) * point.y + (xz + wy) * point.z,
 				(xy + wz) * point.x + (1f - (xx + zz)) * point.y + (yz - wx) * point.z,
 				(xz - wy) * point.x + (yz + wx) * point.y + (1f - (xx + yy)) * point.z);
-		}
-
-		public static bool operator == (Quaternion lhs, Quaternion rhs)
-		{
-			return Dot (lhs, rhs) > 0.999999f;
-		}
-
-		public static bool operator != (Quaternion lhs, Quaternion rhs)
-		{
-			return !(lhs == rhs);
-		}
-
-		public override bool Equals (object other)
-		{
-			if (!(other is Quaternion))
-				return false;
-			Quaternion q = (Quaternion)other;
-			return x.Equals (q.x) && y.Equals (q.y) && z.Equals (q.z) && w.Equals (q.w);
-		}
-
-		public override int GetHashCode ()
-		{
-			return x.GetHashCode () ^ y.GetHashCode () << 2 ^ z.GetHashCode () >> 2 ^ w.GetHashCode () >> 1;
-		}
-
-		public override string ToString ()
-		{
-			return string.Format (CultureInfo.InvariantCulture, "({0:F1}, {1:F1}, {2:F1}, {3:F1})", x, y, z, w);
 		}
 	}
 }

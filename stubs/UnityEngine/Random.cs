@@ -5,7 +5,6 @@ namespace UnityEngine
 {
 	public sealed class Random
 	{
-		static int s_Seed;
 		static uint s0, s1, s2, s3;
 
 		static Random ()
@@ -15,10 +14,8 @@ namespace UnityEngine
 
 		public static int seed
 		{
-			get { return s_Seed; }
 			set
 			{
-				s_Seed = value;
 				s0 = (uint)value;
 				s1 = s0 * 1812433253u + 1u;
 				s2 = s1 * 1812433253u + 1u;

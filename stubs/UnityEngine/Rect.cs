@@ -1,6 +1,4 @@
 // Part of the headless stand-in for the Unity engine: Rect and RectOffset.
-using System.Globalization;
-
 namespace UnityEngine
 {
 	public struct Rect
@@ -23,21 +21,13 @@ namespace UnityEngine
 			return new Rect (left, top, right - left, bottom - top);
 		}
 
+		// Resources sets these when it reads a rect from a data file.
 		public float x { get { return m_XMin; } set { m_XMin = value; } }
 		public float y { get { return m_YMin; } set { m_YMin = value; } }
 		public float width { get { return m_Width; } set { m_Width = value; } }
 		public float height { get { return m_Height; } set { m_Height = value; } }
-
-		public float xMin
-		{
-			get { return m_XMin; }
-			set
-			{
-				float oldxmax = xMax;
-				m_XMin = value;
-				m_Width = oldxmax - m_XMin;
-			}
-		}
+		public float xMin { get { return m_XMin; } }
+		public float xMax { get { return m_Width + m_XMin; } }
 
 		public float yMin
 		{
@@ -50,47 +40,15 @@ namespace UnityEngine
 			}
 		}
 
-		public float xMax
-		{
-			get { return m_Width + m_XMin; }
-			set { m_Width = value - m_XMin; }
-		}
-
 		public float yMax
 		{
 			get { return m_Height + m_YMin; }
 			set { m_Height = value - m_YMin; }
 		}
 
-		public Vector2 min
-		{
-			get { return new Vector2 (xMin, yMin); }
-			set
-			{
-				xMin = value.x;
-				yMin = value.y;
-			}
-		}
-
-		public Vector2 max
-		{
-			get { return new Vector2 (xMax, yMax); }
-			set
-			{
-				xMax = value.x;
-				yMax = value.y;
-			}
-		}
-
-		public Vector2 center
-		{
-			get { return new Vector2 (x + m_Width / 2f, y + m_Height / 2f); }
-			set
-			{
-				m_XMin = value.x - m_Width / 2f;
-				m_YMin = value.y - m_Height / 2f;
-			}
-		}
+		public Vector2 min { get { return new Vector2 (xMin, yMin); } }
+		public Vector2 max { get { return new Vector2 (xMax, yMax); } }
+		public Vector2 center { get { return new Vector2 (x + m_Width / 2f, y + m_Height / 2f); } }
 
 		public bool Contains (Vector2 point)
 		{
@@ -99,32 +57,7 @@ namespace UnityEngine
 
 		public bool Contains (Vector3 point)
 		{
-			return point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax;
-		}
-
-		public static bool operator == (Rect lhs, Rect rhs)
-		{
-			return lhs.x == rhs.x && lhs.y == rhs.y && lhs.width == rhs.width && lhs.height == rhs.height;
-		}
-
-		public static bool operator != (Rect lhs, Rect rhs)
-		{
-			return !(lhs == rhs);
-		}
-
-		public override bool Equals (object other)
-		{
-			return other is Rect && this == (Rect)other;
-		}
-
-		public override int GetHashCode ()
-		{
-			return x.GetHashCode () ^ width.GetHashCode () << 2 ^ y.GetHashCode () >> 2 ^ height.GetHashCode () >> 1;
-		}
-
-		public override string ToString ()
-		{
-			return string.Format (CultureInfo.InvariantCulture, "(x:{0:F2}, y:{1:F2}, width:{2:F2}, height:{3:F2})", x, y, width, height);
+			return Contains ((Vector2)point);
 		}
 	}
 
@@ -149,15 +82,5 @@ namespace UnityEngine
 
 		public int horizontal { get { return left + right; } }
 		public int vertical { get { return top + bottom; } }
-
-		public Rect Add (Rect rect)
-		{
-			return new Rect (rect.x - left, rect.y - top, rect.width + horizontal, rect.height + vertical);
-		}
-
-		public override string ToString ()
-		{
-			return string.Format ("RectOffset (l:{0} r:{1} t:{2} b:{3})", left, right, top, bottom);
-		}
 	}
 }

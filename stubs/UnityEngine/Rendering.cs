@@ -60,16 +60,7 @@ namespace UnityEngine
 			get
 			{
 				Bounds local = LocalBounds;
-				Bounds world = new Bounds (transform.TransformPoint (local.min), Vector3.zero);
-				for (int i = 1; i < 8; i++)
-				{
-					Vector3 corner = local.min;
-					if ((i & 1) != 0) corner.x = local.max.x;
-					if ((i & 2) != 0) corner.y = local.max.y;
-					if ((i & 4) != 0) corner.z = local.max.z;
-					world.Encapsulate (transform.TransformPoint (corner));
-				}
-				return world;
+				return transform.WorldBox (local.center, Vector3.Scale (local.size, transform.lossyScale) * 0.5f);
 			}
 		}
 	}
@@ -90,34 +81,20 @@ namespace UnityEngine
 		internal override Bounds LocalBounds { get { return sprite == null ? new Bounds () : sprite.bounds; } }
 	}
 
+	// Nothing is simulated or drawn: playing changes nothing that can be seen here.
 	public class ParticleSystem : Component
 	{
-		public bool isPlaying { get; private set; }
 		public Color startColor { get; set; } = Color.white;
-
-		ParticleSystem[] Systems (bool withChildren)
-		{
-			return withChildren ? GetComponentsInChildren<ParticleSystem> () : new ParticleSystem[] { this };
-		}
 
 		public void Play (bool withChildren = true)
 		{
-			foreach (ParticleSystem system in Systems (withChildren))
-			{
-				system.isPlaying = true;
-			}
 		}
 
-		public void Stop (bool withChildren = true)
+		public void Stop ()
 		{
-			foreach (ParticleSystem system in Systems (withChildren))
-			{
-				system.isPlaying = false;
-			}
 		}
 
-		// Removes the particles: there are none to remove.
-		public void Clear (bool withChildren = true)
+		public void Clear ()
 		{
 		}
 	}

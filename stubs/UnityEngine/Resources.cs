@@ -1,12 +1,11 @@
 // Part of the headless stand-in for the Unity engine: Resources over the files under <program folder>/Resources, TextAsset and ScriptableObject.
-// A ScriptableObject asset is <path>.xml whose root's attributes and child elements name public fields or properties (an array or List: one child element per item; a class or struct: filled the same way).
-// Art is not shipped: a Sprite, Texture2D, AudioClip or Material is a blank placeholder (size, length 0) named after the path's last segment.
+// A ScriptableObject asset is <path>.xml whose root's attributes and child elements name public fields or properties (an array: one child element per item; a class or struct: filled the same way).
+// Art is not shipped: a Sprite, Texture2D, AudioClip or Material is a blank placeholder (size 0) named after the path's last segment.
 // A prefab GameObject is a prefab asset (EngineLoop.MakePrefab): its hierarchy comes from <path>.prefab.xml when there is one, else it is a
-// blank one with only its Transform. There each element below the root is a child GameObject: @name, optional @localPosition and
-// @localScale ("x,y,z"), @components (engine component type names, e.g. "SpriteRenderer BoxCollider2D"; the root may have them too);
-// a SpriteRenderer gets a blank placeholder sprite.
+// blank one with only its Transform. There each element below the root is a child GameObject: @name, optional @localPosition ("x,y,z"),
+// @components (engine component type names, e.g. "SpriteRenderer BoxCollider2D"; the root may have them too); a SpriteRenderer gets a
+// blank placeholder sprite.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
@@ -19,12 +18,10 @@ namespace UnityEngine
 	{
 		internal TextAsset (string file)
 		{
-			bytes = File.ReadAllBytes (file);
 			text = File.ReadAllText (file);
 		}
 
 		public string text { get; private set; }
-		public byte[] bytes { get; private set; }
 	}
 
 	public class ResourceRequest : AsyncOperation
@@ -39,15 +36,6 @@ namespace UnityEngine
 
 	public class ScriptableObject : Object
 	{
-		public static ScriptableObject CreateInstance (Type type)
-		{
-			return (ScriptableObject)Activator.CreateInstance (type);
-		}
-
-		public static T CreateInstance<T> () where T : ScriptableObject
-		{
-			return (T)CreateInstance (typeof (T));
-		}
 	}
 
 	public static class Resources
@@ -95,7 +83,7 @@ namespace UnityEngine
 			Object asset;
 			if (type == typeof (TextAsset))
 			{
-				string found = Array.Find (new string[] { ".xml", ".txt", ".bytes" }, ext => File.Exists (file + ext));
+				string found = Array.Find (new string[] { ".xml", ".txt" }, ext => File.Exists (file + ext));
 				if (found == null)
 				{
 					return null;
@@ -108,7 +96,7 @@ namespace UnityEngine
 				{
 					return null;
 				}
-				asset = (Object)Fill (ScriptableObject.CreateInstance (type), XDocument.Load (file + ".xml").Root);
+				asset = (Object)Fill (Activator.CreateInstance (type), XDocument.Load (file + ".xml").Root);
 			}
 			else if (type == typeof (GameObject))
 			{
@@ -152,7 +140,7 @@ namespace UnityEngine
 		static void Build (GameObject go, XElement element)
 		{
 			string components = (string)element.Attribute ("components") ?? "";
-			foreach (string name in components.Split (new char[] { ' ', ',' }, StringSplitOptions.RemoveEmptyEntries))
+			foreach (string name in components.Split (' ', StringSplitOptions.RemoveEmptyEntries))
 			{
 				Component c = go.AddComponent (typeof (Object).Assembly.GetType ("UnityEngine." + name, true));
 				if (c is SpriteRenderer)
@@ -166,20 +154,14 @@ namespace UnityEngine
 			{
 				GameObject child = new GameObject ((string)childElement.Attribute ("name"), true);
 				child.transform.SetParent (go.transform, false);
-				child.transform.localPosition = Vector ((string)childElement.Attribute ("localPosition"), Vector3.zero);
-				child.transform.localScale = Vector ((string)childElement.Attribute ("localScale"), Vector3.one);
+				string position = (string)childElement.Attribute ("localPosition");
+				if (position != null)
+				{
+					float[] v = Array.ConvertAll (position.Split (','), part => float.Parse (part, CultureInfo.InvariantCulture));
+					child.transform.localPosition = new Vector3 (v[0], v[1], v[2]);
+				}
 				Build (child, childElement);
 			}
-		}
-
-		static Vector3 Vector (string text, Vector3 missing)
-		{
-			if (text == null)
-			{
-				return missing;
-			}
-			float[] v = Array.ConvertAll (text.Split (new char[] { ' ', ',' }, StringSplitOptions.RemoveEmptyEntries), part => float.Parse (part, CultureInfo.InvariantCulture));
-			return new Vector3 (v[0], v[1], v[2]);
 		}
 
 		static object Fill (object target, XElement element)
@@ -213,28 +195,19 @@ namespace UnityEngine
 			{
 				return text;
 			}
-			if (type.IsEnum)
-			{
-				return Enum.Parse (type, text);
-			}
 			if (type.IsPrimitive)
 			{
 				return Convert.ChangeType (text, type, CultureInfo.InvariantCulture);
 			}
-			if (type.IsArray || type.IsGenericType && type.GetGenericTypeDefinition () == typeof (List<>))
+			if (type.IsArray)
 			{
-				Type itemType = type.IsArray ? type.GetElementType () : type.GetGenericArguments ()[0];
-				IList items = (IList)Activator.CreateInstance (typeof (List<>).MakeGenericType (itemType));
-				foreach (XElement child in element.Elements ())
-				{
-					items.Add (Value (itemType, child, child.Value));
-				}
-				if (!type.IsArray)
-				{
-					return items;
-				}
+				Type itemType = type.GetElementType ();
+				List<XElement> items = new List<XElement> (element.Elements ());
 				Array array = Array.CreateInstance (itemType, items.Count);
-				items.CopyTo (array, 0);
+				for (int i = 0; i < items.Count; i++)
+				{
+					array.SetValue (Value (itemType, items[i], items[i].Value), i);
+				}
 				return array;
 			}
 			return Fill (Activator.CreateInstance (type), element);

@@ -4,10 +4,8 @@ namespace UnityEngine
 	public class Rigidbody : Component
 	{
 		public Vector3 velocity { get; set; }
-		public Vector3 angularVelocity { get; set; }
 		public bool useGravity { get; set; } = true;
 		public bool isKinematic { get; set; }
-		public float mass { get; set; } = 1f;
 
 		// The body is its transform: position and rotation read and write it directly.
 		public Vector3 position
@@ -27,22 +25,15 @@ namespace UnityEngine
 
 		internal void Integrate (float step)
 		{
-			if (isKinematic)
+			if (!isKinematic)
 			{
-				impactVelocity = velocity;
-				return;
-			}
-			if (useGravity)
-			{
-				velocity += Physics.gravity * step;
+				if (useGravity)
+				{
+					velocity += Physics.gravity * step;
+				}
+				transform.position += velocity * step;
 			}
 			impactVelocity = velocity;
-			transform.position += velocity * step;
-			Vector3 w = angularVelocity;
-			if (w != Vector3.zero)
-			{
-				transform.rotation = Quaternion.AngleAxis (w.magnitude * step * Mathf.Rad2Deg, w.normalized) * transform.rotation;
-			}
 		}
 	}
 }

@@ -5,25 +5,16 @@ namespace UnityEngine
 	{
 		internal static double now, fixedNow, realNow;
 		internal static float frameDelta, unscaledDelta;
-		internal static bool inFixedStep;
-
-		// Inside a fixed step, time and deltaTime are the fixed ones, as in Unity.
-		public static float time
-		{
-			get { return (float)(inFixedStep ? fixedNow : now); }
-		}
-
-		public static float deltaTime
-		{
-			get { return inFixedStep ? fixedDeltaTime : frameDelta; }
-		}
 
 		public static float fixedTime
 		{
 			get { return (float)fixedNow; }
 		}
 
-		public static float fixedDeltaTime { get; set; } = 0.02f;
+		public static float fixedDeltaTime
+		{
+			get { return 0.02f; }
+		}
 
 		public static float timeScale { get; set; } = 1f;
 
@@ -38,7 +29,7 @@ namespace UnityEngine
 			get { return (float)realNow; }
 		}
 
-		public static int frameCount { get; internal set; }
+		public static int frameCount { get; private set; }
 
 		internal static void BeginFrame (float frameTime)
 		{
@@ -53,8 +44,6 @@ namespace UnityEngine
 		{
 			now = fixedNow = realNow = 0;
 			frameDelta = unscaledDelta = 0f;
-			inFixedStep = false;
-			fixedDeltaTime = 0.02f;
 			timeScale = 1f;
 			frameCount = 0;
 		}

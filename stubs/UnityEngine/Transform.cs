@@ -44,13 +44,11 @@ namespace UnityEngine
 
 		public Vector3 eulerAngles
 		{
-			get { return rotation.eulerAngles; }
 			set { rotation = Quaternion.Euler (value); }
 		}
 
 		public Vector3 localEulerAngles
 		{
-			get { return localRot.eulerAngles; }
 			set { localRot = Quaternion.Euler (value); }
 		}
 
@@ -68,11 +66,6 @@ namespace UnityEngine
 		public Vector3 right
 		{
 			get { return rotation * Vector3.right; }
-		}
-
-		public Vector3 up
-		{
-			get { return rotation * Vector3.up; }
 		}
 
 		// Setting the parent keeps the world position, rotation and (as far as it can) scale.
@@ -103,15 +96,7 @@ namespace UnityEngine
 				rotation = rot;
 				localScl = (object)parent == null ? scale : Divide (scale, parent.lossyScale);
 			}
-			bool now = owner.activeInHierarchy;
-			if (now && !was)
-			{
-				Scripts.Activate (owner);
-			}
-			else if (was && !now)
-			{
-				Scripts.Deactivate (owner);
-			}
+			Scripts.ActiveChanged (owner, was);
 		}
 
 		internal void Detach ()
@@ -139,7 +124,7 @@ namespace UnityEngine
 		}
 
 		// A child by name, or a descendant by a path of names ("a/b"), inactive ones included.
-		public Transform Find (string name)
+		public Transform FindChild (string name)
 		{
 			Transform t = this;
 			foreach (string part in name.Split ('/'))
@@ -151,11 +136,6 @@ namespace UnityEngine
 				}
 			}
 			return t;
-		}
-
-		public Transform FindChild (string name)
-		{
-			return Find (name);
 		}
 
 		public Vector3 TransformPoint (Vector3 position)
@@ -197,6 +177,14 @@ namespace UnityEngine
 			{
 				rotation = Quaternion.LookRotation (dir, worldUp);
 			}
+		}
+
+		// The world axis-aligned box around a box centred at localCenter, with half extents in world units, turned as this transform.
+		internal Bounds WorldBox (Vector3 localCenter, Vector3 halfExtents)
+		{
+			Quaternion r = rotation;
+			Vector3 ext = Vector3.Abs (r * new Vector3 (halfExtents.x, 0f, 0f)) + Vector3.Abs (r * new Vector3 (0f, halfExtents.y, 0f)) + Vector3.Abs (r * new Vector3 (0f, 0f, halfExtents.z));
+			return new Bounds (TransformPoint (localCenter), ext * 2f);
 		}
 
 		static Vector3 Divide (Vector3 a, Vector3 b)

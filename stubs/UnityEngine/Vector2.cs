@@ -1,12 +1,8 @@
-// Part of the headless stand-in for the Unity engine: Vector2.
-using System.Globalization;
-
+// Part of the headless stand-in for the Unity engine: Vector2 (the shared maths is Vector3's).
 namespace UnityEngine
 {
 	public struct Vector2
 	{
-		public const float kEpsilon = 1E-05f;
-
 		public float x;
 		public float y;
 
@@ -22,22 +18,7 @@ namespace UnityEngine
 
 		public float magnitude { get { return Mathf.Sqrt (x * x + y * y); } }
 		public float sqrMagnitude { get { return x * x + y * y; } }
-
-		public Vector2 normalized
-		{
-			get
-			{
-				Vector2 v = this;
-				v.Normalize ();
-				return v;
-			}
-		}
-
-		public void Normalize ()
-		{
-			float mag = magnitude;
-			this = mag > kEpsilon ? this / mag : zero;
-		}
+		public Vector2 normalized { get { return Vector3.Normalize (this); } }
 
 		public static float Dot (Vector2 lhs, Vector2 rhs)
 		{
@@ -58,15 +39,13 @@ namespace UnityEngine
 
 		public static Vector2 Lerp (Vector2 from, Vector2 to, float t)
 		{
-			t = Mathf.Clamp01 (t);
-			return new Vector2 (from.x + (to.x - from.x) * t, from.y + (to.y - from.y) * t);
+			return Vector3.Lerp (from, to, t);
 		}
 
 		public static Vector2 operator + (Vector2 a, Vector2 b) { return new Vector2 (a.x + b.x, a.y + b.y); }
 		public static Vector2 operator - (Vector2 a, Vector2 b) { return new Vector2 (a.x - b.x, a.y - b.y); }
 		public static Vector2 operator - (Vector2 a) { return new Vector2 (-a.x, -a.y); }
 		public static Vector2 operator * (Vector2 a, float d) { return new Vector2 (a.x * d, a.y * d); }
-		public static Vector2 operator * (float d, Vector2 a) { return new Vector2 (a.x * d, a.y * d); }
 		public static Vector2 operator / (Vector2 a, float d) { return new Vector2 (a.x / d, a.y / d); }
 
 		public static bool operator == (Vector2 lhs, Vector2 rhs)
@@ -87,24 +66,6 @@ namespace UnityEngine
 		public static implicit operator Vector3 (Vector2 v)
 		{
 			return new Vector3 (v.x, v.y, 0f);
-		}
-
-		public override bool Equals (object other)
-		{
-			if (!(other is Vector2))
-				return false;
-			Vector2 v = (Vector2)other;
-			return x.Equals (v.x) && y.Equals (v.y);
-		}
-
-		public override int GetHashCode ()
-		{
-			return x.GetHashCode () ^ y.GetHashCode () << 2;
-		}
-
-		public override string ToString ()
-		{
-			return string.Format (CultureInfo.InvariantCulture, "({0:F1}, {1:F1})", x, y);
 		}
 	}
 }

@@ -13,10 +13,6 @@ namespace DALTETEC.Core
 	{
 		private readonly Dictionary<string, KeyValuePair<char, string>> values = new Dictionary<string, KeyValuePair<char, string>> ();
 
-		public StreamedPersistentData ()
-		{
-		}
-
 		public StreamedPersistentData (string data)
 		{
 			foreach (string line in data.Split (new char[] { '\n' }, StringSplitOptions.RemoveEmptyEntries))

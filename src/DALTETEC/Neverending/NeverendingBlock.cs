@@ -88,14 +88,5 @@ namespace DALTETEC.Neverending
 			Array.Clear (nextBlocksInBranch, 0, nextBlocksInBranch.Length);
 			gameObject.SetActive (true);
 		}
-
-		/// <summary>
-		/// Called by the track when the block is cleared, before it waits for reuse.
-		/// </summary>
-		protected internal virtual void ReleaseBlock ()
-		{
-			prevBlockInBranch = null;
-			gameObject.SetActive (false);
-		}
 	}
 }

@@ -13,7 +13,7 @@ namespace DALTETEC.Neverending
 
 	/// <summary>
 	/// What a block offers: its layers of objects, the configurations it can be pushed in, the
-	/// environments it fits and the difficulty range (player difficulty) it is chosen for.
+	/// environments it fits and the lowest player difficulty it is chosen for.
 	/// </summary>
 	public class NeverendingBlockData<E> : MonoBehaviour
 	{
@@ -21,6 +21,5 @@ namespace DALTETEC.Neverending
 		public NeverendingBlockConfiguration[] configurations;
 		public E[] environments;
 		public int minDifficulty = 0;
-		public int maxDifficulty = 100;
 	}
 }

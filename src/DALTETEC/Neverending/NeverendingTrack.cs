@@ -126,10 +126,6 @@ namespace DALTETEC.Neverending
 				{
 					FindCandidates (blocks[set], branch.GetCurrentEnvironment (), pass > 0 ? 0 : branch.wantedFlags, invalidFlags, pass < 2);
 				}
-				if (0 == candidates.Count)
-				{
-					throw new InvalidOperationException ("No block of set " + set + " fits environment " + branch.GetCurrentEnvironment ());
-				}
 				KeyValuePair<NeverendingBlock<W, E, BD>, int> choice = candidates[UnityEngine.Random.Range (0, candidates.Count)];
 				candidates.Clear ();
 				branch.wantedFlags = 0;
@@ -180,7 +176,7 @@ namespace DALTETEC.Neverending
 			foreach (NeverendingBlock<W, E, BD> prototype in set.blocks)
 			{
 				BD data = prototype.data;
-				if (Array.IndexOf (data.environments, env) < 0 || (checkDifficulty && (difficulty < data.minDifficulty || difficulty > data.maxDifficulty)))
+				if (Array.IndexOf (data.environments, env) < 0 || (checkDifficulty && difficulty < data.minDifficulty))
 				{
 					continue;
 				}
@@ -229,7 +225,8 @@ namespace DALTETEC.Neverending
 				branch.firstBlock.prevBlockInBranch = null;
 			}
 			track.GetRootBranch ().RemoveToken (block.token);
-			block.ReleaseBlock ();
+			block.prevBlockInBranch = null;
+			block.gameObject.SetActive (false);
 			List<NeverendingBlock<W, E, BD>> free;
 			if (!freeBlocks.TryGetValue (block.prototype, out free))
 			{

@@ -9,22 +9,18 @@ namespace DALTETEC.Pool
 	/// </summary>
 	public class Pool<T> where T : IntrusiveListNode<T>, IPoolObject<T>
 	{
-		private readonly T template;
-		private readonly bool canGrow;
 		private readonly List<T> freeList = new List<T> ();
 		private readonly IntrusiveList<T> usedList = new IntrusiveList<T> ();
 		private uint lastInstanceID;
 
-		/// <summary>Makes count copies; when they are all used, Get makes another only if canGrow, else gives null.</summary>
+		/// <summary>Makes count copies; when they are all used, Get gives null (no caller lets the pool grow).</summary>
 		public Pool (T template, bool canGrow, int count)
 		{
-			this.template = template;
-			this.canGrow = canGrow;
 			template.Pool = this;
 			template.gameObject.SetActive (false);
 			for (int i = 0; i < count; ++i)
 			{
-				freeList.Add (CreateInstance ());
+				freeList.Add (CreateInstance (template));
 			}
 		}
 
@@ -37,11 +33,7 @@ namespace DALTETEC.Pool
 		{
 			if (freeList.Count == 0)
 			{
-				if (!canGrow)
-				{
-					return null;
-				}
-				freeList.Add (CreateInstance ());
+				return null;
 			}
 			T obj = freeList[freeList.Count - 1];
 			freeList.RemoveAt (freeList.Count - 1);
@@ -72,7 +64,7 @@ namespace DALTETEC.Pool
 			freeList.Remove (obj);
 		}
 
-		private T CreateInstance ()
+		private T CreateInstance (T template)
 		{
 			T obj = ((GameObject)Object.Instantiate (template.gameObject)).GetComponent<T> ();
 			obj.Pool = this;

@@ -41,35 +41,20 @@ namespace DALTETEC.XML
 			return GetAttributeAsBool (name, false);
 		}
 
-		/// <summary>"true"/"false" in any case, or a number (non-zero is true).</summary>
 		public bool GetAttributeAsBool (string name, bool defaultValue)
 		{
-			string value = GetAttributeAsString (name);
-			bool b;
-			int i;
-			if (bool.TryParse (value, out b))
-			{
-				return b;
-			}
-			if (int.TryParse (value, NumberStyles.Integer, CultureInfo.InvariantCulture, out i))
-			{
-				return i != 0;
-			}
-			return defaultValue;
+			bool value;
+			return bool.TryParse (GetAttributeAsString (name), out value) ? value : defaultValue;
 		}
 
-		/// <summary>Up to four numbers separated by commas or spaces ("x,y,z,w"); missing ones are 0.</summary>
+		/// <summary>Up to four numbers separated by commas ("x,y,z,w"); missing ones are 0.</summary>
 		public Vector4 GetAttributeAsVector4 (string name)
 		{
 			float[] v = new float[4];
-			string value = GetAttributeAsString (name);
-			if (value != null)
+			string[] parts = GetAttributeAsString (name).Split (',');
+			for (int i = 0; i < parts.Length; ++i)
 			{
-				string[] parts = value.Split (new char[] { ',', ' ' }, System.StringSplitOptions.RemoveEmptyEntries);
-				for (int i = 0; i < parts.Length && i < 4; ++i)
-				{
-					v[i] = float.Parse (parts[i], CultureInfo.InvariantCulture);
-				}
+				v[i] = float.Parse (parts[i], CultureInfo.InvariantCulture);
 			}
 			return new Vector4 (v[0], v[1], v[2], v[3]);
 		}

@@ -52,12 +52,6 @@ namespace DALTETEC.World.Track
 		/// </summary>
 		public void EvaluateAt (float trackPosition, float trasversal, out Vector3 position, out Vector3 tangent)
 		{
-			if (tokens.Count == 0)
-			{
-				position = Vector3.zero;
-				tangent = Vector3.zero;
-				return;
-			}
 			int i = tokens.Count - 1;
 			while (i > 0 && tokens[i].beginTrackPosition > trackPosition)
 			{
