@@ -9,8 +9,6 @@ public static class MainScene
 		public UIManager ui;
 		public Camera uiCamera;
 		public StrawberryGame game;
-		public GameObject player;
-		public Camera gameCamera;
 		public RunScene.Objects run;
 		public UIScene.Objects uiObjects;
 	}
@@ -27,7 +25,7 @@ public static class MainScene
 
 		RunScene.Objects run = RunScene.Build ();
 		UIScene.Objects ui = UIScene.Build ();
-		ui.ingamePage.countdown.onCountdownEnd.AddTarget (run.player, "OnEndCountdown");
+		ui.ingamePage.countdown.onCountdownEnd.AddTarget (run.game.player.gameObject, "OnEndCountdown");
 
 		return new Objects
 		{
@@ -35,8 +33,6 @@ public static class MainScene
 			ui = ui.ui,
 			uiCamera = ui.camera,
 			game = run.game,
-			player = run.player,
-			gameCamera = run.camera,
 			run = run,
 			uiObjects = ui
 		};

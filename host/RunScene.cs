@@ -10,8 +10,6 @@ public static class RunScene
 	public sealed class Objects
 	{
 		public StrawberryGame game;
-		public GameObject player;
-		public Camera camera;
 		public RunWorld.Objects world;
 	}
 
@@ -23,18 +21,14 @@ public static class RunScene
 		{
 			GameObject go = new GameObject (name);
 			go.SetActive (false);
-			foreach (Type type in components)
-			{
-				go.AddComponent (type);
-			}
 			made.Add (go);
-			return go;
+			return SceneKit.With (go, components);
 		};
 
 		make ("TimeManager", new Type[] { typeof (TimeManager) });
 		SceneKit.BlankClips (make ("SoundsManager", new Type[] { typeof (SoundsManager) }).GetComponent<SoundsManager> ());
 		make ("SessionsManager", new Type[] { typeof (SessionsManager) });
-		GameObject services = make ("Services", new Type[] {
+		make ("Services", new Type[] {
 			typeof (StrawberryOmniataManager), typeof (StrawberryAppsFlyerManager), typeof (StrawberryChartboostManager),
 			typeof (StrawberryCoinsServiceManager), typeof (StrawberryCloudManager), typeof (GooglePlayServicesManager),
 			typeof (StrawberryDailyEventsManager), typeof (RateItManager) });
@@ -46,7 +40,6 @@ public static class RunScene
 		StrawberryShopItemsManager shopItems = shop.GetComponent<StrawberryShopItemsManager> ();
 		shopItems.allCharsBig = SceneKit.Sprite (shop.transform, "AllCharsBig").transform;
 		shopItems.allCharsSmall = SceneKit.Sprite (shop.transform, "AllCharsSmall").transform;
-		shopItems.allCharsBig.gameObject.SetActive (false);
 
 		// The game object, with the managers that hear the OnStartGame it sends to itself.
 		GameObject game = make ("StrawberryGame", new Type[] {
@@ -74,11 +67,6 @@ public static class RunScene
 		tutorial.linePrefab = SceneKit.Prefab ("TutorialLine", typeof (SpriteRenderer));
 		tutorial.arrowPrefab = SceneKit.Prefab ("TutorialArrow", typeof (SpriteRenderer));
 		tutorial.arrowPrefab.GetComponent<SpriteRenderer> ().sprite = SceneKit.BlankSprite ("TutorialArrow");
-		tutorial.arrowKeysPrefab = SceneKit.Prefab ("TutorialArrowKeys");
-		foreach (string key in new string[] { "Up", "Down", "Left", "Right" })
-		{
-			SceneKit.Sprite (tutorial.arrowKeysPrefab.transform, key + "/Key");
-		}
 
 		SceneKit.BlankClips (game.GetComponent<StrawberryIngameSounds> ());
 		game.GetComponent<BonusesManager> ().butterflyStripesEnd = SceneKit.Prefab ("ButterflyStripes");
@@ -96,7 +84,7 @@ public static class RunScene
 		{
 			go.SetActive (true);
 		}
-		return new Objects { game = game.GetComponent<StrawberryGame> (), player = world.player.gameObject, camera = world.camera.GetComponent<Camera> (), world = world };
+		return new Objects { game = game.GetComponent<StrawberryGame> (), world = world };
 	}
 
 	static Texture Texture (string name)

@@ -21,12 +21,9 @@ public static class RunWorld
 	public sealed class Objects
 	{
 		public StrawberryTrack track;
-		public StrawberryPlayer player;
-		public StrawberryPuppy puppy;
-		public StrawberryCamera camera;
 	}
 
-	/// <summary>The world's root objects, made (inactive) by make; the track, player and camera take the game's start and quit.</summary>
+	/// <summary>The world's root objects, made (inactive) by make; the track, player and camera take the game's start, the track and player its quit.</summary>
 	public static Objects Build (StrawberryGame game, Func<string, Type[], GameObject> make)
 	{
 		Wardrobe (make ("ShopItems", new Type[0]).transform);
@@ -43,7 +40,7 @@ public static class RunWorld
 		capsule.center = new Vector3 (0f, 0.8f, 0f);
 		StrawberryPlayer player = p.GetComponent<StrawberryPlayer> ();
 		player.obstaclesMask = 1 << ObstacleLayer;
-		player.shadow = Make (p.transform, "Shadow", Vector3.zero).transform;
+		player.shadow = SceneKit.Make (p.transform, "Shadow", Vector3.zero).transform;
 		p.GetComponent<StrawberryCharacter> ().groundMask = 1 << GroundLayer;
 		Dress (p.transform, "dress_strawberry", FruitType.Strawberry);
 
@@ -55,7 +52,7 @@ public static class RunWorld
 		pupCollider.isTrigger = true;
 		pupCollider.radius = 0.5f;
 		pupCollider.center = new Vector3 (0f, 0.5f, 0f);
-		pup.GetComponent<AudioSource> ().clip = (AudioClip)Resources.Load ("sounds/bark", typeof (AudioClip));
+		pup.GetComponent<AudioSource> ().clip = SceneKit.BlankClip ("bark");
 		player.puppy = pup.GetComponent<StrawberryPuppy> ();
 
 		GameObject cam = make ("GameCamera", new Type[] { typeof (Camera), typeof (StrawberryCamera), typeof (CameraDustEffect) });
@@ -76,7 +73,7 @@ public static class RunWorld
 		track.timedBonuses = new StrawberryTrack.TimedBonus[] { new StrawberryTrack.TimedBonus {
 			bonusFlags = new Flags[] { Flags.BonusButterfly, Flags.BonusRainbow, Flags.BonusWateringCan },
 			invalidEnvironments = new StrawberryEnv[] { StrawberryEnv.FromTree }, showTimeMin = 20f, showTimeMax = 30f, maxCount = 6 } };
-		GameObject best = Make (t.transform, "BestMeters", Vector3.zero, typeof (StrawberryBestMeters), typeof (BoxCollider));
+		GameObject best = SceneKit.Make (t.transform, "BestMeters", Vector3.zero, typeof (StrawberryBestMeters), typeof (BoxCollider));
 		Box (best, new Vector3 (0f, 2f, 0f), new Vector3 (6f, 4f, 0.5f), true);
 		track.bestMetersGraphics = best.transform;
 		track.bestMetersFx = SceneKit.Particles (t.transform, "BestMetersFx");
@@ -86,9 +83,10 @@ public static class RunWorld
 		foreach (GameObject target in new GameObject[] { t, p, cam })
 		{
 			game.onStartGame.AddTarget (target, "StartGame");
-			game.onQuitGame.AddTarget (target, "QuitGame");
 		}
-		return new Objects { track = track, player = player, puppy = player.puppy, camera = playerCamera };
+		game.onQuitGame.AddTarget (t, "QuitGame");
+		game.onQuitGame.AddTarget (p, "QuitGame");
+		return new Objects { track = track };
 	}
 
 	// --------------------------------------------------------------------
@@ -97,7 +95,7 @@ public static class RunWorld
 
 	static StrawberryWorldData World (Transform track, float runSpeed)
 	{
-		StrawberryWorldData world = Make (track, "World", Vector3.zero, typeof (StrawberryWorldData)).GetComponent<StrawberryWorldData> ();
+		StrawberryWorldData world = SceneKit.Make (track, "World", Vector3.zero, typeof (StrawberryWorldData)).GetComponent<StrawberryWorldData> ();
 		world.pools = new StrawberryWorldData.PoolEntry[] {
 			BonusGfx (StrawberryObjects.BonusFruit, 16), BonusGfx (StrawberryObjects.BonusCoin, 32),
 			BonusGfx (StrawberryObjects.BonusDoubleFruits, 1), BonusGfx (StrawberryObjects.BonusButterfly, 1),
@@ -138,23 +136,18 @@ public static class RunWorld
 	static GameObject BigButterfly ()
 	{
 		GameObject prefab = SceneKit.Prefab ("BigButterfly", typeof (Animator), typeof (StrawberryBigButterfly));
-		prefab.GetComponent<AudioSource> ().clip = (AudioClip)Resources.Load ("sounds/bigButterfly", typeof (AudioClip));
-		Make (prefab.transform, "Model", Vector3.zero, typeof (MeshRenderer));
+		prefab.GetComponent<AudioSource> ().clip = SceneKit.BlankClip ("bigButterfly");
+		SceneKit.Make (prefab.transform, "Model", Vector3.zero, typeof (MeshRenderer));
 		Animator animator = prefab.GetComponent<Animator> ();
-		AnimationClip start = Clip ("Start", 1f, WrapMode.Once);
+		AnimationClip start = SceneKit.Clip ("Start", 1f, WrapMode.Once);
 		start.AddEvent (new AnimationEvent { time = 0.2f, functionName = "ShowGraphicsEvent" });
 		start.AddEvent (new AnimationEvent { time = 0.6f, functionName = "PlayerJumpsOnButterflyEvent" });
 		animator.AddState ("Base Layer.Start", start, "Base Layer.Loop");
-		animator.AddState ("Base Layer.Loop", Clip ("Loop", 1f, WrapMode.Loop));
-		animator.AddState ("Base Layer.End", Clip ("End", 1f, WrapMode.ClampForever));
+		animator.AddState ("Base Layer.Loop", SceneKit.Clip ("Loop", 1f, WrapMode.Loop));
+		animator.AddState ("Base Layer.End", SceneKit.Clip ("End", 1f, WrapMode.ClampForever));
 		animator.AddTransition ("Base Layer.Start", "PlayerJumpsOffTrigger", "Base Layer.End");
 		animator.AddTransition ("Base Layer.Loop", "PlayerJumpsOffTrigger", "Base Layer.End");
 		return prefab;
-	}
-
-	static AnimationClip Clip (string name, float length, WrapMode wrap)
-	{
-		return new AnimationClip { name = name, length = length, wrapMode = wrap };
 	}
 
 	/// <summary>
@@ -168,7 +161,7 @@ public static class RunWorld
 		for (float z = 3f; z < speed * flower.duration - 1f; z += 2f)
 		{
 			float u = z / speed / flower.duration;
-			GameObject coin = Make (prefab.transform, "Coin", new Vector3 (0f, 4f * flower.height * u * (1f - u) + 0.5f, z), typeof (SpringFlowerCoin));
+			GameObject coin = SceneKit.Make (prefab.transform, "Coin", new Vector3 (0f, 4f * flower.height * u * (1f - u) + 0.5f, z), typeof (SpringFlowerCoin));
 			coin.GetComponent<SphereCollider> ().isTrigger = true;
 			coin.GetComponent<SpringFlowerCoin> ().timeOffset = (z - 2f) / speed;
 		}
@@ -177,9 +170,9 @@ public static class RunWorld
 
 	static StrawberryEnvData Environment (Transform track, StrawberryEnv env)
 	{
-		StrawberryEnvData data = Make (track, env.ToString (), Vector3.zero, typeof (StrawberryEnvData)).GetComponent<StrawberryEnvData> ();
+		StrawberryEnvData data = SceneKit.Make (track, env.ToString (), Vector3.zero, typeof (StrawberryEnvData)).GetComponent<StrawberryEnvData> ();
 		data.id = env;
-		data.ambience = (AudioClip)Resources.Load ("sounds/ambience" + env, typeof (AudioClip));
+		data.ambience = SceneKit.BlankClip ("ambience" + env);
 		data.dustType = StrawberryEnv.SnowyPlains == env ? 1 : 0;
 		data.junctionBegin = SceneKit.Prefab ("JunctionBegin" + env, typeof (MeshRenderer));
 		data.junctionEnd = SceneKit.Prefab ("JunctionEnd" + env, typeof (MeshRenderer));
@@ -196,7 +189,7 @@ public static class RunWorld
 	/// </summary>
 	static StrawberryBlocksSet Set (Transform track)
 	{
-		StrawberryBlocksSet set = Make (track, "Blocks", Vector3.zero, typeof (StrawberryBlocksSet)).GetComponent<StrawberryBlocksSet> ();
+		StrawberryBlocksSet set = SceneKit.Make (track, "Blocks", Vector3.zero, typeof (StrawberryBlocksSet)).GetComponent<StrawberryBlocksSet> ();
 
 		StrawberryBlock meadow = Block ("Meadow", 0, "Fruits");
 		Coins (meadow, "Base", 1, 2f, 18f, 2f);
@@ -228,9 +221,9 @@ public static class RunWorld
 		GameObject mushroom = Obstacle (garden, "Garden", "Mushroom", new Vector3 (Lane (1), 0f, 10f), new Vector3 (1.2f, 0.6f, 1.2f), Evade.Up, Evade.Left, Evade.Right);
 		mushroom.transform.GetChild (0).gameObject.AddComponent<StrawberryMushroom> ();
 		mushroom.transform.GetChild (1).GetComponent<StrawberryPlaceholder> ().type = StrawberryObjects.ObstacleJumpOn;
-		GameObject plant = Make (garden.transform.FindChild ("Garden"), "SlidePlant", new Vector3 (Lane (0), 0f, 6f), typeof (BoxCollider), typeof (StrawberrySlidePlant));
+		GameObject plant = SceneKit.Make (garden.transform.FindChild ("Garden"), "SlidePlant", new Vector3 (Lane (0), 0f, 6f), typeof (BoxCollider), typeof (StrawberrySlidePlant));
 		Box (plant, new Vector3 (0f, 1f, 4f), new Vector3 (1.2f, 2f, 8f), true);
-		plant.GetComponent<StrawberrySlidePlant> ().jumpPoint = Make (plant.transform, "JumpPoint", new Vector3 (0f, 0f, 7f)).transform;
+		plant.GetComponent<StrawberrySlidePlant> ().jumpPoint = SceneKit.Make (plant.transform, "JumpPoint", new Vector3 (0f, 0f, 7f)).transform;
 		Configure (garden, Conf ((int)Flags.ObstacleOnCenter, 0, 2));
 
 		StrawberryBonus.Type[] boostTypes = { StrawberryBonus.Type.Butterfly, StrawberryBonus.Type.Rainbow, StrawberryBonus.Type.WateringCan, StrawberryBonus.Type.DoubleFruits, StrawberryBonus.Type.StickerPack };
@@ -282,8 +275,8 @@ public static class RunWorld
 	{
 		GameObject go = SceneKit.Prefab (name, typeof (StrawberryBlock), typeof (StrawberryBlockData));
 		StrawberryBlock block = go.GetComponent<StrawberryBlock> ();
-		block.exits = new Transform[] { Make (go.transform, "Exit", new Vector3 (0f, 0f, BlockLength)).transform };
-		GameObject ground = Make (go.transform, "Ground", Vector3.zero, typeof (BoxCollider));
+		block.exits = new Transform[] { SceneKit.Make (go.transform, "Exit", new Vector3 (0f, 0f, BlockLength)).transform };
+		GameObject ground = SceneKit.Make (go.transform, "Ground", Vector3.zero, typeof (BoxCollider));
 		ground.layer = GroundLayer;
 		Box (ground, new Vector3 (0f, -0.5f, BlockLength * 0.5f), new Vector3 (6f, 1f, BlockLength), false);
 
@@ -296,7 +289,7 @@ public static class RunWorld
 		data.minDifficulty = minDifficulty;
 		for (int i = 0; i < data.layers.Length; i++)
 		{
-			Make (go.transform, data.layers[i], Vector3.zero, typeof (StrawberryBlockObject)).GetComponent<StrawberryBlockObject> ().blockLayer = i;
+			SceneKit.Make (go.transform, data.layers[i], Vector3.zero, typeof (StrawberryBlockObject)).GetComponent<StrawberryBlockObject> ().blockLayer = i;
 		}
 		for (float z = 3f; z < BlockLength; z += 4f)
 		{
@@ -339,11 +332,11 @@ public static class RunWorld
 	/// <summary>A bonus placeholder: a trigger sphere with the bonus and its shadow; its pooled look is of its type.</summary>
 	static void Bonus (StrawberryBlock block, string layer, StrawberryBonus.Type type, Vector3 position)
 	{
-		GameObject go = Make (block.transform.FindChild (layer), type.ToString (), position, typeof (StrawberryBonus));
+		GameObject go = SceneKit.Make (block.transform.FindChild (layer), type.ToString (), position, typeof (StrawberryBonus));
 		StrawberryBonus bonus = go.GetComponent<StrawberryBonus> ();
 		bonus.type = type;
 		bonus.shadowGround = 1 << GroundLayer;
-		bonus.shadow = Make (go.transform, "Shadow", Vector3.zero).transform;
+		bonus.shadow = SceneKit.Make (go.transform, "Shadow", Vector3.zero).transform;
 		SphereCollider sphere = go.GetComponent<SphereCollider> ();
 		sphere.isTrigger = true;
 		sphere.radius = 0.5f;
@@ -353,12 +346,12 @@ public static class RunWorld
 	/// <summary>An obstacle standing on the ground at position: its box collider on the obstacle layer and its pooled look.</summary>
 	static GameObject Obstacle (StrawberryBlock block, string layer, string name, Vector3 position, Vector3 size, params Evade[] evades)
 	{
-		GameObject go = Make (block.transform.FindChild (layer), name, position, typeof (StrawberryObstacle));
+		GameObject go = SceneKit.Make (block.transform.FindChild (layer), name, position, typeof (StrawberryObstacle));
 		go.GetComponent<StrawberryObstacle> ().validEvadeMoves = evades;
-		GameObject box = Make (go.transform, "Collider", Vector3.zero, typeof (BoxCollider));
+		GameObject box = SceneKit.Make (go.transform, "Collider", Vector3.zero, typeof (BoxCollider));
 		box.layer = ObstacleLayer;
 		Box (box, new Vector3 (0f, size.y * 0.5f, 0f), size, false);
-		Make (go.transform, "Look", Vector3.zero, typeof (StrawberryPlaceholder)).GetComponent<StrawberryPlaceholder> ().type = StrawberryObjects.ObstacleFlowerAnim;
+		SceneKit.Make (go.transform, "Look", Vector3.zero, typeof (StrawberryPlaceholder)).GetComponent<StrawberryPlaceholder> ().type = StrawberryObjects.ObstacleFlowerAnim;
 		return go;
 	}
 
@@ -401,10 +394,10 @@ public static class RunWorld
 			{
 				Dress (root, id, fruitType);
 			}
-			GameObject skin = Make (root, "puppy_" + fruit, Vector3.zero, typeof (StrawberryShopItem), typeof (StrawberryPuppySkin), typeof (MeshRenderer));
+			GameObject skin = SceneKit.Make (root, "puppy_" + fruit, Vector3.zero, typeof (StrawberryShopItem), typeof (StrawberryPuppySkin), typeof (MeshRenderer));
 			skin.GetComponent<StrawberryShopItem> ().type = ItemType.PuppySkin;
 			skin.GetComponent<StrawberryPuppySkin> ().fruitType = fruitType;
-			GameObject box = Make (root, "box_" + fruit, Vector3.zero, typeof (StrawberryShopItem), typeof (StrawberryFruitBox), typeof (MeshRenderer));
+			GameObject box = SceneKit.Make (root, "box_" + fruit, Vector3.zero, typeof (StrawberryShopItem), typeof (StrawberryFruitBox), typeof (MeshRenderer));
 			box.GetComponent<StrawberryShopItem> ().type = ItemType.FruitBox;
 			box.GetComponent<StrawberryFruitBox> ().fruitType = fruitType;
 		}
@@ -412,7 +405,7 @@ public static class RunWorld
 
 	static void Dress (Transform parent, string id, FruitType fruitType)
 	{
-		GameObject dress = Make (parent, id, Vector3.zero, typeof (StrawberryShopItem), typeof (StrawberryDress), typeof (Animator), typeof (MeshRenderer));
+		GameObject dress = SceneKit.Make (parent, id, Vector3.zero, typeof (StrawberryShopItem), typeof (StrawberryDress), typeof (Animator), typeof (MeshRenderer));
 		StrawberryShopItem item = dress.GetComponent<StrawberryShopItem> ();
 		item.type = ItemType.Dress;
 		item.id = id;
@@ -422,18 +415,6 @@ public static class RunWorld
 	// --------------------------------------------------------------------
 	// objects
 	// --------------------------------------------------------------------
-
-	static GameObject Make (Transform parent, string name, Vector3 localPosition, params Type[] components)
-	{
-		GameObject go = new GameObject (name);
-		go.transform.SetParent (parent, false);
-		go.transform.localPosition = localPosition;
-		foreach (Type type in components)
-		{
-			go.AddComponent (type);
-		}
-		return go;
-	}
 
 	static void Box (GameObject go, Vector3 center, Vector3 size, bool trigger)
 	{

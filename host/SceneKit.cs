@@ -6,7 +6,7 @@ using UnityEngine;
 
 public static class SceneKit
 {
-	public const int UILayer = 31;
+	const int UILayer = 31;
 
 	// Buttons get free places on a grid over the UI camera's view, so each one can be tapped on its own.
 	const int SlotColumns = 16, SlotRows = 24;
@@ -26,12 +26,7 @@ public static class SceneKit
 		foreach (string segment in path.Split (new char[] { '/' }, StringSplitOptions.RemoveEmptyEntries))
 		{
 			Transform next = t.FindChild (segment);
-			if (next == null)
-			{
-				next = new GameObject (segment).transform;
-				next.SetParent (t, false);
-			}
-			t = next;
+			t = next != null ? next : Make (t, segment, Vector3.zero).transform;
 		}
 		foreach (Type type in components)
 		{
@@ -41,6 +36,25 @@ public static class SceneKit
 			}
 		}
 		return t.gameObject;
+	}
+
+	/// <summary>Gives the object these components; it is a prefab or not active yet, so none of them wakes now.</summary>
+	public static GameObject With (GameObject go, params Type[] components)
+	{
+		foreach (Type type in components)
+		{
+			go.AddComponent (type);
+		}
+		return go;
+	}
+
+	/// <summary>A new object under parent (a prefab or an object not active yet).</summary>
+	public static GameObject Make (Transform parent, string name, Vector3 localPosition, params Type[] components)
+	{
+		GameObject go = new GameObject (name);
+		go.transform.SetParent (parent, false);
+		go.transform.localPosition = localPosition;
+		return With (go, components);
 	}
 
 	public static T Add<T> (Transform parent, string path) where T : Component
@@ -86,10 +100,7 @@ public static class SceneKit
 		Animation anim = Add<Animation> (parent, path);
 		foreach (string name in clips)
 		{
-			AnimationClip clip = new AnimationClip ();
-			clip.name = name;
-			clip.length = length;
-			clip.wrapMode = wrap;
+			AnimationClip clip = Clip (name, length, wrap);
 			anim.AddClip (clip, name);
 			if (anim.clip == null)
 			{
@@ -99,28 +110,23 @@ public static class SceneKit
 		return anim;
 	}
 
-	/// <summary>A message the clip sends to its object when it plays past time.</summary>
-	public static void AnimEvent (Animation anim, string clip, float time, string function)
+	public static AnimationClip Clip (string name, float length, WrapMode wrap)
 	{
-		anim[clip].clip.AddEvent (new AnimationEvent { time = time, functionName = function });
+		return new AnimationClip { name = name, length = length, wrapMode = wrap };
 	}
 
 	/// <summary>
-	/// A UIButton on layer 31 with a box collider, at a free place of the grid when it is new; its release calls
-	/// handler on target (when given) with the button, as the scene's signal did.
+	/// A UIButton on layer 31 with a box collider, at the next free place of the grid; its release calls handler on
+	/// target (when given) with the button, as the scene's signal did.
 	/// </summary>
 	public static UIButton Button (Transform parent, string path, GameObject target = null, string handler = null)
 	{
-		GameObject go = Child (parent, path);
+		GameObject go = Child (parent, path, typeof (BoxCollider2D), typeof (UIButton));
+		go.layer = UILayer;
+		go.GetComponent<BoxCollider2D> ().size = new Vector2 (ButtonSize, ButtonSize);
+		int slot = nextSlot++ % (SlotColumns * SlotRows);
+		go.transform.position = new Vector3 (-3f + (slot % SlotColumns) * SlotSpace, 4.6f - (slot / SlotColumns) * SlotSpace, 0f);
 		UIButton button = go.GetComponent<UIButton> ();
-		if (button == null)
-		{
-			go.layer = UILayer;
-			go.AddComponent<BoxCollider2D> ().size = new Vector2 (ButtonSize, ButtonSize);
-			button = go.AddComponent<UIButton> ();
-			int slot = nextSlot++ % (SlotColumns * SlotRows);
-			go.transform.position = new Vector3 (-3f + (slot % SlotColumns) * SlotSpace, 4.6f - (slot / SlotColumns) * SlotSpace, 0f);
-		}
 		if (handler != null)
 		{
 			button.onReleaseEvent.AddTarget (target, handler);
@@ -145,6 +151,11 @@ public static class SceneKit
 		return (Sprite)Resources.Load ("ui/" + name, typeof (Sprite));
 	}
 
+	public static AudioClip BlankClip (string name)
+	{
+		return (AudioClip)Resources.Load ("sounds/" + name, typeof (AudioClip));
+	}
+
 	public static Sprite[] BlankSprites (string prefix, int count)
 	{
 		Sprite[] sprites = new Sprite[count];
@@ -158,12 +169,7 @@ public static class SceneKit
 	/// <summary>A prefab asset (never active; Instantiate makes live copies) with these components.</summary>
 	public static GameObject Prefab (string name, params Type[] components)
 	{
-		GameObject go = EngineLoop.MakePrefab (new GameObject (name));
-		foreach (Type type in components)
-		{
-			go.AddComponent (type);
-		}
-		return go;
+		return With (EngineLoop.MakePrefab (new GameObject (name)), components);
 	}
 
 	/// <summary>Gives each unset public AudioClip field of the component a blank clip named after the field.</summary>
@@ -173,7 +179,7 @@ public static class SceneKit
 		{
 			if (f.FieldType == typeof (AudioClip) && f.GetValue (c) == null)
 			{
-				f.SetValue (c, Resources.Load ("sounds/" + f.Name, typeof (AudioClip)));
+				f.SetValue (c, BlankClip (f.Name));
 			}
 		}
 	}
@@ -185,8 +191,7 @@ public static class SceneKit
 	/// <summary>Where the button's collider centre is on the screen of the UI camera.</summary>
 	public static Vector2 ScreenPoint (UIButton button)
 	{
-		BoxCollider2D box = button.GetComponent<BoxCollider2D> ();
-		Vector3 world = button.transform.TransformPoint (box != null ? (Vector3)box.offset : Vector3.zero);
+		Vector3 world = button.transform.TransformPoint (button.GetComponent<BoxCollider2D> ().offset);
 		return UIManager.Instance.UICamera.WorldToScreenPoint (world);
 	}
 
@@ -203,13 +208,18 @@ public static class SceneKit
 		return null;
 	}
 
+	/// <summary>A finger in that phase at the screen point for one frame.</summary>
+	public static void Touch (TouchPhase phase, Vector2 screenPoint)
+	{
+		Input.SetTouches (new Touch { fingerId = 0, position = screenPoint, phase = phase });
+		EngineLoop.Step ();
+	}
+
 	/// <summary>A finger down at the screen point for one frame and up the next.</summary>
 	public static void Tap (Vector2 screenPoint)
 	{
-		Input.SetTouches (new Touch { fingerId = 0, position = screenPoint, phase = TouchPhase.Began });
-		EngineLoop.Step ();
-		Input.SetTouches (new Touch { fingerId = 0, position = screenPoint, phase = TouchPhase.Ended });
-		EngineLoop.Step ();
+		Touch (TouchPhase.Began, screenPoint);
+		Touch (TouchPhase.Ended, screenPoint);
 	}
 
 	/// <summary>Taps the named button (see FindButton); false when no such button takes a tap now.</summary>

@@ -36,7 +36,7 @@ public static class UIScene
 		camera.transform.position = new Vector3 (0f, 0f, -10f);
 		ui.uiCamera = camera;
 
-		UIStartPage start = StartPage (t);
+		StartPage (t);
 		UIIngamePage ingame = IngamePage (t);
 		uiRoot.ingameMissionPanels = IngameMissionsPanel (t);
 		Flash<UISaveMeFlash> (t, "SaveMeFlash", "AnimEvent_OnSaveMe").fx = Particles (t, "SaveMeFlash/Fx");
@@ -78,7 +78,6 @@ public static class UIScene
 			GenericPopup (t, name);
 		}
 		RateItPopup (t);
-		LanguagePopup (t, start.languageSelector.gameObject);
 
 		root.SetActive (true);
 		return new Objects { root = root, ui = ui, camera = camera, ingamePage = ingame };
@@ -142,7 +141,7 @@ public static class UIScene
 	static T Flash<T> (Transform root, string name, string function) where T : Component
 	{
 		T flash = Child (root, name, typeof (SpriteRenderer), typeof (T)).GetComponent<T> ();
-		AnimEvent (Anim (root, name, 1f, name + "Anim"), name + "Anim", 0.5f, function);
+		Anim (root, name, 1f, name + "Anim").clip.AddEvent (new AnimationEvent { time = 0.5f, functionName = function });
 		return flash;
 	}
 
@@ -156,7 +155,6 @@ public static class UIScene
 		for (int i = 0; i < fruits; i++)
 		{
 			datas.fruitIcoSpecials[i] = Prefab ("fruitIcoSpecial" + i, typeof (SpriteRenderer));
-			datas.fruitIcoSpecials[i].GetComponent<SpriteRenderer> ().sprite = datas.fruitSprites[i];
 		}
 		datas.missionIcons = BlankSprites ("mission", Enum.GetValues (typeof (StrawberryMissions.Class)).Length);
 		datas.bonusCoinSpecialIco = BlankSprite ("bonusCoinSpecial");
@@ -166,7 +164,7 @@ public static class UIScene
 	// pages
 	// --------------------------------------------------------------------
 
-	static UIStartPage StartPage (Transform root)
+	static void StartPage (Transform root)
 	{
 		GameObject g = Page (root, "StartPage", LogicAreaManager.LogicArea.Offgame, typeof (UIStartPage));
 		UIStartPage p = g.GetComponent<UIStartPage> ();
@@ -193,16 +191,12 @@ public static class UIScene
 
 		Child (t, "SpotsBG");
 		Anim (t, "TopCenterAnchor/Background/animation_title", 1f, "strawberry_title_anim");
-		p.gameLogoSpriteRenderer = Sprite (t, "TopCenterAnchor/Background/GameLogo");
 		Sprite (t, "CenterAnchor/Characters").sortingOrder = 5;
 		p.fxStarsLeft = Particles (t, "CenterAnchor/FxStarsLeft");
 		p.fxStarsRight = Particles (t, "CenterAnchor/FxStarsRight");
 		p.fxStarsBottomLeft = Particles (t, "CenterAnchor/FxStarsBottomLeft");
 		p.fxStarsBottomRight = Particles (t, "CenterAnchor/FxStarsBottomRight");
-		p.leftBerry = Sprite (t, "CenterAnchor/LeftBerry").gameObject;
-		p.rightBerry = Sprite (t, "CenterAnchor/RightBerry").gameObject;
 		p.AGLogo = Sprite (t, "DownAnchor/AGLogo").gameObject;
-		return p;
 	}
 
 	static UIIngamePage IngamePage (Transform root)
@@ -382,7 +376,7 @@ public static class UIScene
 		UIInAppPage p = g.GetComponent<UIInAppPage> ();
 		Transform t = g.transform;
 		Button (t, "TopLeftAnchor/BackButton", g, "Signal_OnBackButtonRelease");
-		Button (t, "TopRightAnchor/CoinsElements/PlusButton");
+		Child (t, "TopRightAnchor/CoinsElements/PlusButton");
 		Text (t, "TopRightAnchor/CoinsElements/tfCoins");
 		p.tfPacks = Text (t, "PacksCounter/tfPacks");
 		Child (t, "InAppToggle", typeof (UIToggleButton));
@@ -587,7 +581,7 @@ public static class UIScene
 		Transform t = g.transform;
 		p.backButton = Button (t, "TopLeftAnchor/BackButton", g, "Signal_OnBackButtonRelease");
 		Button (t, "TopRightAnchor/ShopButton", g, "Signal_OnShopButtonRelease");
-		Button (t, "TopRightAnchor/CoinsElements/PlusButton", g, "Signal_OnMoreCoinsRelease");
+		Child (t, "TopRightAnchor/CoinsElements/PlusButton");
 		Text (t, "TopRightAnchor/CoinsElements/tfCoins");
 		Sprite (t, "UpAnchor/Icons/flower_cookbook");
 		p.tutorialPlaceholder = Child (t, "TutorialPlaceholder").transform;
@@ -620,7 +614,7 @@ public static class UIScene
 		Transform t = g.transform;
 		Button (t, "TopLeftAnchor/BackButton", g, "Signal_OnBackButtonRelease");
 		Button (t, "TopRightAnchor/HomeButton", g, "Signal_OnHomeButtonRelease");
-		Button (t, "TopRightAnchor/CoinsElements/PlusButton");
+		Child (t, "TopRightAnchor/CoinsElements/PlusButton");
 		Text (t, "TopRightAnchor/CoinsElements/tfCoins");
 		Sprite (t, "TopRightAnchor/CoinsElements/money");
 		p.animatedAnchor = Child (t, "DownAnchor/AnimatedAnchor").transform;
@@ -638,7 +632,6 @@ public static class UIScene
 		Button (layout, "PlayButton", g, "Signal_OnPlayButtonRelease");
 		p.tfCakeText1 = Text (layout, "tfCakeText1");
 		p.tfCakeText2 = Text (layout, "tfCakeText2");
-		p.tagPrize = Sprite (layout, "TagPrize").gameObject;
 		Add<Animation> (layout, "Coins");
 		Text (layout, "Coins/CoinsText");
 		Sprite (layout, "Coins/money_big");
@@ -691,7 +684,7 @@ public static class UIScene
 	{
 		GameObject g = Popup (root, "HelpPopup", typeof (UIHelpPopup));
 		UIHelpPopup p = g.GetComponent<UIHelpPopup> ();
-		p.closeButton = Button (g.transform, "PopupElements/CloseButton", g, "Signal_OnResumeButtonRelease");
+		Button (g.transform, "PopupElements/CloseButton", g, "Signal_OnResumeButtonRelease");
 		p.tfTitle = Text (g.transform, "PopupElements/tfTitle");
 		p.tfJump = Text (g.transform, "PopupElements/tfJump");
 		p.tfSlide = Text (g.transform, "PopupElements/tfSlide");
@@ -867,10 +860,9 @@ public static class UIScene
 	static void GoToInAppPopup (Transform root)
 	{
 		GameObject g = Popup (root, "GoToInAppPopup", typeof (UIGoToInAppPopup));
-		UIGoToInAppPopup p = g.GetComponent<UIGoToInAppPopup> ();
 		Area (g.transform, "BlockButton", g, "Signal_OnBlockButtonRelease");
-		p.inAppButton = Button (g.transform, "PopupElements/InAppButton", g, "Signal_OnInAppRelease");
-		p.resumeButton = Button (g.transform, "PopupElements/CloseButton", g, "Signal_OnCloseRelease");
+		Button (g.transform, "PopupElements/InAppButton", g, "Signal_OnInAppRelease");
+		Button (g.transform, "PopupElements/CloseButton", g, "Signal_OnCloseRelease");
 	}
 
 	static void GoToShopPopup (Transform root)
@@ -884,9 +876,8 @@ public static class UIScene
 	static void UnlockedPopup (Transform root)
 	{
 		GameObject g = Popup (root, "UnlockedPopup", typeof (UIUnlockedPopup));
-		UIUnlockedPopup p = g.GetComponent<UIUnlockedPopup> ();
-		p.cakeButton = Button (g.transform, "PopupElements/CookbookButton", g, "Signal_OnCookbookRelease");
-		p.resumeButton = Button (g.transform, "PopupElements/CloseButton", g, "Signal_OnCloseRelease");
+		Button (g.transform, "PopupElements/CookbookButton", g, "Signal_OnCookbookRelease");
+		Button (g.transform, "PopupElements/CloseButton", g, "Signal_OnCloseRelease");
 	}
 
 	static void DailyBonusPopup (Transform root)
@@ -919,11 +910,5 @@ public static class UIScene
 		GameObject rateIt = RateItManager.Instance.gameObject;
 		Button (g.transform, "PopupElements/RateButton", rateIt, "Signal_OnRateRelease");
 		Button (g.transform, "PopupElements/LaterButton", rateIt, "Signal_OnLaterRelease");
-	}
-
-	/// <summary>The language choice of a popup-type language selector; a tap on it goes back to the selector.</summary>
-	static void LanguagePopup (Transform root, GameObject selector)
-	{
-		Area (Popup (root, "PopupLanguage").transform, "BlockButton", selector, "OnFlagClick");
 	}
 }

@@ -91,8 +91,7 @@ public abstract class Game : IDisposable
 	/// <summary>A finger in that phase at that point of the UI for one frame.</summary>
 	protected void Touch (TouchPhase phase, Vector3 world)
 	{
-		Input.SetTouches (new Touch { fingerId = 0, phase = phase, position = scene.uiCamera.WorldToScreenPoint (world) });
-		EngineLoop.Step ();
+		SceneKit.Touch (phase, scene.uiCamera.WorldToScreenPoint (world));
 	}
 
 	/// <summary>A finger down at from, held, nudged up (a decoration leaves its scroller upward), moved to to and lifted.</summary>
