@@ -4,7 +4,9 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.IO;
 using System.Threading;
+using System.Xml.Linq;
 using UnityEngine;
 
 public static class Program
@@ -14,12 +16,17 @@ public static class Program
 	const string Usage =
 		"Commands, one a line (nothing is drawn; the page and popup in front are printed when they change):\n" +
 		"  (empty line)     tap the centre of the screen\n" +
-		"  NAME             tap the button of that name, e.g. PlayButton\n" +
-		"  list             print the buttons a tap reaches now\n" +
+		"  NAME             tap what list shows under that name, e.g. PlayButton, UpgradeButton#2, part_1\n" +
+		"  list             print what a finger reaches now: the buttons, then the areas that take touches\n" +
+		"                   (a name met before gets #2, #3...)\n" +
+		"  drag FROM TO     a finger down on FROM, held, moved onto TO and lifted\n" +
+		"  swipe NAME left  a finger across NAME to the left (or right)\n" +
+		"  show             print the texts on the page and the popup in front\n" +
 		"  w a s d          the arrow keys: up (jump), left, down (slide), right\n" +
 		"  b                back (Escape)\n" +
 		"  p                pause (the app goes to the background and comes back)\n" +
 		"  v                the rewarded video playing is watched to the end\n" +
+		"  skip             the rewarded video playing is closed before its end\n" +
 		"  wait SECONDS     let the game run before the next command\n" +
 		"End of input (Ctrl-D) stops the game.";
 
@@ -28,9 +35,19 @@ public static class Program
 		{ "w", KeyCode.UpArrow }, { "a", KeyCode.LeftArrow }, { "s", KeyCode.DownArrow }, { "d", KeyCode.RightArrow }, { "b", KeyCode.Escape }
 	};
 
+	static MainScene.Objects scene;
+
 	public static int Main ()
 	{
-		MainScene.Objects scene = MainScene.Build ();
+		scene = MainScene.Build ();
+		// The store's catalogue: the game's packs that are paid with real money, at a plain price.
+		foreach (XElement pack in XDocument.Load (Path.Combine (AppContext.BaseDirectory, "Resources/data/shop.xml")).Descendants ("pack"))
+		{
+			if ((string)pack.Attribute ("giveAtStart") == "false" && pack.Attribute ("currencyType") == null)
+			{
+				InAppUtils.SetProduct ((string)pack.Attribute ("id"), "$0.99", 0.99m, "USD");
+			}
+		}
 		Console.WriteLine (Usage);
 
 		ConcurrentQueue<string> lines = new ConcurrentQueue<string> ();
@@ -107,24 +124,29 @@ public static class Program
 			EngineLoop.Step ();
 			EngineLoop.SendApplicationPause (false);
 		}
-		else if (command == "v")
+		else if (command == "v" || command == "skip")
 		{
 			foreach (AdNetwork ads in UnityEngine.Object.FindObjectsOfType<AdNetwork> ())
 			{
-				ads.FinishVideo (true);
+				ads.FinishVideo (command == "v");
 			}
 		}
 		else if (command == "list")
 		{
-			SortedSet<string> names = new SortedSet<string> ();
-			foreach (UIButton b in UnityEngine.Object.FindObjectsOfType<UIButton> ())
+			Console.WriteLine (string.Join (" ", Targets ().Keys));
+		}
+		else if (command == "show")
+		{
+			foreach (Component front in new Component[] { scene.ui.ActivePage, scene.ui.FrontPopup })
 			{
-				if (SceneKit.FindButton (b.name) != null)
+				foreach (UITextField field in front != null ? front.GetComponentsInChildren<UITextField> () : new UITextField[0])
 				{
-					names.Add (b.name);
+					if (!string.IsNullOrEmpty (field.text))
+					{
+						Console.WriteLine (field.name + ": " + field.text);
+					}
 				}
 			}
-			Console.WriteLine (string.Join (" ", names));
 		}
 		else if (command.StartsWith ("wait "))
 		{
@@ -135,10 +157,57 @@ public static class Program
 			}
 			Console.WriteLine ("wait takes a number of seconds");
 		}
-		else if (!SceneKit.Tap (command))
+		else
 		{
-			Console.WriteLine ("No button " + command + " takes a tap now (list shows those that do).");
+			string[] words = command.Split (new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+			Dictionary<string, Component> targets = Targets ();
+			Component from, to;
+			if (words.Length == 1 && targets.TryGetValue (command, out from))
+			{
+				SceneKit.Tap (SceneKit.ScreenPoint (from));
+			}
+			else if (words.Length == 3 && words[0] == "drag" && targets.TryGetValue (words[1], out from) && targets.TryGetValue (words[2], out to))
+			{
+				SceneKit.Drag (SceneKit.Centre (from), SceneKit.Centre (to), 6);
+			}
+			else if (words.Length == 3 && words[0] == "swipe" && targets.TryGetValue (words[1], out from) && (words[2] == "left" || words[2] == "right"))
+			{
+				// Across most of one of a scroller's items, so that it settles on the next one.
+				UIScroller scroller = from as UIScroller;
+				float length = scroller != null && scroller.snapSpace.x != 0f ? 0.9f * Mathf.Abs (scroller.snapSpace.x) : 1.4f;
+				Vector3 half = new Vector3 (words[2] == "left" ? length / 2f : -length / 2f, 0f, 0f);
+				SceneKit.Swipe (SceneKit.Centre (from) + half, SceneKit.Centre (from) - half);
+			}
+			else
+			{
+				Console.WriteLine ("Nothing takes \"" + command + "\" now (list shows what a finger reaches).");
+			}
 		}
 		return 0.0;
+	}
+
+	/// <summary>
+	/// What a finger can name now: each button a tap reaches, then each area of the page or popup in front that
+	/// takes touches without a button (a collider, a scroller); a name met before gets #2, #3...
+	/// </summary>
+	static Dictionary<string, Component> Targets ()
+	{
+		List<Component> reached = new List<Component> (SceneKit.Buttons ());
+		Component front = scene.ui.FrontPopup != null ? (Component)scene.ui.FrontPopup : scene.ui.ActivePage;
+		if (front != null)
+		{
+			reached.AddRange (Array.FindAll (front.GetComponentsInChildren<Collider2D> (), c => c.GetComponent<UIButton> () == null));
+			reached.AddRange (front.GetComponentsInChildren<UIScroller> ());
+		}
+		Dictionary<string, Component> targets = new Dictionary<string, Component> ();
+		Dictionary<string, int> seen = new Dictionary<string, int> ();
+		foreach (Component c in reached)
+		{
+			int n;
+			seen.TryGetValue (c.name, out n);
+			seen[c.name] = ++n;
+			targets.Add (n > 1 ? c.name + "#" + n : c.name, c);
+		}
+		return targets;
 	}
 }

@@ -1,6 +1,7 @@
 // Stands in for the editor's scene and prefab data: helpers that build scene objects in code (shared by MainScene,
-// its two halves and the tests), and that tap buttons and press keys through the stand-in's Input.
+// its two halves and the tests), and that tap buttons, drag, swipe and press keys through the stand-in's Input.
 using System;
+using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
 
@@ -188,24 +189,29 @@ public static class SceneKit
 	// input
 	// --------------------------------------------------------------------
 
-	/// <summary>Where the button's collider centre is on the screen of the UI camera.</summary>
-	public static Vector2 ScreenPoint (UIButton button)
+	/// <summary>Where the centre of the object's 2D collider (a scroller's: of its scroll area) is.</summary>
+	public static Vector3 Centre (Component c)
 	{
-		Vector3 world = button.transform.TransformPoint (button.GetComponent<BoxCollider2D> ().offset);
-		return UIManager.Instance.UICamera.WorldToScreenPoint (world);
+		UIScroller scroller = c as UIScroller;
+		return c.transform.TransformPoint (scroller != null ? scroller.scrollArea.center : c.GetComponent<Collider2D> ().offset);
 	}
 
-	/// <summary>The active button of that name that a tap on its centre reaches now, or null.</summary>
+	/// <summary>Where Centre is on the screen of the UI camera.</summary>
+	public static Vector2 ScreenPoint (Component c)
+	{
+		return UIManager.Instance.UICamera.WorldToScreenPoint (Centre (c));
+	}
+
+	/// <summary>The active buttons that a tap on their centre reaches now.</summary>
+	public static List<UIButton> Buttons ()
+	{
+		return new List<UIButton> (UnityEngine.Object.FindObjectsOfType<UIButton> ()).FindAll (b => b.State != UIButton.StateType.Disabled && UIManager.Instance.GetFirstButtonUnder (ScreenPoint (b)) == b);
+	}
+
+	/// <summary>The first of Buttons () of that name, or null.</summary>
 	public static UIButton FindButton (string name)
 	{
-		foreach (UIButton b in UnityEngine.Object.FindObjectsOfType<UIButton> ())
-		{
-			if (b.name == name && b.State != UIButton.StateType.Disabled && UIManager.Instance.GetFirstButtonUnder (ScreenPoint (b)) == b)
-			{
-				return b;
-			}
-		}
-		return null;
+		return Buttons ().Find (b => b.name == name);
 	}
 
 	/// <summary>A finger in that phase at the screen point for one frame.</summary>
@@ -226,11 +232,42 @@ public static class SceneKit
 	public static bool Tap (string buttonName)
 	{
 		UIButton button = FindButton (buttonName);
-		if (button != null)
+		if (button == null)
 		{
-			Tap (ScreenPoint (button));
+			return false;
 		}
-		return button != null;
+		Tap (ScreenPoint (button));
+		return true;
+	}
+
+	/// <summary>A finger in that phase at that point of the UI for one frame.</summary>
+	public static void Touch (TouchPhase phase, Vector3 world)
+	{
+		Touch (phase, (Vector2)UIManager.Instance.UICamera.WorldToScreenPoint (world));
+	}
+
+	/// <summary>A finger down at from, held, nudged up (a decoration leaves its scroller upward), moved to to and lifted.</summary>
+	public static void Drag (Vector3 from, Vector3 to, int holdFrames = 0)
+	{
+		Touch (TouchPhase.Began, from);
+		for (int i = 0; i < holdFrames; i++)
+		{
+			Touch (TouchPhase.Stationary, from);
+		}
+		Touch (TouchPhase.Moved, from + new Vector3 (0f, 0.1f, 0f));
+		Touch (TouchPhase.Moved, to);
+		Touch (TouchPhase.Ended, to);
+		EngineLoop.Advance (5);
+	}
+
+	/// <summary>A finger down at from, moved to to, held there (no throw) and lifted; then a scroller settles.</summary>
+	public static void Swipe (Vector3 from, Vector3 to)
+	{
+		for (int i = 0; i <= 12; i++)
+		{
+			Touch (i == 0 ? TouchPhase.Began : i == 12 ? TouchPhase.Ended : TouchPhase.Moved, Vector3.Lerp (from, to, Mathf.Min (i / 4f, 1f)));
+		}
+		EngineLoop.AdvanceSeconds (1.5f);
 	}
 
 	/// <summary>The key down for one frame and up the next.</summary>

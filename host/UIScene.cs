@@ -73,10 +73,10 @@ public static class UIScene
 		GoToShopPopup (t);
 		UnlockedPopup (t);
 		DailyBonusPopup (t);
-		foreach (string name in new string[] { "NotificationPopup", "GoodLuckPopup", "NoMoreAdsPopup", "OneMoreRunPopup" })
-		{
-			GenericPopup (t, name);
-		}
+		GenericPopup (t, "NotificationPopup", null, null);
+		GenericPopup (t, "GoodLuckPopup", "popup_good_luck_title", "popup_good_luck_descr");
+		GenericPopup (t, "NoMoreAdsPopup", "popup_no_more_ads_title", "popup_no_more_ads_descr");
+		GenericPopup (t, "OneMoreRunPopup", "popup_one_more_run_title", "popup_one_more_run_descr");
 		RateItPopup (t);
 
 		root.SetActive (true);
@@ -892,11 +892,13 @@ public static class UIScene
 		p.packSprite = BlankSprite ("PacketSprite");
 	}
 
-	/// <summary>A text over turning rays, closed by a tap anywhere on it.</summary>
-	static void GenericPopup (Transform root, string name)
+	/// <summary>A title and a description (the texts of these codes) over turning rays, closed by a tap anywhere on it.</summary>
+	static void GenericPopup (Transform root, string name, string titleTextCode, string descrTextCode)
 	{
 		GameObject g = Popup (root, name, typeof (UIGenericPopup));
 		UIGenericPopup p = g.GetComponent<UIGenericPopup> ();
+		p.titleTextCode = titleTextCode;
+		p.descrTextCode = descrTextCode;
 		Area (g.transform, "TapToCloseButton", g, "Signal_OnTapToCloseRelease");
 		p.tfTitle = Text (g.transform, "PopupElements/tfTitle");
 		p.tfDescription = Text (g.transform, "PopupElements/tfDescription");

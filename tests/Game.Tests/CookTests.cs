@@ -95,14 +95,14 @@ public class CookTests : Game
 
 		// A decoration dragged onto the cake stays; one dropped beside it does not.
 		Vector3 decoration = cake.transform.FindChild ("decoration_1").position;
-		Drag (decoration, cake.GetCenterPosition ());
-		Drag (decoration, decoration + Vector3.down * 0.2f);
+		SceneKit.Drag (decoration, cake.GetCenterPosition ());
+		SceneKit.Drag (decoration, decoration + Vector3.down * 0.2f);
 		Assert.Equal (1, LaidDecorations (cake));
 		Tap ("UnDoButton");
 		Assert.Equal (0, LaidDecorations (cake));
 
 		// Reset asks first, then takes every change off.
-		Drag (decoration, cake.GetCenterPosition ());
+		SceneKit.Drag (decoration, cake.GetCenterPosition ());
 		TapAt (cake.GetCenterPosition () + Vector3.down * 1.2f);
 		Tap ("RestartButton");
 		Assert.Equal ("WarningPopup", UIManager.Instance.FrontPopup.name);

@@ -88,36 +88,6 @@ public abstract class Game : IDisposable
 		EngineLoop.Advance (5);
 	}
 
-	/// <summary>A finger in that phase at that point of the UI for one frame.</summary>
-	protected void Touch (TouchPhase phase, Vector3 world)
-	{
-		SceneKit.Touch (phase, scene.uiCamera.WorldToScreenPoint (world));
-	}
-
-	/// <summary>A finger down at from, held, nudged up (a decoration leaves its scroller upward), moved to to and lifted.</summary>
-	protected void Drag (Vector3 from, Vector3 to, int holdFrames = 0)
-	{
-		Touch (TouchPhase.Began, from);
-		for (int i = 0; i < holdFrames; i++)
-		{
-			Touch (TouchPhase.Stationary, from);
-		}
-		Touch (TouchPhase.Moved, from + new Vector3 (0f, 0.1f, 0f));
-		Touch (TouchPhase.Moved, to);
-		Touch (TouchPhase.Ended, to);
-		EngineLoop.Advance (5);
-	}
-
-	/// <summary>A finger down at from, moved to to, held there (no throw) and lifted; then a scroller settles.</summary>
-	protected void Swipe (Vector3 from, Vector3 to)
-	{
-		for (int i = 0; i <= 12; i++)
-		{
-			Touch (i == 0 ? TouchPhase.Began : i == 12 ? TouchPhase.Ended : TouchPhase.Moved, Vector3.Lerp (from, to, Mathf.Min (i / 4f, 1f)));
-		}
-		EngineLoop.AdvanceSeconds (1.5f);
-	}
-
 	protected void TapAt (Vector3 world)
 	{
 		SceneKit.Tap ((Vector2)scene.uiCamera.WorldToScreenPoint (world));

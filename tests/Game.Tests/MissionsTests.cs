@@ -149,6 +149,7 @@ public class MissionsTests : Game
 		Assert.Null (scene.ui.FrontPopup);
 		EngineLoop.AdvanceSeconds (0.6f);
 		Assert.Equal ("GoodLuckPopup", scene.ui.FrontPopup.name);
+		Assert.Equal ("Good luck!", scene.ui.FrontPopup.GetComponent<UIGenericPopup> ().tfTitle.text);
 		Tap ("TapToCloseButton");
 		Assert.Null (scene.ui.FrontPopup);
 

@@ -46,7 +46,7 @@ public class ShopTests : Game
 	/// <summary>Swipes the shop's items by one: to the next (the next fruit's) or back.</summary>
 	private void SwipeItems (bool next)
 	{
-		Swipe (new Vector3 (next ? 0.7f : -0.7f, 0f, 0f), new Vector3 (next ? -0.7f : 0.7f, 0f, 0f));
+		SceneKit.Swipe (new Vector3 (next ? 0.7f : -0.7f, 0f, 0f), new Vector3 (next ? -0.7f : 0.7f, 0f, 0f));
 	}
 
 	[Fact]

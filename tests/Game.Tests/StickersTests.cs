@@ -196,17 +196,17 @@ public class StickersTests : Game
 		Func<StickerDecoration, Vector3> inScroller = deco => Array.Find (book.decorationsScroller.GetComponentsInChildren<UIStickerDecoration> (), d => d.decoration == deco).transform.position;
 
 		// The star, then flowers, dragged from the scroller onto the page until it holds ten.
-		Drag (inScroller (star), new Vector3 (-2f, 2f, 0f));
+		SceneKit.Drag (inScroller (star), new Vector3 (-2f, 2f, 0f));
 		for (int n = 1; n < 10; n++)
 		{
-			Drag (inScroller (flower), new Vector3 (-2f + (n % 5), n < 5 ? 2f : 0.5f, 0f));
+			SceneKit.Drag (inScroller (flower), new Vector3 (-2f + (n % 5), n < 5 ? 2f : 0.5f, 0f));
 		}
 		Assert.Equal (10, book.CurrentDecorationsCountOnPage ());
 		Assert.Equal (0, star.numPlaceable);
 		Assert.Equal (2, flower.numPlaceable);
 
 		// An eleventh is stopped at the scroller with a notice.
-		Drag (inScroller (flower), new Vector3 (0f, -1f, 0f));
+		SceneKit.Drag (inScroller (flower), new Vector3 (0f, -1f, 0f));
 		Assert.Equal (10, book.CurrentDecorationsCountOnPage ());
 		Assert.Equal (2, flower.numPlaceable);
 		Assert.True (scene.ui.IsPopupInStack ("NotifyDecorationsPopup"));
@@ -216,10 +216,10 @@ public class StickersTests : Game
 		StickerDecoration.PlacedDecoration[] placed = null;
 		star.GetPlacedDecorations ("deck1", 0, ref placed);
 		Vector2 before = placed[0].position;
-		Drag (new Vector3 (-2f, 2f, 0f), new Vector3 (1f, -1.5f, 0f), 6);
+		SceneKit.Drag (new Vector3 (-2f, 2f, 0f), new Vector3 (1f, -1.5f, 0f), 6);
 		Assert.Equal (1, star.GetPlacedDecorations ("deck1", 0, ref placed));
 		Assert.True ((placed[0].position - before - new Vector2 (3f, -3.5f)).magnitude < 0.02f);
-		Drag (new Vector3 (1f, -1.5f, 0f), new Vector3 (1f, -4.8f, 0f), 6);
+		SceneKit.Drag (new Vector3 (1f, -1.5f, 0f), new Vector3 (1f, -4.8f, 0f), 6);
 		Assert.Equal (0, star.GetPlacedDecorations ("deck1", 0, ref placed));
 		Assert.Equal (1, star.numPlaceable);
 		Assert.Equal (9, book.CurrentDecorationsCountOnPage ());
@@ -236,11 +236,11 @@ public class StickersTests : Game
 		OpenDeck ("deck1");
 		Vector3 right = new Vector3 (1.5f, 0.5f, 0f), left = new Vector3 (-1.5f, 0.5f, 0f);
 		// Right to left turns forward, past the deck's last page into the next deck; left to right turns back.
-		Swipe (right, left);
+		SceneKit.Swipe (right, left);
 		Assert.True (OnPage ("deck1", 1));
-		Swipe (right, left);
+		SceneKit.Swipe (right, left);
 		Assert.True (Within (2f, () => OnPage ("deck2", 0)));
-		Swipe (left, right);
+		SceneKit.Swipe (left, right);
 		Assert.True (Within (2f, () => OnPage ("deck1", 1)));
 
 		Tap ("BackButton");

@@ -110,7 +110,7 @@ public class UITests : Game
 		Assert.Equal ("ShopPage", scene.ui.ActivePageName);
 		Tap ("ShopButton3");
 		EngineLoop.AdvanceSeconds (0.5f);
-		Swipe (new Vector3 (0.7f, 0f, 0f), new Vector3 (-0.7f, 0f, 0f));
+		SceneKit.Swipe (new Vector3 (0.7f, 0f, 0f), new Vector3 (-0.7f, 0f, 0f));
 		UIButton buy = scene.uiRoot.transform.FindChild ("ShopPage/ShopElements/CenterAnchor/BuyButton").GetComponent<UIButton> ();
 		Assert.True (buy.gameObject.activeInHierarchy && buy.State == UIButton.StateType.Disabled);
 		SceneKit.Tap (SceneKit.ScreenPoint (buy));
