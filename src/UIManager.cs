@@ -112,12 +112,18 @@ public class UIManager : Manager<UIManager>
 	/// <summary>
 	/// Hides the active page (OnHide, then OnDisable) and shows the named one: the history already
 	/// holds the old page and ActivePage is the new one when its OnEnable runs; OnShow comes last.
+	/// Asked for the page the history ends with, it goes back there as GoBack does.
 	/// </summary>
 	public void GoToPage (string pageName)
 	{
 		UIPage page = Find<UIPage> (pageName);
 		if (page == activePage)
 		{
+			return;
+		}
+		if (page == PeekPreviousPageFromStack ())
+		{
+			GoBack ();
 			return;
 		}
 		if (activePage != null)

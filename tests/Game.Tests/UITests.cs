@@ -77,6 +77,9 @@ public class UITests : Game
 		Assert.Equal ("InAppPage", scene.ui.ActivePageName);
 		Tap ("BackButton");
 		Assert.Equal ("ShopPage", scene.ui.ActivePageName);
+		// Then the shop's back button goes back past it, to the page the shop was opened from.
+		Tap ("BackButton");
+		Assert.Equal ("StartPage", scene.ui.ActivePageName);
 		NoErrors ();
 	}
 
