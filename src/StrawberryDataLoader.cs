@@ -285,13 +285,13 @@ public class StrawberryDataLoader : Manager<StrawberryDataLoader>
 		return syncData;
 	}
 
-	/// <summary>Writes the local state and uploads the sync snapshot once the cloud save has been read.</summary>
+	/// <summary>Writes the local state and uploads the sync snapshot once the cloud save has been read and any restore of it applied.</summary>
 	public void SaveData ()
 	{
 		SaveLocalData ();
 
 		GooglePlayServicesManager services = GooglePlayServicesManager.Instance;
-		if (services.IsLoggedIn && StrawberryCloudManager.Instance.CloudRequestDone)
+		if (services.IsLoggedIn && StrawberryCloudManager.Instance.CloudRequestDone && PlayerPrefs.GetString ("__sync__", string.Empty).Length == 0)
 		{
 			services.SaveOnSavedGames_UseUnmerged (kCloudFileName, Encoding.ASCII.GetBytes (syncData.ToString ()), delegate (bool success) {
 				Debug.Log ("Cloud save uploaded: " + success);

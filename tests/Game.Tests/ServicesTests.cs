@@ -121,4 +121,22 @@ public class ServicesTests : Game
 		Assert.Equal ("saved progress", PlayerPrefs.GetString ("__sync__", ""));
 		NoErrors ();
 	}
+
+	[Fact]
+	public void AFreshInstallUploadsNothingWhileTheCloudSaveWaitsToBeRestored ()
+	{
+		// The account's saved game, read at sign-in on a fresh install: it waits under __sync__ until a page restores it.
+		PlayGames.SignIn (signedIn => { });
+		PlayGames.WriteSavedGame ("save", Encoding.ASCII.GetBytes ("saved progress"), written => { });
+		Install (PlayGamesPlugin.FilePath);
+		Start ();
+		StrawberryAchievements.Instance.AuthenticatePlayServices ();
+
+		// A run ends (the reward page saves) before any page that restores the saved game shows.
+		Only ("Wall");
+		Tap ("PlayButton");
+		Assert.True (Within (20f, () => scene.ui.ActivePageName == "RewardPage"));
+		PlayGames.ReadSavedGame ("save", (read, bytes) => Assert.Equal ("saved progress", Encoding.ASCII.GetString (bytes)));
+		NoErrors ();
+	}
 }
