@@ -325,6 +325,7 @@ public class StrawberryDataLoader : Manager<StrawberryDataLoader>
 			}
 		}
 		StrawberryPersistentData.Instance.Save (syncData);
+		StrawberryAchievements.Instance.SaveProgress ();
 		EncryptedPlayerPrefs.SetString (kSyncDataKey, syncData.ToString ());
 		EncryptedPlayerPrefs.Save ();
 	}

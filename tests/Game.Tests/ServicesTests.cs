@@ -139,4 +139,17 @@ public class ServicesTests : Game
 		PlayGames.ReadSavedGame ("save", (read, bytes) => Assert.Equal ("saved progress", Encoding.ASCII.GetString (bytes)));
 		NoErrors ();
 	}
+
+	[Fact]
+	public void AchievementProgressMadeSignedOutReachesPlayGamesAfterARestart ()
+	{
+		// The first cupcake, baked signed out; the game saves its state, then starts again.
+		StrawberryFeats.Instance.TrackEvent (StrawberryFeats.Event.Bake, 0);
+		StrawberryDataLoader.Instance.SaveData ();
+
+		Start ();
+		StrawberryAchievements.Instance.AuthenticatePlayServices ();
+		Assert.Equal (100.0, PlayGames.GetAchievementProgress ("CggI54XC8C0QAhAA"));
+		NoErrors ();
+	}
 }
