@@ -19,8 +19,8 @@ public static class Program
 		"  NAME             tap what list shows under that name, e.g. PlayButton, UpgradeButton#2, part_1\n" +
 		"  list             print what a finger reaches now: the buttons, then the areas that take touches\n" +
 		"                   (a name met before gets #2, #3...)\n" +
-		"  drag FROM TO     a finger down on FROM, held, moved onto TO and lifted\n" +
-		"  swipe NAME left  a finger across NAME to the left (or right)\n" +
+		"  drag FROM TO     a finger down on FROM, held, moved onto TO (or a unit left, right, up, down) and lifted\n" +
+		"  swipe NAME left  a finger across NAME to the left (right, up, down): a scroller moves by one item\n" +
 		"  show             print the texts on the page and the popup in front\n" +
 		"  w a s d          the arrow keys: up (jump), left, down (slide), right\n" +
 		"  b                back (Escape)\n" +
@@ -33,6 +33,11 @@ public static class Program
 	static readonly Dictionary<string, KeyCode> keys = new Dictionary<string, KeyCode>
 	{
 		{ "w", KeyCode.UpArrow }, { "a", KeyCode.LeftArrow }, { "s", KeyCode.DownArrow }, { "d", KeyCode.RightArrow }, { "b", KeyCode.Escape }
+	};
+
+	static readonly Dictionary<string, Vector3> directions = new Dictionary<string, Vector3>
+	{
+		{ "left", Vector3.left }, { "right", Vector3.right }, { "up", Vector3.up }, { "down", Vector3.down }
 	};
 
 	static MainScene.Objects scene;
@@ -162,6 +167,7 @@ public static class Program
 			string[] words = command.Split (new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
 			Dictionary<string, Component> targets = Targets ();
 			Component from, to;
+			Vector3 direction;
 			if (words.Length == 1 && targets.TryGetValue (command, out from))
 			{
 				SceneKit.Tap (SceneKit.ScreenPoint (from));
@@ -170,13 +176,17 @@ public static class Program
 			{
 				SceneKit.Drag (SceneKit.Centre (from), SceneKit.Centre (to), 6);
 			}
-			else if (words.Length == 3 && words[0] == "swipe" && targets.TryGetValue (words[1], out from) && (words[2] == "left" || words[2] == "right"))
+			else if (words.Length == 3 && words[0] == "drag" && targets.TryGetValue (words[1], out from) && directions.TryGetValue (words[2], out direction))
+			{
+				SceneKit.Drag (SceneKit.Centre (from), SceneKit.Centre (from) + direction, 6);
+			}
+			else if (words.Length == 3 && words[0] == "swipe" && targets.TryGetValue (words[1], out from) && directions.TryGetValue (words[2], out direction))
 			{
 				// Across most of one of a scroller's items, so that it settles on the next one.
 				UIScroller scroller = from as UIScroller;
-				float length = scroller != null && scroller.snapSpace.x != 0f ? 0.9f * Mathf.Abs (scroller.snapSpace.x) : 1.4f;
-				Vector3 half = new Vector3 (words[2] == "left" ? length / 2f : -length / 2f, 0f, 0f);
-				SceneKit.Swipe (SceneKit.Centre (from) + half, SceneKit.Centre (from) - half);
+				float length = scroller != null ? 0.9f * Mathf.Abs (Vector2.Dot (direction, scroller.snapSpace)) : 0f;
+				Vector3 half = direction * (length > 0f ? length : 1.4f) / 2f;
+				SceneKit.Swipe (SceneKit.Centre (from) - half, SceneKit.Centre (from) + half);
 			}
 			else
 			{

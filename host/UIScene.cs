@@ -474,7 +474,8 @@ public static class UIScene
 		p.pageIndicator.normalSprite = BlankSprite ("PageDot");
 		p.pageIndicator.selectedSprite = BlankSprite ("PageDotSelected");
 		p.pageArea = Add<BoxCollider2D> (p.pagesElementsObj.transform, "PageArea");
-		p.pageArea.size = new Vector2 (6f, 7f);
+		// The page ends above the decorations' scroller: a decoration dropped on the scroller leaves the page.
+		p.pageArea.size = new Vector2 (6f, 6.4f);
 		p.changePageArea = Add<BoxCollider2D> (p.pagesElementsObj.transform, "ChangePageArea");
 		p.changePageArea.size = new Vector2 (6f, 7f);
 		p.loadingObj = Sprite (t, "Loading").gameObject;
