@@ -166,19 +166,16 @@ public static class Program
 		{
 			string[] words = command.Split (new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
 			Dictionary<string, Component> targets = Targets ();
-			Component from, to;
-			Vector3 direction;
+			Component from, to = null;
+			Vector3 direction = Vector3.zero;
 			if (words.Length == 1 && targets.TryGetValue (command, out from))
 			{
 				SceneKit.Tap (SceneKit.ScreenPoint (from));
 			}
-			else if (words.Length == 3 && words[0] == "drag" && targets.TryGetValue (words[1], out from) && targets.TryGetValue (words[2], out to))
+			else if (words.Length == 3 && words[0] == "drag" && targets.TryGetValue (words[1], out from) && (targets.TryGetValue (words[2], out to) || directions.TryGetValue (words[2], out direction)))
 			{
-				SceneKit.Drag (SceneKit.Centre (from), SceneKit.Centre (to), 6);
-			}
-			else if (words.Length == 3 && words[0] == "drag" && targets.TryGetValue (words[1], out from) && directions.TryGetValue (words[2], out direction))
-			{
-				SceneKit.Drag (SceneKit.Centre (from), SceneKit.Centre (from) + direction, 6);
+				// Held a moment first: a decoration placed on the sticker page follows the finger only then.
+				SceneKit.Drag (SceneKit.Centre (from), SceneKit.Centre (to ?? from) + direction, 6);
 			}
 			else if (words.Length == 3 && words[0] == "swipe" && targets.TryGetValue (words[1], out from) && directions.TryGetValue (words[2], out direction))
 			{
