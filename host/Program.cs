@@ -200,7 +200,8 @@ public static class Program
 	static Dictionary<string, Component> Targets ()
 	{
 		List<Component> reached = new List<Component> (SceneKit.Buttons ());
-		Component front = scene.ui.FrontPopup != null ? (Component)scene.ui.FrontPopup : scene.ui.ActivePage;
+		// A popup with no button of its own leaves the page under it taking touches.
+		Component front = scene.ui.FrontPopup != null && scene.ui.FrontPopup.GetComponentInChildren<UIButton> () != null ? (Component)scene.ui.FrontPopup : scene.ui.ActivePage;
 		if (front != null)
 		{
 			reached.AddRange (Array.FindAll (front.GetComponentsInChildren<Collider2D> (), c => c.GetComponent<UIButton> () == null));

@@ -65,7 +65,7 @@ public static class RunWorld
 		GameObject t = make ("Track", new Type[] { typeof (StrawberryTrack) });
 		StrawberryTrack track = t.GetComponent<StrawberryTrack> ();
 		track.player = player;
-		track.trackLenght = 100f;
+		track.trackLenght = 60f;
 		track.butterfliesGround = 1 << GroundLayer;
 		track.worlds = new StrawberryWorldData[] { World (t.transform, p.GetComponent<StrawberryCharacter> ().linearVelocity) };
 		track.environments = Array.ConvertAll (allEnvs, env => Environment (t.transform, env));
@@ -184,20 +184,20 @@ public static class RunWorld
 	// --------------------------------------------------------------------
 
 	/// <summary>
-	/// The set's blocks and its tutorial block. A block holds at most 4 fruits and 10 coins on the ground: the
-	/// track doubles those ahead of the player (the double-fruits boost, the puppy's bark) through a buffer of 32.
+	/// The set's blocks and its tutorial block. The track doubles the fruits and coins on the ground ahead of the
+	/// player (the double-fruits boost, the puppy's bark) through a queue of 32. Built 60 to 80 m ahead of her
+	/// (trackLenght), that is at most four blocks; a fruit may stand in it twice (a second double-fruits bonus,
+	/// at least seven blocks after the first, comes while the first still doubles), a coin once. So a block
+	/// holds at most 2 fruits and 4 coins on the ground: 4 x (2 x 2 + 4) = 32.
 	/// </summary>
 	static StrawberryBlocksSet Set (Transform track)
 	{
 		StrawberryBlocksSet set = SceneKit.Make (track, "Blocks", Vector3.zero, typeof (StrawberryBlocksSet)).GetComponent<StrawberryBlocksSet> ();
 
 		StrawberryBlock meadow = Block ("Meadow", 0, "Fruits");
-		Coins (meadow, "Base", 1, 2f, 18f, 2f);
-		for (float z = 6f; z < BlockLength; z += 8f)
-		{
-			Bonus (meadow, "Fruits", StrawberryBonus.Type.Fruit, new Vector3 (Lane (0), 0.5f, z));
-			Bonus (meadow, "Fruits", StrawberryBonus.Type.Fruit, new Vector3 (Lane (2), 0.5f, z));
-		}
+		Coins (meadow, "Base", 1, 4f, 16f, 4f);
+		Bonus (meadow, "Fruits", StrawberryBonus.Type.Fruit, new Vector3 (Lane (0), 0.5f, 10f));
+		Bonus (meadow, "Fruits", StrawberryBonus.Type.Fruit, new Vector3 (Lane (2), 0.5f, 10f));
 		Configure (meadow, Conf (0, 0, 2), Conf ((int)Flags.LEVEL_1, 0, 2));
 
 		StrawberryBlock hurdle = Block ("Hurdle", 0, "Hurdle");
@@ -206,18 +206,18 @@ public static class RunWorld
 		Configure (hurdle, Conf ((int)(Flags.ObstacleOnLeft | Flags.ObstacleOnCenter | Flags.ObstacleOnRight), 0, 2));
 
 		StrawberryBlock wall = Block ("Wall", 0, "Wall");
-		Coins (wall, "Base", 0, 4f, 16f, 4f);
-		Coins (wall, "Base", 2, 4f, 16f, 4f);
+		Coins (wall, "Base", 0, 4f, 12f, 8f);
+		Coins (wall, "Base", 2, 4f, 12f, 8f);
 		Wall (wall, "Wall", 12f, 1);
 		Configure (wall, Conf ((int)Flags.ObstacleOnCenter, 0, 2));
 
 		StrawberryBlock bar = Block ("Bar", 10, "Bar");
-		Coins (bar, "Base", 1, 2f, 18f, 2f);
+		Coins (bar, "Base", 1, 4f, 16f, 4f);
 		Bar (bar, "Bar", 12f);
 		Configure (bar, Conf ((int)(Flags.ObstacleOnLeft | Flags.ObstacleOnCenter | Flags.ObstacleOnRight), 0, 2));
 
 		StrawberryBlock garden = Block ("Garden", 0, "Garden");
-		Coins (garden, "Base", 2, 2f, 18f, 2f);
+		Coins (garden, "Base", 2, 4f, 16f, 4f);
 		GameObject mushroom = Obstacle (garden, "Garden", "Mushroom", new Vector3 (Lane (1), 0f, 10f), new Vector3 (1.2f, 0.6f, 1.2f), Evade.Up, Evade.Left, Evade.Right);
 		mushroom.transform.GetChild (0).gameObject.AddComponent<StrawberryMushroom> ();
 		mushroom.transform.GetChild (1).GetComponent<StrawberryPlaceholder> ().type = StrawberryObjects.ObstacleJumpOn;
@@ -229,15 +229,15 @@ public static class RunWorld
 		StrawberryBonus.Type[] boostTypes = { StrawberryBonus.Type.Butterfly, StrawberryBonus.Type.Rainbow, StrawberryBonus.Type.WateringCan, StrawberryBonus.Type.DoubleFruits, StrawberryBonus.Type.StickerPack };
 		int[] boostFlags = { (int)Flags.BonusButterfly, (int)Flags.BonusRainbow, (int)Flags.BonusWateringCan, (int)Flags.BonusX2, (int)(Flags.LEVEL_6 | Flags.BonusStickerPack) };
 		StrawberryBlock boosts = Block ("Boosts", 0, Array.ConvertAll (boostTypes, type => type.ToString ()));
-		Coins (boosts, "Base", 0, 2f, 18f, 4f);
-		Coins (boosts, "Base", 2, 2f, 18f, 4f);
+		Coins (boosts, "Base", 0, 4f, 12f, 8f);
+		Coins (boosts, "Base", 2, 4f, 12f, 8f);
 		NeverendingBlockConfiguration[] boostConfs = new NeverendingBlockConfiguration[boostTypes.Length];
 		for (int i = 0; i < boostTypes.Length; i++)
 		{
 			Bonus (boosts, boostTypes[i].ToString (), boostTypes[i], new Vector3 (Lane (1), 0.5f, 10f));
 			boostConfs[i] = Conf (boostFlags[i], 0, 2 + i);
 		}
-		for (float z = 13f; z < BlockLength; z += 2f)
+		for (float z = 14f; z < BlockLength; z += 4f)
 		{
 			Bonus (boosts, "DoubleFruits", StrawberryBonus.Type.Fruit, new Vector3 (Lane (1), 0.5f, z));
 		}
@@ -246,7 +246,7 @@ public static class RunWorld
 		// The tutorial: a plain start, then the obstacle of each of the eight prompted swipes (up, up, down, down,
 		// right, left, left, right), each in its own configuration.
 		StrawberryBlock tutorial = Block ("Tutorial", 0, "Hurdle", "Bar", "WallLeftCenter", "WallRight", "WallCenterRight", "WallLeft");
-		Coins (tutorial, "Base", 1, 2f, 18f, 2f);
+		Coins (tutorial, "Base", 1, 4f, 16f, 4f);
 		Hurdle (tutorial, "Hurdle", TutorialObstacleZ, 0, 1, 2);
 		Bar (tutorial, "Bar", TutorialObstacleZ);
 		Wall (tutorial, "WallLeftCenter", TutorialObstacleZ, 0, 1);

@@ -331,6 +331,23 @@ public class StrawberryDataLoader : Manager<StrawberryDataLoader>
 	}
 
 	/// <summary>
+	/// Going to the background or quitting saves the local state: what changed since the last SaveData (the
+	/// sticker book's decorations, achievement progress) would otherwise be lost with the app.
+	/// </summary>
+	void OnApplicationPause (bool paused)
+	{
+		if (paused)
+		{
+			SaveLocalData ();
+		}
+	}
+
+	void OnApplicationQuit ()
+	{
+		SaveLocalData ();
+	}
+
+	/// <summary>
 	/// Applies a cloud snapshot (StreamedPersistentData text): its values are written to the local prefs,
 	/// then every model reloads them keeping what it owned (ownership, levels and amounts only grow).
 	/// </summary>

@@ -417,7 +417,8 @@ public class UIManager : Manager<UIManager>
 
 	/// <summary>
 	/// Whether what lies under this transform takes input now: the front popup's children, or,
-	/// with no popup up, the active page's and those outside every page and popup.
+	/// with no popup up, the active page's and those outside every page and popup. A popup with
+	/// no button of its own (a notification, SaveMeInAppPopup) leaves the active page's taking it.
 	/// </summary>
 	internal bool TakesInput (Transform t)
 	{
@@ -431,7 +432,7 @@ public class UIManager : Manager<UIManager>
 			UIPage page = t.GetComponent<UIPage> ();
 			if (page != null)
 			{
-				return page == activePage && popups.Count == 0;
+				return page == activePage && (popups.Count == 0 || FrontPopup.GetComponentInChildren<UIButton> () == null);
 			}
 		}
 		return popups.Count == 0;

@@ -66,7 +66,7 @@ public class RunTests : Game
 		Assert.True (track.track.Length >= player.GetTrackPosition () + track.trackLenght - 1f);
 		StrawberryBlock first = (StrawberryBlock)track.GetRootBranchData ().GetFirstBlock ();
 		Assert.Same (player.GetActiveBlock ().prevBlockInBranch, first);
-		Assert.InRange (UnityEngine.Object.FindObjectsOfType<StrawberryBlock> ().Length, 6, 8);
+		Assert.InRange (UnityEngine.Object.FindObjectsOfType<StrawberryBlock> ().Length, 4, 6);
 		NoErrors ();
 	}
 
@@ -126,8 +126,8 @@ public class RunTests : Game
 				Assert.Equal (bonus.transform.localPosition.x < 0f, bonus.gameObject.activeSelf);
 			}
 		}
-		Assert.True (player.GetCoins () >= 27);
-		Assert.True (player.GetFruits () >= 6);
+		Assert.True (player.GetCoins () >= 20);
+		Assert.True (player.GetFruits () >= 3);
 		NoErrors ();
 	}
 
@@ -154,7 +154,7 @@ public class RunTests : Game
 		SceneKit.Press (KeyCode.LeftArrow);
 		Assert.Equal (1, character.GetCurrentLane ());
 		Assert.True (Within (5f, () => State.Running == character.GetState ()));
-		Assert.True (player.GetCoins () >= coins + 20);
+		Assert.True (player.GetCoins () >= coins + 10);
 		Assert.True (Within (2f, () => character.IsOnGround ()));
 		Assert.Empty (UnityEngine.Object.FindObjectsOfType<StrawberryRainbowBridge> ());
 
@@ -205,6 +205,29 @@ public class RunTests : Game
 		Assert.True (player.GetMeters () > meters + 35f);
 		Assert.False (player.HasCollidedWithObstacle ());
 		Assert.Equal ("IngamePage", scene.ui.ActivePageName);
+		NoErrors ();
+	}
+
+	[Fact]
+	public void SaveMeWithTooFewCoinsOpensTheCoinPacksWhoseBackReturnsToTheOffer ()
+	{
+		Only ("Wall");
+		InAppUtils.SetProduct ("coins_small", "0,99 €", 0.99m, "EUR");
+		Run ();
+		Assert.True (Within (3f, () => player.HasCollidedWithObstacle ()));
+		Assert.True (Within (2f, () => SceneKit.FindButton ("BuyButton") != null || SceneKit.FindButton ("SaveMeButton") != null));
+		Assert.True (SceneKit.Tap ("BuyButton") || SceneKit.Tap ("SaveMeButton"));
+		Assert.Equal ("SaveMeInAppPopup", scene.ui.FrontPopup.name);
+
+		// The popup only marks the visit: the in-app page's coin packs and back button take taps under it.
+		UIButton pack = scene.uiRoot.transform.FindChild ("InAppPage/InAppScroller").GetComponentInChildren<UIInAppObject> ().buyButton;
+		Assert.True (Within (3f, () => SceneKit.Buttons ().Contains (pack) && !UIRoot.Instance.IsInputLocked ()));
+		SceneKit.Tap (SceneKit.ScreenPoint (pack));
+		Assert.Equal ("coins_small", InAppUtils.CompletePendingPurchase (true));
+		Assert.Equal (1000, Coins);
+		Tap ("BackButton");
+		Assert.Equal ("IngamePage", scene.ui.ActivePageName);
+		Assert.Equal ("NotifySaveMe", scene.ui.FrontPopup.name);
 		NoErrors ();
 	}
 
@@ -295,6 +318,30 @@ public class RunTests : Game
 		string[] result = new string[names.Count];
 		names.CopyTo (result);
 		return result;
+	}
+
+	[Fact]
+	public void DoubleFruitsTakenAsOftenAsTheTrackLetsThemComeAtTheTopLevelDoubleTheFruitsAhead ()
+	{
+		StrawberryBoostsManager.BoostData boost = Array.Find (StrawberryBoostsManager.Instance.boosts, b => StrawberryBonus.Type.DoubleFruits == b.type);
+		int coins = 10000;
+		while (boost.IsUpgradable ())
+		{
+			boost.Upgrade (ref coins);
+		}
+		Only ("Meadow", "Boosts");
+		Run ();
+		// The boosts' block with the double-fruits bonus in every block the track lets have it (one in seven),
+		// while the first still doubles: the fruits ahead of her are queued to double twice over.
+		bool doubled = false;
+		for (float t = 0f; t < 30f; t += 1f / 60f)
+		{
+			track.GetRootBranchData ().wantedFlags |= (int)Flags.BonusX2;
+			EngineLoop.Step ();
+			doubled |= Array.Exists (UnityEngine.Object.FindObjectsOfType<StrawberryBonusGfx> (), gfx => gfx.IsDoubled ());
+		}
+		Assert.True (doubled);
+		NoErrors ();
 	}
 
 	[Fact]

@@ -11,7 +11,7 @@ using Xunit;
 /// </summary>
 public class StickersTests : Game
 {
-	private readonly UIStickerBookPage book;
+	private UIStickerBookPage book;
 	private readonly UIStickerPacksPage packs;
 	private readonly List<Deck> decks = new List<Deck> ();
 
@@ -223,6 +223,27 @@ public class StickersTests : Game
 		Assert.Equal (0, star.GetPlacedDecorations ("deck1", 0, ref placed));
 		Assert.Equal (1, star.numPlaceable);
 		Assert.Equal (9, book.CurrentDecorationsCountOnPage ());
+		NoErrors ();
+	}
+
+	[Fact]
+	public void DecorationsPlacedInTheBookAreThereAgainAfterTheAppQuits ()
+	{
+		StickerDecoration star = Decorations ().Find (d => d.id == "d1_star");
+		star.GiveToPlayer ();
+		Tap ("StickerBookButton");
+		OpenDeck ("deck1");
+		SceneKit.Drag (Array.Find (book.decorationsScroller.GetComponentsInChildren<UIStickerDecoration> (), d => d.decoration == star).transform.position, new Vector3 (-2f, 2f, 0f));
+		Assert.Equal (1, book.CurrentDecorationsCountOnPage ());
+		Tap ("BackButton");
+		Tap ("BackButton");
+		EngineLoop.SendApplicationQuit ();
+
+		Start ();
+		book = scene.uiRoot.GetComponentsInChildren<UIStickerBookPage> (true)[0];
+		Tap ("StickerBookButton");
+		OpenDeck ("deck1");
+		Assert.Equal (1, book.CurrentDecorationsCountOnPage ());
 		NoErrors ();
 	}
 

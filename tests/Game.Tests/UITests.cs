@@ -31,7 +31,7 @@ public class UITests : Game
 		Tap ("PlayButton");
 		StrawberryCharacter character = scene.game.player.GetComponent<StrawberryCharacter> ();
 		// The day's missions are told in a notice over the page first.
-		Assert.True (Within (8f, () => character.GetState () == StrawberryCharacter.State.Running && SceneKit.FindButton ("PauseButton") != null));
+		Assert.True (Within (8f, () => character.GetState () == StrawberryCharacter.State.Running && scene.ui.FrontPopup == null));
 	}
 
 	[Fact]
