@@ -194,18 +194,19 @@ public static class Program
 	}
 
 	/// <summary>
-	/// What a finger can name now: each button a tap reaches, then each area of the page or popup in front that
-	/// takes touches without a button (a collider, a scroller); a name met before gets #2, #3...
+	/// What a finger can name now: each button a tap reaches, then each area of the page and the popup in front
+	/// that takes touches without a button (a collider, a scroller); a name met before gets #2, #3...
 	/// </summary>
 	static Dictionary<string, Component> Targets ()
 	{
 		List<Component> reached = new List<Component> (SceneKit.Buttons ());
-		// A popup with no button of its own leaves the page under it taking touches.
-		Component front = scene.ui.FrontPopup != null && scene.ui.FrontPopup.GetComponentInChildren<UIButton> () != null ? (Component)scene.ui.FrontPopup : scene.ui.ActivePage;
-		if (front != null)
+		foreach (Component front in new Component[] { scene.ui.ActivePage, scene.ui.FrontPopup })
 		{
-			reached.AddRange (Array.FindAll (front.GetComponentsInChildren<Collider2D> (), c => c.GetComponent<UIButton> () == null));
-			reached.AddRange (front.GetComponentsInChildren<UIScroller> ());
+			if (front != null)
+			{
+				reached.AddRange (Array.FindAll (front.GetComponentsInChildren<Collider2D> (), c => c.GetComponent<UIButton> () == null && scene.ui.TakesInput (c.transform)));
+				reached.AddRange (Array.FindAll (front.GetComponentsInChildren<UIScroller> (), s => scene.ui.TakesInput (s.transform)));
+			}
 		}
 		Dictionary<string, Component> targets = new Dictionary<string, Component> ();
 		Dictionary<string, int> seen = new Dictionary<string, int> ();

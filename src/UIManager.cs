@@ -420,7 +420,7 @@ public class UIManager : Manager<UIManager>
 	/// with no popup up, the active page's and those outside every page and popup. A popup with
 	/// no button of its own (a notification, SaveMeInAppPopup) leaves the active page's taking it.
 	/// </summary>
-	internal bool TakesInput (Transform t)
+	public bool TakesInput (Transform t)
 	{
 		for (; t != null; t = t.parent)
 		{
