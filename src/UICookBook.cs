@@ -389,7 +389,7 @@ public class UICookBook : MonoBehaviour
 		(
 			(!recipeScroller.IsDragging && (recipeScroller.snapX != currentScrollerSnapX && recipeScroller.OffsetVelocity.sqrMagnitude < 200f || (wasDragging && recipeScroller.snapX == currentScrollerSnapX)))
 			||
-			(!wasActive || recipeScroller.gameObject.activeInHierarchy)
+			(!wasActive && recipeScroller.gameObject.activeInHierarchy)
 		)
 		{
 			UpdateRecipes();

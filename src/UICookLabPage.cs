@@ -379,6 +379,7 @@ public class UICookLabPage : MonoBehaviour
 		// drawing first.
 		yield return new WaitForEndOfFrame();
 		
+		Vector3 anchorPos = animatedAnchor.localPosition;
 		animatedAnchor.localPosition = new Vector3(0, -10, 0);
 		transform.FindChild("CenterLayoutAnchor/Coins").gameObject.SetActive(false);
 		transform.FindChild("TopLeftAnchor").gameObject.SetActive(false);
@@ -423,14 +424,15 @@ public class UICookLabPage : MonoBehaviour
 		transform.FindChild("TopRightAnchor").gameObject.SetActive(true);
 		transform.FindChild("TopLeftAnchor").gameObject.SetActive(true);
 		transform.FindChild("CenterLayoutAnchor/Coins").gameObject.SetActive(true);
-		animatedAnchor.localPosition = startAnchorPos;
+		animatedAnchor.localPosition = anchorPos;
 		title_photo.SetActive(false);
+		photoButton.gameObject.SetActive(true);
 		
-		// The reward elements stay hidden after the photo even if they were visible before it.
-		coinsGained.SetActive(false);
-		btSell.gameObject.SetActive(false);
-		tfCakeText1.gameObject.SetActive(false);
-		tfCakeText2.gameObject.SetActive(false);
+		// The reward elements come back only while the sale is still to be made.
+		coinsGained.SetActive(!sellCompleted);
+		btSell.gameObject.SetActive(!sellCompleted);
+		tfCakeText1.gameObject.SetActive(!sellCompleted);
+		tfCakeText2.gameObject.SetActive(!sellCompleted);
 
 		StrawberryFeats.Instance.TrackEvent(StrawberryFeats.Event.TakePhoto, (int)currentCake.GetRecipeType());
 	}

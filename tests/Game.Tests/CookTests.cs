@@ -61,6 +61,35 @@ public class CookTests : Game
 		// The Bake feat reaches the achievement of the first cupcake.
 		Assert.Equal (100.0, PlayGames.GetAchievementProgress ("CggI54XC8C0QAhAA"));
 		Assert.True (cake.IsAlreadyShown ());
+
+		// A photo taken before the sale leaves the sale to be made; then home.
+		Tap ("PhotoButton");
+		Tap ("SellButton");
+		Tap ("HomeButton");
+		Assert.Equal ("StartPage", UIManager.Instance.ActivePageName);
+	}
+
+	[Fact]
+	public void TheRecipeDraggedToTheMiddleBecomesTheCurrentOneOnceTheFingerLifts ()
+	{
+		OpenCupcakes ("cupcake_1");
+		UIScroller scroller = scene.uiRoot.GetComponentInChildren<UICookBook> ().GetComponentInChildren<UIScroller> ();
+		UICake shown = StrawberryRecipesManager.Instance.GetCurrentRecipe ();
+
+		// A finger drags the book by one recipe and holds it there.
+		Vector3 from = SceneKit.Centre (scroller);
+		Vector3 to = scroller.transform.TransformPoint (scroller.scrollArea.center - new Vector2 (scroller.snapSpace.x, 0f));
+		SceneKit.Touch (TouchPhase.Began, from);
+		for (int i = 1; i <= 8; i++)
+		{
+			SceneKit.Touch (TouchPhase.Moved, Vector3.Lerp (from, to, i / 4f));
+		}
+		Assert.Same (shown, StrawberryRecipesManager.Instance.GetCurrentRecipe ());
+
+		SceneKit.Touch (TouchPhase.Ended, to);
+		EngineLoop.AdvanceSeconds (1f);
+		Assert.Same (StrawberryRecipesManager.Instance.GetRecipesList ()[scroller.snapX], StrawberryRecipesManager.Instance.GetCurrentRecipe ());
+		Assert.NotSame (shown, StrawberryRecipesManager.Instance.GetCurrentRecipe ());
 	}
 
 	[Fact]
