@@ -161,7 +161,7 @@ public class UIIngamePage : MonoBehaviour
             updateMetersText = true;
         }
 
-        if (metersAnim.isPlaying && updateMetersText)
+        if (!isWebPage && metersAnim.isPlaying && updateMetersText)
         {
             // Animation time in milliseconds; the shown number is refreshed every 80 ms rather
             // than every frame.
@@ -206,7 +206,8 @@ public class UIIngamePage : MonoBehaviour
     }
 
     /// <summary>
-    /// Starts from wherever the anchors are now, so it can follow a partly finished slide out.
+    /// Starts from wherever the anchors are now, so it can follow a partly finished slide out,
+    /// which it ends; the anchors slide back to their rest positions.
     /// </summary>
     public void StartAnchorsAnimationIn()
     {
@@ -215,6 +216,7 @@ public class UIIngamePage : MonoBehaviour
 
         startAnimTime = TimeManager.Instance.MasterSource.TotalTime;
         
+        goingOut = false;
         goingIn = true;
     }
 
@@ -243,8 +245,8 @@ public class UIIngamePage : MonoBehaviour
             if (goingIn)
             {
                 float animTime = Mathf.Clamp(now - startAnimTime, 0, animDuration);
-                rightAnchorX = DALTETEC.Math.DALTETECEasing.EaseInCubic(animTime, startRightAnimPosition.x, -3.0f, animDuration);
-                leftAnchorX = DALTETEC.Math.DALTETECEasing.EaseInCubic(animTime, startLeftAnimPosition.x, 3.0f, animDuration);
+                rightAnchorX = DALTETEC.Math.DALTETECEasing.EaseInCubic(animTime, startRightAnimPosition.x, startRightAnchorPos.x - startRightAnimPosition.x, animDuration);
+                leftAnchorX = DALTETEC.Math.DALTETECEasing.EaseInCubic(animTime, startLeftAnimPosition.x, startLeftAnchorPos.x - startLeftAnimPosition.x, animDuration);
                 
                 topRightAnchor.localPosition = new Vector3(rightAnchorX, topRightAnchor.localPosition.y, 0.0f);
                 topLeftAnchor.localPosition = new Vector3(leftAnchorX, topLeftAnchor.localPosition.y, 0.0f);
@@ -316,11 +318,14 @@ public class UIIngamePage : MonoBehaviour
         meters = meters - (meters % kMetersDelta);
 		prevMeters = meters;
 
-        metersAnim.Play("meters_inc");
-        metersAnim["meters_inc"].normalizedTime = 0;
-        metersAnim["meters_inc"].speed = 0;
-        metersAnim.Sample();
-        metersAnim.Stop();
+        if (!isWebPage)
+        {
+            metersAnim.Play("meters_inc");
+            metersAnim["meters_inc"].normalizedTime = 0;
+            metersAnim["meters_inc"].speed = 0;
+            metersAnim.Sample();
+            metersAnim.Stop();
+        }
     }
 
     // Called when the page is disabled, after hide animation has finished

@@ -223,10 +223,10 @@ public class UISaveMe : MonoBehaviour
         {
             if (StrawberryOmniataManager.Instance != null)
             {
-                // With a waitTime of 5 and a bar scale of 0.4, spentTime is 2 and remainingTime is
-                // 3.
-                float spentTime     = StrawberryDataLoader.Instance.saveMeData.waitTime * timebarScaleX;
-                float remainingTime = StrawberryDataLoader.Instance.saveMeData.waitTime * (1-timebarScaleX);
+                // With a waitTime of 5 and a bar scale of 0.4, spentTime is 3 and remainingTime is
+                // 2.
+                float spentTime     = StrawberryDataLoader.Instance.saveMeData.waitTime * (1-timebarScaleX);
+                float remainingTime = StrawberryDataLoader.Instance.saveMeData.waitTime * timebarScaleX;
 
                 StrawberryOmniataManager.Instance.TrackSaveMe( trackCount, trackClicked, (Pack.hasDonePurchase && trackInAppPurch), saveMeWithVideo, remainingTime, spentTime);
                 if (trackClicked)

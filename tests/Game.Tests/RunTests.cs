@@ -184,6 +184,27 @@ public class RunTests : Game
 	}
 
 	[Fact]
+	public void ACrashJustPastTheBestDistanceBringsTheHudBackToItsPlace ()
+	{
+		// She runs past the walls of the centre lane in the left one, and steps back into it as the record is told.
+		StrawberryPersistentData.Instance.SetBestMeters (85);
+		Only ("Wall");
+		Run ();
+		Transform anchor = scene.uiObjects.ingamePage.topRightAnchor;
+		float rest = anchor.localPosition.x;
+		SceneKit.Press (KeyCode.LeftArrow);
+		Assert.True (Within (10f, () => scene.ui.IsPopupInStack ("NotifyNewRecord")));
+		SceneKit.Press (KeyCode.RightArrow);
+
+		// The save-me offer comes while the HUD still slides out, and brings it back.
+		Assert.True (Within (0.4f, () => player.HasCollidedWithObstacle ()));
+		Assert.Equal ("NotifySaveMe", scene.ui.FrontPopup.name);
+		EngineLoop.AdvanceSeconds (1f);
+		Assert.Equal (rest, anchor.localPosition.x, 3);
+		NoErrors ();
+	}
+
+	[Fact]
 	public void SaveMeContinuesTheRunWithItsMeters ()
 	{
 		Only ("Wall");

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text;
 using UnityEngine;
 using Xunit;
@@ -43,6 +44,10 @@ public class ServicesTests : Game
 		Assert.Equal (StrawberryShopItemsManager.Instance.GetSelectedDress ().id, run[OmniataIds.Param_Character]);
 		Assert.Equal (StrawberryPersistentData.Instance.GetBestMeters ().ToString (), run[OmniataIds.Param_DistanceCovered]);
 		Assert.Equal ("Wall", run[OmniataIds.Param_KillingObstacle]);
+		// The save-me offer ran out: its whole wait went by.
+		Dictionary<string, string> saveMe = LastEvent (OmniataIds.Evt_SaveMe);
+		Assert.InRange (float.Parse (saveMe[OmniataIds.Param_SaveMeTimePassed], CultureInfo.InvariantCulture), 3.4f, 3.5f);
+		Assert.InRange (float.Parse (saveMe[OmniataIds.Param_SaveMeTimeRemaining], CultureInfo.InvariantCulture), 0f, 0.1f);
 		EngineLoop.SendApplicationPause (true);
 		Assert.Equal ("1", LastEvent (OmniataIds.Evt_SessionEnd)[OmniataIds.Param_NumRuns]);
 		NoErrors ();
