@@ -425,7 +425,7 @@ public class UIIngameMissionsPanel : MonoBehaviour
 			{
 				rewardedCount++;
 			}
-			else if(missions[i].count >= missions[i].n)
+			else if(missions[i].count >= missions[i].total)
 			{
 				missionToCompleteCount++;
 			}

@@ -18,10 +18,9 @@ public class UIMovableManager : Manager<UIMovableManager> {
     protected PolygonCollider2D spriteDestination;
     
     /// <summary>
-    /// One offset is shared by all fingers, so the last touch that began on an object sets it for
-    /// every dragged object.
+    /// The grab offset of each finger, set when its touch begins on an object.
     /// </summary>
-    protected Vector2 movableObjPosOffset;
+    protected Vector2[] movableObjPosOffset = new Vector2[4];
 
     protected IntrusiveList<UIMovableObject> movables = new IntrusiveList<UIMovableObject>();
 
@@ -145,16 +144,15 @@ public class UIMovableManager : Manager<UIMovableManager> {
                     movableObjectUnderFinger[touch.fingerId].isDragged = true;
                     // Keeps the grab point under the finger rather than snapping the object's
                     // centre to it.
-                    movableObjPosOffset = worldPos - (Vector2)movableObjectUnderFinger[touch.fingerId].transform.position;
+                    movableObjPosOffset[touch.fingerId] = worldPos - (Vector2)movableObjectUnderFinger[touch.fingerId].transform.position;
                 }
-                // Began, Ended and Canceled end the loop over touches, so other touches that frame
-                // are not processed after one of these phases.
+                // Began, Ended and Canceled go on with the other touches of the frame.
                 breakContinue = true;
                 break;
             case TouchPhase.Moved:
             case TouchPhase.Stationary:
                 if(movableObjectUnderFinger[touch.fingerId] != null) {
-                    movableObjectUnderFinger[touch.fingerId].UpdateMovableObjPosition((Vector2)UICamera.ScreenToWorldPoint(pos) - movableObjPosOffset);
+                    movableObjectUnderFinger[touch.fingerId].UpdateMovableObjPosition((Vector2)UICamera.ScreenToWorldPoint(pos) - movableObjPosOffset[touch.fingerId]);
                 }
                 break;
             case TouchPhase.Ended:
@@ -170,8 +168,8 @@ public class UIMovableManager : Manager<UIMovableManager> {
                 breakContinue = true;
                 break;
             case TouchPhase.Canceled:
-                // A cancelled touch also clears the shared grab offset.
-                movableObjPosOffset = Vector2.zero;
+                // A cancelled touch also clears its grab offset.
+                movableObjPosOffset[touch.fingerId] = Vector2.zero;
                 if(movableObjectUnderFinger[touch.fingerId] != null) {
                     movableObjectUnderFinger[touch.fingerId].isDragged = false;
                     if(!IsMovableObjectInContainer(movableObjectUnderFinger[touch.fingerId].transform.position)) {
@@ -184,7 +182,7 @@ public class UIMovableManager : Manager<UIMovableManager> {
             default:
                 break;
             }
-            if(breakContinue) break;
+            if(breakContinue) continue;
         }
     }
     #endregion

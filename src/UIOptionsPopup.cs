@@ -127,10 +127,10 @@ public class UIOptionsPopup : MonoBehaviour
         tutorialNoIco.SetActive(!tutorialActive);
         tutorialYesIco.SetActive(tutorialActive);
 
-        // All three manager flags get the same toggled value, so turning the tutorial on enables
-        // both the cooklab and ingame tutorials at once.
+        // Turning the tutorial on enables both the cooklab and ingame tutorials at once and marks
+        // it unfinished; turning it off marks it finished.
         StrawberryTutorialManager tm = Manager<StrawberryTutorialManager>.Get();
-        tm.tutorialFinished = tutorialActive;
+        tm.tutorialFinished = !tutorialActive;
         tm.cooklabTutorialActive = tutorialActive;
         tm.ingameTutorialActive = tutorialActive;
     }

@@ -5,7 +5,8 @@ using Xunit;
 
 /// <summary>
 /// The UI framework's page jobs in the whole main scene, driven by taps and keys through the stand-in's Input:
-/// pause and resume with the countdown, a page and back, the back key, and the buttons that must not fire.
+/// pause and resume with the countdown, a page and back, the back key, the options' tutorial button, and the buttons
+/// that must not fire.
 /// </summary>
 public class UITests : Game
 {
@@ -93,6 +94,18 @@ public class UITests : Game
 		SceneKit.Press (KeyCode.Escape);
 		Assert.Null (scene.ui.FrontPopup);
 		Assert.True (scene.uiObjects.ingamePage.countDownObj.activeSelf);
+		NoErrors ();
+	}
+
+	[Fact]
+	public void TheOptionsTutorialButtonTurnsTheTutorialsOnUnfinishedAndOffFinished ()
+	{
+		TorroVex.StrawberryTutorialManager tutorials = Manager<TorroVex.StrawberryTutorialManager>.Get ();
+		Assert.True (SceneKit.Tap ("OptionsButton"));
+		Assert.True (SceneKit.Tap ("TutorialButton"));
+		Assert.True (tutorials.cooklabTutorialActive && tutorials.ingameTutorialActive && !tutorials.tutorialFinished);
+		Assert.True (SceneKit.Tap ("TutorialButton"));
+		Assert.True (!tutorials.cooklabTutorialActive && !tutorials.ingameTutorialActive && tutorials.tutorialFinished);
 		NoErrors ();
 	}
 
