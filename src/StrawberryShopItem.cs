@@ -49,6 +49,15 @@ public class StrawberryShopItem : IntrusiveListNode<StrawberryShopItem>
 	/// until the values are restored.
 	/// </summary>
 	protected Dictionary<Material, MaterialData>							materialsData		= new Dictionary<Material, MaterialData>();
+
+	/// <summary>
+	/// The game look of every shared texture and material, taken the first time any item changes
+	/// it, so an item set up while another one (or a material sharing its texture) is already in
+	/// shop state still restores the true original values.
+	/// </summary>
+	protected static Dictionary<Texture, float>							gameMipmapBias		= new Dictionary<Texture, float>();
+
+	protected static Dictionary<Material, Color>							gameRimColors		= new Dictionary<Material, Color>();
 	/////////////////////////////////////////////
 
 	#region IntegrationFunctions
@@ -77,7 +86,11 @@ public class StrawberryShopItem : IntrusiveListNode<StrawberryShopItem>
 
 					bool hasRimColor = material.HasProperty("_RimColor");
 
-					materialsData.Add( material, new MaterialData { hasTexture = hasTexture, hasRimColor = hasRimColor, mipmapBias = hasTexture ? material.mainTexture.mipMapBias : 0.0f, rimColor = hasRimColor ? material.GetColor("_RimColor") : Color.white } );
+					if(hasTexture && !gameMipmapBias.ContainsKey(material.mainTexture)) { gameMipmapBias.Add(material.mainTexture, material.mainTexture.mipMapBias); }
+
+					if(hasRimColor && !gameRimColors.ContainsKey(material)) { gameRimColors.Add(material, material.GetColor("_RimColor")); }
+
+					materialsData.Add( material, new MaterialData { hasTexture = hasTexture, hasRimColor = hasRimColor, mipmapBias = hasTexture ? gameMipmapBias[material.mainTexture] : 0.0f, rimColor = hasRimColor ? gameRimColors[material] : Color.white } );
 
 					if(hasTexture)
 					{

@@ -162,6 +162,23 @@ public class ShopTests : Game
 		NoErrors ();
 	}
 
+	/// <summary>The dress's two materials share one texture: its mip bias, changed for the shop, is the game's again after.</summary>
+	[Fact]
+	public void LeavingTheShopGivesTheDressItsGameLookBack ()
+	{
+		Texture2D texture = new Texture2D (1, 1, TextureFormat.RGBA32, false);
+		Material[] materials = { (Material)Resources.Load ("dress_a", typeof (Material)), (Material)Resources.Load ("dress_b", typeof (Material)) };
+		System.Array.ForEach (materials, m => m.mainTexture = texture);
+		player.GetComponentInChildren<StrawberryShopItem> ().GetComponent<Renderer> ().sharedMaterials = materials;
+		OpenShop (1);
+		Assert.Equal (-1f, texture.mipMapBias);
+
+		Tap ("BackButton");
+		Assert.Equal ("StartPage", scene.ui.ActivePageName);
+		Assert.Equal (0f, texture.mipMapBias);
+		NoErrors ();
+	}
+
 	[Fact]
 	public void UpgradesABoostWithCoins ()
 	{
