@@ -182,7 +182,7 @@ public class UIStickerPacksPage : MonoBehaviour {
 			stickersPool.Free (stk);
 		}
 
-		for (int i = 0; i < stackSize; i++) {
+		for (int i = 0; i < stickersStack.Length; i++) {
 			stickersStack[i] = null;
 		}
 		stackSize = 0;
@@ -856,7 +856,7 @@ public class UIStickerPacksPage : MonoBehaviour {
 	/// <summary>
 	/// This jumps straight to the final counter value, then pops and frees the top card. It must
 	/// not run after the normal finish has already popped the card, which is why the callers check
-	/// addingIcoFlyersEndTimer or addingIcoFlyers.
+	/// addingIcoFlyersEndTimer.
 	/// </summary>
 	private void SkipAddingBonus ( ) {
 
@@ -1131,7 +1131,7 @@ public class UIStickerPacksPage : MonoBehaviour {
 				Manager<StrawberryTutorialManager>.Get().RemoveTutorialElements();
 			}
 		}
-		else {
+		else if(addingIcoFlyersEndTimer < 0) {
 			SkipAddingBonus();
 		}
 	}

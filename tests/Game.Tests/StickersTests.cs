@@ -83,7 +83,7 @@ public class StickersTests : Game
 			int left = packs.StackSize;
 			SceneKit.Tap (SceneKit.ScreenPoint (card));
 			Assert.True (Within (8f, () => packs.StackSize < left));
-			// A card counted up still takes taps for a moment (a tap would skip the next card); a new sticker's leaves.
+			// A card counted up holds the buttons for a moment (a tap then is not taken); a new sticker's leaves.
 			Within (1f, () => scene.ui.ActivePageName != "StickerPacksPage");
 			cards++;
 		}
@@ -132,6 +132,23 @@ public class StickersTests : Game
 		}
 		Assert.Equal (0, StrawberryPersistentData.Instance.GetStickerPacksCount ());
 		Assert.True (packs.tfNoMoreStickers.gameObject.activeInHierarchy);
+		NoErrors ();
+	}
+
+	/// <summary>Collect pressed again as soon as the bonus on top has counted up: the next card is not taken with it.</summary>
+	[Fact]
+	public void CollectPressedAsACountUpEndsKeepsTheNextCard ()
+	{
+		StrawberryPersistentData.Instance.GiveStickerPack (StrawberryStickersManager.StickerPackType.Small);
+		GoToPacksPage ();
+		EngineLoop.AdvanceSeconds (1.5f);
+		TapAt (Vector3.zero);
+		Assert.True (Within (6f, () => CardButton () != null));
+		SceneKit.Tap (SceneKit.ScreenPoint (CardButton ()));
+		Assert.True (Within (8f, () => packs.StackSize == 2));
+		SceneKit.Tap (SceneKit.ScreenPoint (CardButton ()));
+		EngineLoop.AdvanceSeconds (1f);
+		Assert.Equal (2, packs.StackSize);
 		NoErrors ();
 	}
 
