@@ -23,7 +23,7 @@ namespace TorroVex.Shop
 		internal static ShopItemBase InternalCreate(XMLNode xmlNode)
 		{
 			// An unknown tag gives -1, which matches no case, and the method returns null.
-			int itemTypeIndex = System.Array.IndexOf(itemNames, xmlNode.tagName);
+			int itemTypeIndex = System.Array.IndexOf(itemNames, xmlNode.tagName.ToLower());
 
 			switch((ItemType)itemTypeIndex)
 			{

@@ -131,8 +131,8 @@ namespace TorroVex.Shop
 		{
 			base.Buy (ref currency);
 
-			// dress stays null when the data loader is missing or the id is not found, and the
-			// next line dereferences it.
+			// dress stays null when the data loader is missing or the id is not found; the fruit
+			// is then unlocked without a starting dress.
 			Dress dress = null;
 
 			StrawberryDataLoader instance = StrawberryDataLoader.Instance;
@@ -141,10 +141,10 @@ namespace TorroVex.Shop
             
 			// An owned starting dress is only equipped; an unowned one is bought with the same
 			// currency passed into this purchase.
-			if (dress.owned) {
+			if (dress != null && dress.owned) {
 				if (!dress.equipped)
 					dress.Equip ();
-			} else {
+			} else if (dress != null) {
 				dress.Buy (ref currency);
 			}
 
@@ -175,7 +175,7 @@ namespace TorroVex.Shop
 			if (instance != null)
 				dress = instance.GetDressFromId (firstDress);
             
-			if (!dress.owned) {
+			if (dress != null && !dress.owned) {
 				// Buys the starting dress against a throwaway zero balance so the player's own
 				// currency is untouched.
 				int dummy = 0;
