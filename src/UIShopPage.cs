@@ -2218,7 +2218,6 @@ public class UIShopPage : MonoBehaviour
                 case TouchPhase.Stationary:
                     break;
                 case TouchPhase.Canceled:
-                    break;
                 case TouchPhase.Ended:
                     // Only the finger that started the effect can stop it, and doing so frees the
                     // slot for the next touch.

@@ -1172,9 +1172,9 @@ public class UIStickerBookPage : MonoBehaviour
 		}
 		IndexElementsList.Clear();
 
-		// The moving coin exists only while a sticker was pending, matching its creation in
-		// OnShow.
-		if (stickerToAttach != null) {
+		// The moving coin made in OnShow for a pending sticker is destroyed even when Back has
+		// dropped that sticker since.
+		if (movingCoin != null) {
 			DestroyMovingCoin();
 			stickerToAttach = null;
 		}

@@ -77,6 +77,8 @@ public class Deck
     }
     void LoadDataFromXml(string descXml) {
         stickersById.Clear();
+        decorationsById.Clear();
+        pagesCount = 0;
         int pagesCounter = 0;
         XMLReader reader = new XMLReader();
         XMLNode root = reader.read(descXml).children[0] as XMLNode;
@@ -84,7 +86,7 @@ public class Deck
         iconSpriteName = root.GetAttributeAsString("icon");
         TraverseXml(root,
         xmlPage => {
-            // pagesCount is counted at page begin and ends equal to pagesCounter after one read.
+            // pagesCount is counted at page begin and ends equal to pagesCounter.
             pagesCount++;
         },
         xmlSticker => {
