@@ -841,7 +841,7 @@ public static class UIScene
 		GameObject g = Popup (root, "EndTutorialPopup", typeof (UIEndTutorialPopup));
 		UIEndTutorialPopup p = g.GetComponent<UIEndTutorialPopup> ();
 		Area (g.transform, "BlockButton", g, "Signal_OnBlockButtonRelease");
-		Button (g.transform, "PopupElements/CloseButton", g, "Singal_OnCloseRelease");
+		Button (g.transform, "PopupElements/CloseButton", g, "Signal_OnCloseRelease");
 		p.tfTitle = Text (g.transform, "PopupElements/tfTitle");
 		p.tfDescription = Text (g.transform, "PopupElements/tfDescription");
 	}

@@ -15,10 +15,10 @@ public class UIEndTutorialPopup : MonoBehaviour
 	}
 
 	private void OnAndroidBackButtonRelease() {
-		Singal_OnCloseRelease(null);
+		Signal_OnCloseRelease(null);
 	}
 	
-	private void Singal_OnCloseRelease( UIButton button ) {
+	private void Signal_OnCloseRelease( UIButton button ) {
 		UIRoot.Instance.GetComponent<StrawberryInterfaceSounds>().PlayClick();
 		
 		UIManager uiManager= UIManager.Instance;

@@ -158,6 +158,7 @@ public class MissionsTests : Game
 		EngineLoop.AdvanceSeconds (1.1f);
 		Assert.Equal ("EndTutorialPopup", scene.ui.FrontPopup.name);
 		Tap ("CloseButton");
+		Assert.Null (scene.ui.FrontPopup);
 
 		// The reward page allows the daily bonus once the tutorials are over; the start page, shown again, offers it.
 		tutorial.ShowDailyAfterTutorial ();
