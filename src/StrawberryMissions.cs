@@ -605,10 +605,19 @@ public class StrawberryMissions : Manager< StrawberryMissions >
 			int randomMission = UnityEngine.Random.Range( 0, 1000 ) % groupSize;
 
 			// Steps forward through the group, wrapping at the end, until the mission can be
-			// played now (for example, a dress or boost upgrade is still available).
-			while ( !MissionIsValid( missions[ offset + randomMission ] ) )
+			// played now (for example, a dress or boost upgrade is still available). When none
+			// of the group can, the tier has no mission.
+			int missionsLeft = groupSize;
+
+			while ( !MissionIsValid( missions[ offset + randomMission ] ) && --missionsLeft > 0 )
 			{
 				randomMission = ( randomMission + 1 ) % groupSize;
+			}
+
+			if ( missionsLeft == 0 )
+			{
+				activeMissionIndices[ tierIndex ] = -1;
+				continue;
 			}
 		
 			activeMissionIndices[ tierIndex ] = offset + randomMission;
