@@ -658,6 +658,11 @@ public class StrawberryTrack : NeverendingTrack<StrawberryWorld, StrawberryEnv, 
 			float bonusPos = bonus.GetTrackPosition();
 			if (bonusPos >= trackPosBegin && bonusPos < trackPosEnd)
 			{
+				if (bufferIndex == doublingBonusesBuffer.Length)
+				{
+					Array.Resize(ref doublingBonusesTrackDist, bufferIndex * 2);
+					Array.Resize(ref doublingBonusesBuffer, bufferIndex * 2);
+				}
 				doublingBonusesTrackDist[bufferIndex] = bonusPos;
 				doublingBonusesBuffer[bufferIndex] = bonus;
 				bufferIndex++;
@@ -696,11 +701,16 @@ public class StrawberryTrack : NeverendingTrack<StrawberryWorld, StrawberryEnv, 
 		}
 		int insertIndex = index;
 
+		// The queue grows to hold the batch.
+		if (doublingBonusesQueueSize + bufferCount > doublingBonusesQueue.Length)
+		{
+			Array.Resize(ref doublingBonusesQueue, doublingBonusesQueueSize + bufferCount);
+		}
+
 		if (insertIndex < doublingBonusesQueueSize)
 		{
 			int count = doublingBonusesQueueSize - insertIndex;
-			// The tail is shifted back by bufferCount from the end, so nothing is overwritten. The
-			// queue size plus the batch must stay within doublingBonusesBufferSize (32).
+			// The tail is shifted back by bufferCount from the end, so nothing is overwritten.
 			for (int i = 1; i <= count; i++)
 			{
 				doublingBonusesQueue[doublingBonusesQueueSize + bufferCount - i] = doublingBonusesQueue[doublingBonusesQueueSize - i];
