@@ -405,10 +405,10 @@ namespace TorroVex
 					break;
 			}
 
-			// This runs after every case and overrides the per-case hand scales set above. The
-			// hand must exist here, so an action that places no hand (None, or DragDecoration on
-			// its first call) throws on this line.
-			hand.transform.localScale = Vector3.one;
+			// DragDecoration places no hand of its own: it moves the tap hand of the step before,
+			// back at full size. The other cases keep the hand scales set above.
+			if(null != hand && TutorialActions.DragDecoration == action)
+				hand.transform.localScale = Vector3.one;
 			
 			currentAction = action;
 		}
@@ -725,7 +725,7 @@ namespace TorroVex
 				UIManager.Instance.PushPopup("EndTutorialPopup");
 			}
 
-			if(!cooklabTutorialActive && !ingameTutorialActive && !stickerTutorialActive)
+			if(!cooklabTutorialActive && !ingameTutorialActive && !stickerTutorialActive && endTutorialTimer <= 0f)
 			{
 				return;
 			}

@@ -167,4 +167,42 @@ public class MissionsTests : Game
 		Assert.Equal ("1", scene.ui.FrontPopup.GetComponent<UIDailyBonusPopup> ().tfDay.text);
 		NoErrors ();
 	}
+
+	[Fact]
+	public void TheRunsTutorialEndingAfterTheOthersStillEndsWithGoodLuck ()
+	{
+		// The cook lab's and the sticker book's tutorials are over; the run's is not.
+		EncryptedPlayerPrefs.SetInt ("firstTimeTutorial", 1);
+		EncryptedPlayerPrefs.SetInt ("cooklabTutorialActive", 1);
+		EncryptedPlayerPrefs.SetInt ("stickerTutorialActive", 1);
+		Start (false);
+
+		Manager<TorroVex.StrawberryTutorialManager>.Get ().gameObject.SendMessage ("FinishIngameTutorial");
+		EngineLoop.AdvanceSeconds (1.1f);
+		Assert.Equal ("GoodLuckPopup", scene.ui.FrontPopup.name);
+		NoErrors ();
+	}
+
+	[Fact]
+	public void TheStickerBooksTutorialCutsThePackWithItsSmallerHand ()
+	{
+		// The run's and the cook lab's tutorials are over: one more run, then its reward page's sticker book.
+		EncryptedPlayerPrefs.SetInt ("firstTimeTutorial", 1);
+		EncryptedPlayerPrefs.SetInt ("cooklabTutorialActive", 1);
+		EncryptedPlayerPrefs.SetInt ("ingameTutorialActive", 1);
+		Start (false);
+		Tap ("TapToCloseButton");
+		Only ("Wall");
+		Tap ("PlayButton");
+		Assert.True (Within (30f, () =>
+		{
+			SceneKit.Tap ("StickerbookButton");
+			return "StickerPacksPage" == scene.ui.ActivePageName;
+		}));
+
+		// The tutorial's pack: a hand at 0.6 of its size shows the cut.
+		Assert.True (Within (3f, () => GameObject.Find ("TutorialHand(Clone)") != null));
+		Assert.Equal (0.6f, GameObject.Find ("TutorialHand(Clone)").transform.localScale.x, 3);
+		NoErrors ();
+	}
 }
