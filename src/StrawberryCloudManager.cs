@@ -74,19 +74,21 @@ public class StrawberryCloudManager : Manager<StrawberryCloudManager> {
 		if(!androidCloudReqDone)
 		{
 			Debug.Log("### Cloud Data Loading - Starting Request");
-			// Nothing in this class ever sets androidCloudReqDone to true, so every successful
-			// sign-in starts a new load request.
 			GooglePlayServicesManager.Instance.LoadFromSavedGames_UseUnmerged("save", delegate (bool savedGamesSuccess, string savedGamesData) {
 				
 				Debug.Log("### Cloud Data Loading - Saved Games Loaded - success: " + savedGamesSuccess + " - savedStr: " + savedGamesData);
 				
-				// A failed load, a null string and an empty string are all handled the same way
-				// and lead to the migration path.
+				// A saved game read is not read again until a logout. A failed load changes
+				// nothing, neither the saved game nor the request state, and the next sign-in
+				// loads again.
+				androidCloudReqDone = savedGamesSuccess;
+
+				// A null or empty saved game leads to the migration path.
 				if(savedGamesSuccess && savedGamesData != null && savedGamesData.Length > 0)
 				{
 					OnCloudDataLoaded(savedGamesData);
 				}
-				else
+				else if(savedGamesSuccess)
 				{
 					LoadCloudSaveDataAndMigrateToSavedGames();
 				}
