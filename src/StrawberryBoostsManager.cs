@@ -280,16 +280,21 @@ public class StrawberryBoostsManager : Manager<StrawberryBoostsManager>
 		if(sessionsWithoutBoosts > dataLoader.boostEnforcingData.sessionsForInactivity)
 		{
 			int coins = StrawberryPersistentData.Instance.GetTotalCoins();
+			StrawberryBoostsManager.BoostData offer = null;
 			
 			// There is no break, so the last affordable boost in array order becomes the offer.
+			// The offer is reset once, so its counters carry over from the session before.
 			foreach(StrawberryBoostsManager.BoostData boost in boosts)
 			{
 				if(boost.IsUpgradable() && boost.GetCurrentPrice() <= coins)
 				{
-					boostToShowAfterReward.Reset(boost, dataLoader.GetLocaleString("popup_boostenforcing_generic"));
+					offer = boost;
 					canShowBoost = true;
 				}
 			}
+			
+			if(canShowBoost)
+				boostToShowAfterReward.Reset(offer, dataLoader.GetLocaleString("popup_boostenforcing_generic"));
 		}
 		
 		if(!canShowBoost)

@@ -183,6 +183,27 @@ public class ShopTests : Game
 		NoErrors ();
 	}
 
+	[Fact]
+	public void TheBoostOfferAfterARunLeavesTwoSessionsBetweenShows ()
+	{
+		// Coins for any boost's first upgrade; the fourth session in a row without a visit to the boosts offers one.
+		SetCoins (300);
+		StrawberryBoostsManager boosts = StrawberryBoostsManager.Instance;
+		bool[] offered = new bool[7];
+		for (int session = 0; session < offered.Length; session++)
+		{
+			// Each run's start (StrawberryGame's OnStartGame); the reward page shows the offer that holds.
+			boosts.SendMessage ("OnStartGame");
+			offered[session] = boosts.boostToShowAfterReward.IsValidAndBuyable ();
+			if (offered[session])
+			{
+				boosts.boostToShowAfterReward.OnShow ();
+			}
+		}
+		Assert.Equal (new bool[] { false, false, false, true, false, false, true }, offered);
+		NoErrors ();
+	}
+
 	/// <summary>Opens the in-app page from the start page on a section (InAppButton2 coins, InAppButton3 sticker packs); gives the first offer's buy button.</summary>
 	private UIButton OpenInApp (string section, string scroller)
 	{
