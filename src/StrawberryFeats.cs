@@ -174,6 +174,8 @@ public class StrawberryFeats : Manager<StrawberryFeats>
 		int totalThreshold = group.totalThreshold;
 		int currEvntIndex = -1;
 		int prevEvntTotalCounter = 0;
+		// The group's sum before the cap at its target, to tell whether it was below it before this event.
+		int sumCounter = 0;
 		bool finishEvntTrue = false;
 
 		for (int i = 0, cnt = conditions.Length; i < cnt; i++)
@@ -206,7 +208,10 @@ public class StrawberryFeats : Manager<StrawberryFeats>
 						totalThreshold += cond.threshold;
 					}
 					else
+					{
+						sumCounter += counter;
 						totalCounter = Mathf.Min(totalThreshold, (Mathf.Max(0, totalCounter) + counter));
+					}
 
 					break;
 				case ConditionGroupType.OrOrMax:
@@ -240,7 +245,7 @@ public class StrawberryFeats : Manager<StrawberryFeats>
 		}
 
 		// Complete group in this call
-		finishEvntTrue = finishEvntTrue || (group.type == ConditionGroupType.AndOrSum && totalCounter + (prevEvntCounter - evntCounter) < totalThreshold);
+		finishEvntTrue = finishEvntTrue || (group.type == ConditionGroupType.AndOrSum && sumCounter + (prevEvntCounter - evntCounter) < totalThreshold);
 
 		featCounter += totalCounter;
 		featTotal += totalThreshold;

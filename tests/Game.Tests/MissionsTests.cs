@@ -76,6 +76,33 @@ public class MissionsTests : Game
 		NoErrors ();
 	}
 
+	/// <summary>Counts the updates that the feats send of the missions.</summary>
+	private class MissionUpdates : MonoBehaviour
+	{
+		public int count;
+
+		private void OnMissionUpdate (StrawberryFeats.FeatData data)
+		{
+			count++;
+		}
+	}
+
+	[Fact]
+	public void AMissionOnASummedTargetTellsOnlyTheEventsBelowIt ()
+	{
+		Start ();
+		MissionUpdates updates = new GameObject ("MissionUpdates").AddComponent<MissionUpdates> ();
+		StrawberryFeats.Instance.onMissionUpdate.AddTarget (updates.gameObject, "OnMissionUpdate");
+
+		// The day's second mission, 500 m on any lanes (the run tracks each lane's meters): reached, then run past.
+		StrawberryFeats.Instance.TrackEvent (StrawberryFeats.Event.MetersForMissions, 0, 300);
+		StrawberryFeats.Instance.TrackEvent (StrawberryFeats.Event.MetersForMissions, 1, 200);
+		Assert.Equal (500, ActiveMissions ()[1].count);
+		StrawberryFeats.Instance.TrackEvent (StrawberryFeats.Event.MetersForMissions, 2, 100);
+		Assert.Equal (2, updates.count);
+		NoErrors ();
+	}
+
 	[Fact]
 	public void TheDailyBonusOfANewDayGivesThePrizeOfTheStreak ()
 	{
