@@ -89,11 +89,12 @@ public class StrawberryBonusGfx : IntrusiveListNode<StrawberryBonusGfx>
         transform.localScale = Vector3.Scale(scaleBeforeGoingUp, Vector3.one * (1.0f - Mathf.Clamp01(t)));
         transform.rotation = Quaternion.AngleAxis(data.goingUpAngularVelocity * t, Vector3.up) * startRotation;
         
-        // The effect is parented to the camera so it stays in view while the player runs on.
+        // The effect is parented to the camera so it stays in view while the player runs on. It is
+        // pooled, so its color is set, not tinted again on each reuse.
         if (!fxSpawned && elapsed >= data.goingUpDuration * 0.8f)
         {
           StrawberryPoolObject fx = (StrawberryPoolObject) StrawberryTrack.Instance.Instantiate(StrawberryObjects.FxBonusTaken);
-          fx.gameObject.GetComponent<ParticleSystem>().startColor *= fxColor;
+          fx.gameObject.GetComponent<ParticleSystem>().startColor = fxColor;
           fx.transform.position = transform.position;
           fx.transform.parent = StrawberryGame.Instance.playerCamera.transform;
           fxSpawned = true;
