@@ -58,14 +58,14 @@ public class StrawberryCamera : MonoBehaviour
         float w2w = (float)camera.pixelWidth / (float)camera.pixelHeight; // aspect
         if (Mathf.Abs(w2w - (2.0f / 3.0f)) > 1e-3)
         {
-            // tangent of the base camera fov
-            float tanO2 = Mathf.Tan(baseFov * Mathf.Deg2Rad);
+            // tangent of half the base camera fov
+            float tanO2 = Mathf.Tan(baseFov * 0.5f * Mathf.Deg2Rad);
             // new XY ratio
             float r2r = (2.0f / 3.0f) / w2w;
             // new fov tangent
             float tanO2_prime = tanO2 * r2r;
             // new Y fov
-            camera.fieldOfView = (Mathf.Atan(tanO2_prime) * Mathf.Rad2Deg);
+            camera.fieldOfView = (Mathf.Atan(tanO2_prime) * 2.0f * Mathf.Rad2Deg);
         }
     }
 
@@ -246,7 +246,7 @@ public class StrawberryCamera : MonoBehaviour
     public void StartNoise(float strength, float duration)
     {
         // Overlapping shakes keep the strongest target, and the last call sets the end time.
-        noiseTarget = Mathf.Max(noiseTarget, strength);
+        noiseTarget = (TimeManager.Instance.MasterSource.TotalTime < noiseEndTime) ? Mathf.Max(noiseTarget, strength) : strength;
         noiseEndTime = TimeManager.Instance.MasterSource.TotalTime + duration;
     }
     public void EndNoise()
