@@ -191,6 +191,7 @@ public class StrawberryAchievements : Manager<StrawberryAchievements>
 					}
 				});
 
+			return;
 		}
 
 		GooglePlayServicesManager.Instance.ShowAchievementsUI();
