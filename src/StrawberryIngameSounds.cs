@@ -22,6 +22,7 @@ public class StrawberryIngameSounds : MonoBehaviour
 
 	protected bool crossFading;
 	protected float crossFadeStartTime;
+	protected float envMusicVolStart;
 
 	protected bool ingameMusicFading;
 	protected float ingameMusicFadeTime;
@@ -151,9 +152,9 @@ public class StrawberryIngameSounds : MonoBehaviour
 			float currentTime = TimeManager.Instance.MasterSource.TotalTime - crossFadeStartTime;
 			
 			// Incoming ambience fades in over 5 seconds while the outgoing one fades out in 1
-			// second. Example: at 0.5 s the volumes are 0.1 and 0.5.
+			// second from the volume it had. Example: at 0.5 s, from full volume, they are 0.1 and 0.5.
 			envMusicSource0.volume = Mathf.Clamp01 (DALTETECEasing.EaseNone (currentTime, 0.0f, 1.0f, 5.0f));
-			envMusicSource1.volume = Mathf.Clamp01 (DALTETECEasing.EaseNone (currentTime, 1.0f, -1.0f, 1.0f));
+			envMusicSource1.volume = Mathf.Clamp01 (DALTETECEasing.EaseNone (currentTime, envMusicVolStart, -envMusicVolStart, 1.0f));
 			
 			if (currentTime >= 5.0f)
 			{
@@ -176,7 +177,7 @@ public class StrawberryIngameSounds : MonoBehaviour
 			// pass the source we're playing to the other one
 			envMusicSource1.clip = envMusicSource0.clip;
 			envMusicSource1.time = envMusicSource0.time;
-			envMusicSource1.volume = envMusicSource0.volume;
+			envMusicSource1.volume = envMusicVolStart = envMusicSource0.volume;
 			
 			SoundsManager.Instance.PlaySource (envMusicSource1);
 		}
