@@ -22,10 +22,12 @@ public class GooglePlayServicesManager : MonoBehaviour {
 	}
 
 	void Awake() {
-		// A second manager only logs an error; it still replaces the static instance and the
-		// earlier one stays alive.
+		// A second manager (its scene loaded again) logs an error and removes itself; the first
+		// one stays the instance, with its implementation and sign-in.
 		if (instance != null) {
 			Debug.LogError("There can be only one GooglePlayServicesManager");
+			Destroy(this);
+			return;
 		}
 		instance = this;
 		// Survives scene loads so sign-in state and callbacks are not lost between scenes.
