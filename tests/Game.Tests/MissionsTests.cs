@@ -76,6 +76,33 @@ public class MissionsTests : Game
 		NoErrors ();
 	}
 
+	/// <summary>Counts the updates that the feats send of the missions.</summary>
+	private class MissionUpdates : MonoBehaviour
+	{
+		public int count;
+
+		private void OnMissionUpdate (StrawberryFeats.FeatData data)
+		{
+			count++;
+		}
+	}
+
+	[Fact]
+	public void AMissionOnASummedTargetTellsOnlyTheEventsBelowIt ()
+	{
+		Start ();
+		MissionUpdates updates = new GameObject ("MissionUpdates").AddComponent<MissionUpdates> ();
+		StrawberryFeats.Instance.onMissionUpdate.AddTarget (updates.gameObject, "OnMissionUpdate");
+
+		// The day's second mission, 500 m on any lanes (the run tracks each lane's meters): reached, then run past.
+		StrawberryFeats.Instance.TrackEvent (StrawberryFeats.Event.MetersForMissions, 0, 300);
+		StrawberryFeats.Instance.TrackEvent (StrawberryFeats.Event.MetersForMissions, 1, 200);
+		Assert.Equal (500, ActiveMissions ()[1].count);
+		StrawberryFeats.Instance.TrackEvent (StrawberryFeats.Event.MetersForMissions, 2, 100);
+		Assert.Equal (2, updates.count);
+		NoErrors ();
+	}
+
 	[Fact]
 	public void TheDailyBonusOfANewDayGivesThePrizeOfTheStreak ()
 	{
@@ -166,6 +193,44 @@ public class MissionsTests : Game
 		scene.ui.GoBack ();
 		Assert.Equal ("DailyBonusPopup", scene.ui.FrontPopup.name);
 		Assert.Equal ("1", scene.ui.FrontPopup.GetComponent<UIDailyBonusPopup> ().tfDay.text);
+		NoErrors ();
+	}
+
+	[Fact]
+	public void TheRunsTutorialEndingAfterTheOthersStillEndsWithGoodLuck ()
+	{
+		// The cook lab's and the sticker book's tutorials are over; the run's is not.
+		EncryptedPlayerPrefs.SetInt ("firstTimeTutorial", 1);
+		EncryptedPlayerPrefs.SetInt ("cooklabTutorialActive", 1);
+		EncryptedPlayerPrefs.SetInt ("stickerTutorialActive", 1);
+		Start (false);
+
+		Manager<TorroVex.StrawberryTutorialManager>.Get ().gameObject.SendMessage ("FinishIngameTutorial");
+		EngineLoop.AdvanceSeconds (1.1f);
+		Assert.Equal ("GoodLuckPopup", scene.ui.FrontPopup.name);
+		NoErrors ();
+	}
+
+	[Fact]
+	public void TheStickerBooksTutorialCutsThePackWithItsSmallerHand ()
+	{
+		// The run's and the cook lab's tutorials are over: one more run, then its reward page's sticker book.
+		EncryptedPlayerPrefs.SetInt ("firstTimeTutorial", 1);
+		EncryptedPlayerPrefs.SetInt ("cooklabTutorialActive", 1);
+		EncryptedPlayerPrefs.SetInt ("ingameTutorialActive", 1);
+		Start (false);
+		Tap ("TapToCloseButton");
+		Only ("Wall");
+		Tap ("PlayButton");
+		Assert.True (Within (30f, () =>
+		{
+			SceneKit.Tap ("StickerbookButton");
+			return "StickerPacksPage" == scene.ui.ActivePageName;
+		}));
+
+		// The tutorial's pack: a hand at 0.6 of its size shows the cut.
+		Assert.True (Within (3f, () => GameObject.Find ("TutorialHand(Clone)") != null));
+		Assert.Equal (0.6f, GameObject.Find ("TutorialHand(Clone)").transform.localScale.x, 3);
 		NoErrors ();
 	}
 }
