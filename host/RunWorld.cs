@@ -184,11 +184,9 @@ public static class RunWorld
 	// --------------------------------------------------------------------
 
 	/// <summary>
-	/// The set's blocks and its tutorial block. The track doubles the fruits and coins on the ground ahead of the
-	/// player (the double-fruits boost, the puppy's bark) through a queue of 32. Built 60 to 80 m ahead of her
-	/// (trackLenght), that is at most four blocks; a fruit may stand in it twice (a second double-fruits bonus,
-	/// at least seven blocks after the first, comes while the first still doubles), a coin once. So a block
-	/// holds at most 2 fruits and 4 coins on the ground: 4 x (2 x 2 + 4) = 32.
+	/// The set's blocks and its tutorial block, built 60 to 80 m ahead of the player (trackLenght), that is at
+	/// most four blocks. A block holds at most 2 fruits and 4 coins on the ground, so the queue through which the
+	/// track doubles them (the double-fruits boost, the puppy's bark) keeps to its first 32 entries.
 	/// </summary>
 	static StrawberryBlocksSet Set (Transform track)
 	{
