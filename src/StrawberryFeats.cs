@@ -219,12 +219,12 @@ public class StrawberryFeats : Manager<StrawberryFeats>
 					{
 						if (group.totalThreshold == 0)
 						{
-							int temp = Mathf.Min(cond.threshold, counter);
+							int cappedCounter = Mathf.Min(cond.threshold, counter);
 							// A condition that has reached its threshold wins even over a higher
 							// partial one, so the reported total becomes that threshold.
-							if (temp == cond.threshold || temp > totalCounter)
+							if (cappedCounter == cond.threshold || cappedCounter > totalCounter)
 							{
-								totalCounter = temp;
+								totalCounter = cappedCounter;
 								totalThreshold = cond.threshold;
 							}
 						}
@@ -429,19 +429,19 @@ public class StrawberryFeats : Manager<StrawberryFeats>
 	/// Clearing resets start points and the rewarded flag. Progress is only announced on an
 	/// inactive-to-active transition.
 	/// </summary>
-	public void SetActive(string id, bool flag, bool clearData)
+	public void SetActive(string id, bool active, bool clearData)
 	{
 		int index;
 
 		if (!featIndices.TryGetValue(id, out index)) return;
 		if (clearData) Internal_ClearData(index);
 
-		bool prevValue = feats[index].active;
-		feats[index].active = flag;
+		bool wasActive = feats[index].active;
+		feats[index].active = active;
 		
 		if (feats[index].type == FeatType.Mission)
 		{
-			EncryptedPlayerPrefs.SetBool(id + kActiveSuffix, flag);
+			EncryptedPlayerPrefs.SetBool(id + kActiveSuffix, active);
 
 			if (clearData)
 			{
@@ -449,7 +449,7 @@ public class StrawberryFeats : Manager<StrawberryFeats>
 				feats[index].rewarded = false;
 			}
 
-			if (!prevValue && flag)
+			if (!wasActive && active)
 			{
 				int count = 0;
 				int total = 0;
@@ -473,10 +473,10 @@ public class StrawberryFeats : Manager<StrawberryFeats>
 		}
 	}
 
-	public void SetActive(string id, bool flag)
+	public void SetActive(string id, bool active)
 	{
 		// Activating clears data, which starts a fresh mission. Deactivating keeps it.
-		SetActive(id, flag, flag);
+		SetActive(id, active, active);
 	}
 
 	public void OnMissionRewarded(string id)
