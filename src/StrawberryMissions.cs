@@ -353,9 +353,9 @@ public class StrawberryMissions : Manager< StrawberryMissions >
 		int tierIndex = 0;
 		int missionIndex = 0;
 
-		foreach ( XMLNode child in node.children )
+		foreach ( XMLNode tierNode in node.children )
 		{
-			string tierId = child.GetAttributeAsString( "id" );
+			string tierId = tierNode.GetAttributeAsString( "id" );
 
 			tiers[ tierIndex ].id = tierId;
 
@@ -363,29 +363,29 @@ public class StrawberryMissions : Manager< StrawberryMissions >
 
 			tiers[ tierIndex ].baseOffset = tierBaseOffset = missionIndex;
 
-			int groupOffset;
+			int groupIndex;
 
-			foreach ( XMLNode childChild in child.children )
+			foreach ( XMLNode groupNode in tierNode.children )
 			{
-				string groupId = childChild.GetAttributeAsString( "id" );
+				string groupId = groupNode.GetAttributeAsString( "id" );
 				
 				// A group is shared across tiers by id. Its offset arrays are sized to the tier
 				// count when the group is first seen. A tier that never lists the group keeps
 				// begin and end at 0, so TierIsValid is false for that tier.
-				groupOffset = Array.FindIndex( groups, ( Group g ) => { return g.id.Equals( groupId ); } );
+				groupIndex = Array.FindIndex( groups, ( Group g ) => { return g.id.Equals( groupId ); } );
 				
-				if ( groupOffset == -1 )
+				if ( groupIndex == -1 )
 				{
-					groupOffset = groups.Length;
-					Array.Resize( ref groups, groupOffset + 1 );
-					groups[ groupOffset ].id = groupId;
-					groups[ groupOffset ].tierOffsetsBegin = new int[ tiers.Length ];
-					groups[ groupOffset ].tierOffsetsEnd = new int[ tiers.Length ];
+					groupIndex = groups.Length;
+					Array.Resize( ref groups, groupIndex + 1 );
+					groups[ groupIndex ].id = groupId;
+					groups[ groupIndex ].tierOffsetsBegin = new int[ tiers.Length ];
+					groups[ groupIndex ].tierOffsetsEnd = new int[ tiers.Length ];
 				}
 
-				groups[ groupOffset ].tierOffsetsBegin[ tierIndex ] = missionIndex - tierBaseOffset;
+				groups[ groupIndex ].tierOffsetsBegin[ tierIndex ] = missionIndex - tierBaseOffset;
 				
-				foreach ( XMLNode childChildChild in childChild.children )
+				foreach ( XMLNode missionNode in groupNode.children )
 				{
 					Array.Resize( ref missions, missionIndex + 1 );
 					
@@ -393,13 +393,13 @@ public class StrawberryMissions : Manager< StrawberryMissions >
 
 					string missionId;
 
-					missions[ missionIndex ].id = missionId = childChildChild.GetAttributeAsString( "id" );
+					missions[ missionIndex ].id = missionId = missionNode.GetAttributeAsString( "id" );
 
-					missions[ missionIndex ].n				= childChildChild.GetAttributeAsInt( "n" );
-					missions[ missionIndex ].clazz			= GetClassFromString( childChildChild.GetAttributeAsString( "class" ) );
-					missions[ missionIndex ].singleRun		= childChildChild.GetAttributeAsBool( "singleRun", false );
+					missions[ missionIndex ].n				= missionNode.GetAttributeAsInt( "n" );
+					missions[ missionIndex ].clazz			= GetClassFromString( missionNode.GetAttributeAsString( "class" ) );
+					missions[ missionIndex ].singleRun		= missionNode.GetAttributeAsBool( "singleRun", false );
 					missions[ missionIndex ].tierIndex		= tierIndex;
-					missions[ missionIndex ].groupIndex		= groupOffset;
+					missions[ missionIndex ].groupIndex		= groupIndex;
 
 					// Dictionary.Add throws if the same mission id appears twice anywhere in the
 					// XML.
@@ -408,7 +408,7 @@ public class StrawberryMissions : Manager< StrawberryMissions >
 
 				// The end offset is exclusive and relative to the tier base, like the begin
 				// offset.
-				groups[ groupOffset ].tierOffsetsEnd[ tierIndex ] = missionIndex - tierBaseOffset;
+				groups[ groupIndex ].tierOffsetsEnd[ tierIndex ] = missionIndex - tierBaseOffset;
 			}
 
 			activeMissionIndices[ tierIndex ] = -1;
@@ -555,14 +555,14 @@ public class StrawberryMissions : Manager< StrawberryMissions >
 
 		bool firstMissionsDone = EncryptedPlayerPrefs.GetBool( kFirstMissionsDoneKey, false );
 
-		int groupIndex;
+		int firstMissionsGroupIndex;
 
-		for ( groupIndex = 0; groupIndex < groups.Length; groupIndex++ )
+		for ( firstMissionsGroupIndex = 0; firstMissionsGroupIndex < groups.Length; firstMissionsGroupIndex++ )
 		{
 			// The first group whose id starts with "FirstMissions" is used for every tier until
-			// the first missions are done. If no group matches, groupIndex ends equal to
+			// the first missions are done. If no group matches, firstMissionsGroupIndex ends equal to
 			// groups.Length.
-			if ( groups[ groupIndex ].id.IndexOf( "FirstMissions" ) == 0 )
+			if ( groups[ firstMissionsGroupIndex ].id.IndexOf( "FirstMissions" ) == 0 )
 			{
 				break;
 			}
@@ -580,7 +580,7 @@ public class StrawberryMissions : Manager< StrawberryMissions >
 		{
 			// Draws a start group in 0..groups.Length-1. Before the first missions are done every
 			// tier takes the FirstMissions group.
-			int group = ( firstMissionsDone ) ? ( UnityEngine.Random.Range( 0, 1000 ) % groups.Length ) : ( groupIndex );
+			int group = ( firstMissionsDone ) ? ( UnityEngine.Random.Range( 0, 1000 ) % groups.Length ) : ( firstMissionsGroupIndex );
 			int groupFlag = 1 << group;
 
 			if ( firstMissionsDone )
@@ -588,7 +588,7 @@ public class StrawberryMissions : Manager< StrawberryMissions >
 				// Steps through the groups in a cycle. It skips the FirstMissions group, any group
 				// already given to an earlier tier, and any group with no missions in this tier,
 				// so each tier gets a different group.
-				while ( ( groupIndex == group ) || ( ( finalGroupFlags & groupFlag ) == groupFlag ) || ( !groups[ group ].TierIsValid( tierIndex ) ) )
+				while ( ( firstMissionsGroupIndex == group ) || ( ( finalGroupFlags & groupFlag ) == groupFlag ) || ( !groups[ group ].TierIsValid( tierIndex ) ) )
 				{
 					group = ( group + 1 ) % groups.Length;
 					groupFlag = 1 << group;
