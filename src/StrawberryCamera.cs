@@ -266,7 +266,7 @@ public class StrawberryCamera : MonoBehaviour
     private void StartGame(StrawberryGame.StartGameFlags flags)
     {
         // Bit 0 of the flags requests the start scene.
-        showStartScene = (1 == ((int)flags & (1 << 0)));
+        showStartScene = (1 == ((int)flags & (int)StrawberryGame.StartGameFlags.WithStartScene));
     }
     private void StartRunning()
     {

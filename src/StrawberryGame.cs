@@ -359,7 +359,7 @@ public class StrawberryGame : Manager<StrawberryGame>
 
 					if (StrawberryOmniataManager.Instance != null)
 					{
-						StrawberryOmniataManager.Instance.TrackUiPopup ("pause");
+						StrawberryOmniataManager.Instance.TrackUiPopup (OmniataIds.Popup_Pause);
 					}
 				}
 			}

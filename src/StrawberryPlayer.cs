@@ -385,7 +385,7 @@ public class StrawberryPlayer : NeverendingPlayer<StrawberryWorld, StrawberryEnv
 		}
 		disabledInputs = 0x0;
 		// Flag bit 0x2 marks a start from the second-chance offer.
-		startingFromSaveMe = 0x2 == ((int)flags & 0x2);
+		startingFromSaveMe = (int)StrawberryGame.StartGameFlags.FromSaveMe == ((int)flags & (int)StrawberryGame.StartGameFlags.FromSaveMe);
 		
 		if ((flags & StrawberryGame.StartGameFlags.WithStartScene) == StrawberryGame.StartGameFlags.WithStartScene) {
 			GetComponentInChildren<StrawberryShopItem>().SetupForStartScene();
@@ -614,7 +614,7 @@ public class StrawberryPlayer : NeverendingPlayer<StrawberryWorld, StrawberryEnv
 			UIManager.Instance.PushPopup("NotifySaveMe");
 			UIRoot.Instance.ingameMissionPanels.OnShowSaveMeFirstTime();
 			if (null != StrawberryOmniataManager.Instance) {
-				StrawberryOmniataManager.Instance.TrackUiPopup("save_me");
+				StrawberryOmniataManager.Instance.TrackUiPopup(OmniataIds.Popup_SaveMe);
 			}
 		} else {
 			UIRoot.Instance.ingameMissionPanels.OnShowSaveMeFirstTime();

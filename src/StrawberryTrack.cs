@@ -958,12 +958,12 @@ public class StrawberryTrack : NeverendingTrack<StrawberryWorld, StrawberryEnv, 
 
 				float playerStartTrackPos = ((StrawberryPlayer)player).GetStartTrackPosition();
 
-				int blockCorrupterFlags = 1024;
-				int rainbowFlags = 32768;
+				int x2BonusFlags = (int)StrawberryBlockFlags.BonusX2;
+				int rainbowFlags = (int)StrawberryBlockFlags.BonusRainbow;
 				int currentNewBlockFlags = newBlock.GetActiveCofiguration().flags;
 
 				// After a block with these flags, the next six blocks may not carry them.
-				if (blockCorrupterFlags == (currentNewBlockFlags & blockCorrupterFlags))
+				if (x2BonusFlags == (currentNewBlockFlags & x2BonusFlags))
 				{
 					disableX2BonusBlocksCounter = 6;
 				}
@@ -1014,7 +1014,7 @@ public class StrawberryTrack : NeverendingTrack<StrawberryWorld, StrawberryEnv, 
 				if (disableX2BonusBlocksCounter > 0)
 				{
 					disableX2BonusBlocksCounter--;
-					branch.invalidFlags |= blockCorrupterFlags;
+					branch.invalidFlags |= x2BonusFlags;
 				}
 
 				const int forceLevel6Flags = (int)StrawberryBlockFlags.LEVEL_6;
