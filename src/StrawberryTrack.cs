@@ -552,22 +552,22 @@ public class StrawberryTrack : NeverendingTrack<StrawberryWorld, StrawberryEnv, 
 			}
 
 			int lane = UnityEngine.Random.Range(0, 1000) % StrawberryCharacter.lainTrasversals.Length;
-			Vector3 normal;
-			Vector3 up;
-			track.GetRootBranch().EvaluateAt(pos, StrawberryCharacter.lainTrasversals[lane], out normal, out up);
+			Vector3 position;
+			Vector3 tangent;
+			track.GetRootBranch().EvaluateAt(pos, StrawberryCharacter.lainTrasversals[lane], out position, out tangent);
 
 			RaycastHit hitInfo;
 			// The ray starts 10 above the lane point and reaches 10 below it. On a hit, the
 			// butterflies sit on the ground surface there.
-			if (Physics.Raycast(normal + Vector3.up * 10.0f, -Vector3.up, out hitInfo, 20.0f, butterfliesGround))
+			if (Physics.Raycast(position + Vector3.up * 10.0f, -Vector3.up, out hitInfo, 20.0f, butterfliesGround))
 			{
-				normal = hitInfo.point;
-				up = Vector3.Cross(Vector3.right, hitInfo.normal);
+				position = hitInfo.point;
+				tangent = Vector3.Cross(Vector3.right, hitInfo.normal);
 			}
 
 			StrawberryPoolObject butterflies = (StrawberryPoolObject)Instantiate(StrawberryObjects.Butterflies);
-			butterflies.transform.position = normal;
-			butterflies.transform.LookAt(normal + up);
+			butterflies.transform.position = position;
+			butterflies.transform.LookAt(position + tangent);
 			butterflies.gameObject.SendMessage("OnButterfliesPlaced", pos);
 		}
 	}
@@ -627,11 +627,11 @@ public class StrawberryTrack : NeverendingTrack<StrawberryWorld, StrawberryEnv, 
 			}
 
 			Vector3 junctionCapPosition;
-			Vector3 junctionCapUp;
+			Vector3 junctionCapTangent;
 			// The cap is never placed before the spot its scenery gave as its minimum.
-			track.GetRootBranch().EvaluateAt(Mathf.Max(junctionCapMinTrackPos, player.GetTrackPosition() + junctionCapDistance * junctionT), 0.0f, out junctionCapPosition, out junctionCapUp);
+			track.GetRootBranch().EvaluateAt(Mathf.Max(junctionCapMinTrackPos, player.GetTrackPosition() + junctionCapDistance * junctionT), 0.0f, out junctionCapPosition, out junctionCapTangent);
 			junctionCap.transform.position = junctionCapPosition;
-			junctionCap.transform.LookAt(junctionCapPosition + junctionCapUp, Vector3.up);
+			junctionCap.transform.LookAt(junctionCapPosition + junctionCapTangent, Vector3.up);
 		}
 	}
 
@@ -810,11 +810,11 @@ public class StrawberryTrack : NeverendingTrack<StrawberryWorld, StrawberryEnv, 
 		if (bestMetersBlocksCount > 0 && !bestMetersActive && printedTrackLen > bestMeters)
 		{
 			Vector3 metersShowPoint;
-			Vector3 up;
-			track.GetRootBranch().EvaluateAt(playerStartTrackPos + bestMeters, 0.0f, out metersShowPoint, out up);
+			Vector3 tangent;
+			track.GetRootBranch().EvaluateAt(playerStartTrackPos + bestMeters, 0.0f, out metersShowPoint, out tangent);
 			bestMetersGraphics.gameObject.SetActive(true);
 			bestMetersGraphics.position = metersShowPoint;
-			bestMetersGraphics.rotation = Quaternion.LookRotation(up);
+			bestMetersGraphics.rotation = Quaternion.LookRotation(tangent);
 			bestMetersActive = true;
 		}
 
@@ -969,7 +969,7 @@ public class StrawberryTrack : NeverendingTrack<StrawberryWorld, StrawberryEnv, 
 				}
 
 				// While any of these holds, no timed bonus may appear on the new block.
-				bool alwaysValid =
+				bool timedBonusesBarred =
 					tutorialActive ||
 					isShowingAirBonuses ||
 					bestMetersBlocksCount > 0 ||
@@ -983,7 +983,7 @@ public class StrawberryTrack : NeverendingTrack<StrawberryWorld, StrawberryEnv, 
 				foreach (TimedBonus timedBonus in timedBonuses)
 				{
 					timedBonus.OnNewBlock(currentNewBlockFlags, newBlock.GetEndTrackPosition(0));
-					if (alwaysValid || !timedBonus.CanShowBonus(branch.GetCurrentEnvironment()))
+					if (timedBonusesBarred || !timedBonus.CanShowBonus(branch.GetCurrentEnvironment()))
 					{
 						branch.invalidFlags |= timedBonus.GetAllBonusesMask();
 					}
