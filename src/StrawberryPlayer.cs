@@ -460,9 +460,9 @@ public class StrawberryPlayer : NeverendingPlayer<StrawberryWorld, StrawberryEnv
 	}
 	
 	private void EndRunning() {
-		StrawberryShopItem si = GetComponentInChildren<StrawberryShopItem>();
-		if (si.IsSetuppedForStartScene()) {
-			si.EndStartScene();
+		StrawberryShopItem shopItem = GetComponentInChildren<StrawberryShopItem>();
+		if (shopItem.IsSetuppedForStartScene()) {
+			shopItem.EndStartScene();
 		}
 		metersBeforeDeath = GetMeters();
 		trackPosBeforeDeath = trackData.TrackPosition;
@@ -596,18 +596,18 @@ public class StrawberryPlayer : NeverendingPlayer<StrawberryWorld, StrawberryEnv
 		StrawberryGame.Instance.gameObject.GetComponent<StrawberryIngameSounds>().PlayJingle();
 		StrawberryGame.Instance.playerCamera.StartNoise(0.8f, 0.3f);
 			
-		StrawberryObstacle obs = null == obstacleHitColl ? null : obstacleHitColl.gameObject.GetComponentInParents<StrawberryObstacle>();
-		killingObstacle = ((null == obs) ? string.Empty : obs.name);
+		StrawberryObstacle obstacle = null == obstacleHitColl ? null : obstacleHitColl.gameObject.GetComponentInParents<StrawberryObstacle>();
+		killingObstacle = ((null == obstacle) ? string.Empty : obstacle.name);
 		// Unity appends "(Clone)" (7 characters) to instantiated names. It is cut so the name
 		// matches the obstacle prefab.
 		if (killingObstacle.EndsWith("(Clone)")) {
 			killingObstacle = killingObstacle.Substring(0, killingObstacle.Length - 7);
 		}
 		
-		bool shouldShowSaveMeNow = Manager<StrawberryTutorialManager>.Get().firstTimeTutorial || Manager<StrawberryTutorialManager>.Get().stickerTutorialActive;
+		bool isFirstTimeTutorialActive = Manager<StrawberryTutorialManager>.Get().firstTimeTutorial || Manager<StrawberryTutorialManager>.Get().stickerTutorialActive;
 		// The second chance is offered only below the configured maximum and never during the
 		// first-time or sticker tutorial. The best distance is saved before the popup shows.
-		if (saveMeCounter < StrawberryDataLoader.Instance.saveMeData.maxCount && !shouldShowSaveMeNow) {
+		if (saveMeCounter < StrawberryDataLoader.Instance.saveMeData.maxCount && !isFirstTimeTutorialActive) {
 			if (StrawberryPersistentData.Instance.GetBestMeters() < GetMeters()) {
 				StrawberryPersistentData.Instance.SetBestMeters((int)GetMeters());
 			}
@@ -642,12 +642,12 @@ public class StrawberryPlayer : NeverendingPlayer<StrawberryWorld, StrawberryEnv
 			{
 				gameObject.SendMessage("OnButterflyStart");
 				StrawberryGame.Instance.playerCamera.gameObject.SendMessage("OnButterflyStart");
-				Transform t = StrawberryTrack.Instance.Instantiate(StrawberryObjects.BigButterfly).transform;
+				Transform butterfly = StrawberryTrack.Instance.Instantiate(StrawberryObjects.BigButterfly).transform;
 				Vector3 pos = transform.position;
 				pos.y = 0.0f;
-				t.transform.position = pos;
-				t.transform.rotation = transform.rotation;
-				bigButterfly = t.gameObject;
+				butterfly.transform.position = pos;
+				butterfly.transform.rotation = transform.rotation;
+				bigButterfly = butterfly.gameObject;
 				// The ride can end only after a block with air bonuses has been reached.
 				encounteredBlockWithAirBonuses = false;
 				break;
@@ -656,12 +656,12 @@ public class StrawberryPlayer : NeverendingPlayer<StrawberryWorld, StrawberryEnv
 			{
 				Vector3 pos = transform.position;
 				pos.y = 0.0f;
-				StrawberryRainbowBridge rb = StrawberryTrack.Instance.Instantiate(StrawberryObjects.RainbowBridge).gameObject.GetComponent<StrawberryRainbowBridge>();
+				StrawberryRainbowBridge bridge = StrawberryTrack.Instance.Instantiate(StrawberryObjects.RainbowBridge).gameObject.GetComponent<StrawberryRainbowBridge>();
 				float rainbowTimer = StrawberryBoostsManager.Instance.GetBoostValue(StrawberryBonus.Type.Rainbow);
 				// The last argument scales with the boost time and inversely with speed. Example:
 				// timer 10 at speedFactor 1 gives 0.75, and at 2 gives 0.375.
-				rb.Spawn(pos, transform.rotation, rainbowTimer, rainbowTimer*(3.0f/(40.0f*speedFactor)));
-				gameObject.SendMessage("OnRainbowBridgeStart", rb);
+				bridge.Spawn(pos, transform.rotation, rainbowTimer, rainbowTimer*(3.0f/(40.0f*speedFactor)));
+				gameObject.SendMessage("OnRainbowBridgeStart", bridge);
 				StrawberryGame.Instance.playerCamera.gameObject.SendMessage("OnRainbowBridgeStart");
 				break;
 			}
@@ -669,9 +669,9 @@ public class StrawberryPlayer : NeverendingPlayer<StrawberryWorld, StrawberryEnv
 			{
 				Vector3 pos = transform.position;
 				pos.y = 0.0f;
-				StrawberrySpringFlower w = StrawberryTrack.Instance.Instantiate(StrawberryObjects.SpringFlower).gameObject.GetComponent<StrawberrySpringFlower>();
-				w.Spawn(pos, transform.rotation);
-				gameObject.SendMessage("OnWateringCanStart", w);
+				StrawberrySpringFlower springFlower = StrawberryTrack.Instance.Instantiate(StrawberryObjects.SpringFlower).gameObject.GetComponent<StrawberrySpringFlower>();
+				springFlower.Spawn(pos, transform.rotation);
+				gameObject.SendMessage("OnWateringCanStart", springFlower);
 				StrawberryGame.Instance.playerCamera.gameObject.SendMessage("OnWateringCanStart");
 				break;
 			}
@@ -743,16 +743,16 @@ public class StrawberryPlayer : NeverendingPlayer<StrawberryWorld, StrawberryEnv
 	
 	// StrawberryMushroom
 	private void OnJumpOnMushroom() {
-		StrawberryBonus.BonusHit h;
-		h.doubled = false;
-		h.fromMagnet = false;
-		h.type = StrawberryBonus.Type.Coin;
-		h.increment = 1;
-		gameObject.SendMessage("OnBonusHit", h);
+		StrawberryBonus.BonusHit hit;
+		hit.doubled = false;
+		hit.fromMagnet = false;
+		hit.type = StrawberryBonus.Type.Coin;
+		hit.increment = 1;
+		gameObject.SendMessage("OnBonusHit", hit);
 		
 		GameObject coin = StrawberryTrack.Instance.Instantiate(StrawberryObjects.BonusCoin).gameObject;
 		coin.transform.position = rb.position + Vector3.up*0.3f;
-		if (h.doubled) {
+		if (hit.doubled) {
 			coin.transform.localScale *= 1.5f;
 		}
 		coin.SendMessage("PoolObject_AfterPlacing");
@@ -1014,10 +1014,10 @@ public class StrawberryPlayer : NeverendingPlayer<StrawberryWorld, StrawberryEnv
 		
 		// The contact whose normal points most upward is used, so that a ground contact wins over
 		// a side contact.
-		Vector3 n = collision.contacts[0].normal.normalized;
-		for (int i = 1, n_ = collision.contacts.Length; i < n_; ++i) {
-			if (collision.contacts[i].normal.y > n.y) {
-				n = collision.contacts[i].normal;
+		Vector3 normal = collision.contacts[0].normal.normalized;
+		for (int i = 1, count = collision.contacts.Length; i < count; ++i) {
+			if (collision.contacts[i].normal.y > normal.y) {
+				normal = collision.contacts[i].normal;
 			}
 		}
 		
@@ -1027,20 +1027,20 @@ public class StrawberryPlayer : NeverendingPlayer<StrawberryWorld, StrawberryEnv
 		
 		if (0 != ((int)obstaclesMask & layerMask)) {
 			lastObstacleHitPoint = collision.contacts[0].point;
-			float up = Vector3.Dot(n, Vector3.up);
+			float up = Vector3.Dot(normal, Vector3.up);
 			// Here up is the cosine between the chosen normal and world up. A face counts as a
 			// side or front face if it is at most 0.59 on a non-ground layer, or nearly vertical
 			// (-0.01..0.2) on any layer.
 			if ((0.59f >= up && considerFwdCollision) || (0.2f >= up && -0.01f <= up)) {
-				float right = Vector3.Dot(n, transform.forward);
-				// Despite its name, right is measured against the run direction. At -0.8 or below,
+				float forward = Vector3.Dot(normal, transform.forward);
+				// Here forward is the cosine between the normal and the run direction. At -0.8 or below,
 				// the face points back at the player, so the contact is stored as a pending crash
 				// instead of being resolved as a push.
-				if ((0.0f >= right && considerFwdCollision) || -0.4f >= right) {
+				if ((0.0f >= forward && considerFwdCollision) || -0.4f >= forward) {
 					fwdCollision = false;
 					// Only one pending obstacle is tracked at a time. A second contact is ignored
 					// until the first is cleared on exit or by FixedUpdate.
-					if (-0.8f >= right && !obstacleHit && null == obstacleHitColl) {
+					if (-0.8f >= forward && !obstacleHit && null == obstacleHitColl) {
 						if (considerFwdCollision || !character.IsJumpingFromWateringCan()) {
 							obstacleHitCollEnterTime = Time.fixedTime;
 							obstacleHitColl = collision.collider;
@@ -1049,10 +1049,10 @@ public class StrawberryPlayer : NeverendingPlayer<StrawberryWorld, StrawberryEnv
 							// This is the default window when the collider has no
 							// StrawberryObstacle above it.
 							obstacleValidEvadeTime = 0.15f;
-							StrawberryObstacle obs = obstacleHitColl.gameObject.GetComponentInParents<StrawberryObstacle>();
-							if (null != obs) {
-								obstacleValidEvadeMoves = obs.validEvadeMoves;
-								obstacleValidEvadeTime = obs.evadeTime;
+							StrawberryObstacle obstacle = obstacleHitColl.gameObject.GetComponentInParents<StrawberryObstacle>();
+							if (null != obstacle) {
+								obstacleValidEvadeMoves = obstacle.validEvadeMoves;
+								obstacleValidEvadeTime = obstacle.evadeTime;
 							}
 						}
 					}
@@ -1061,8 +1061,8 @@ public class StrawberryPlayer : NeverendingPlayer<StrawberryWorld, StrawberryEnv
 				if (considerFwdCollision || 0.65f <= up) {
 					fwdCollision = false;
 				}
-				StrawberryMushroom m = collision.gameObject.GetComponent<StrawberryMushroom>();
-				if (null != m) {
+				StrawberryMushroom mushroom = collision.gameObject.GetComponent<StrawberryMushroom>();
+				if (null != mushroom) {
 					StrawberryFeats.Instance.TrackEvent(StrawberryFeats.Event.JumpOnObstacle, (int)(activeBlock as StrawberryBlock).GetActiveEnvironment(), 1);
 					character.JumpOnMushroom();
 					gameObject.SendMessage("OnJumpOnMushroom");
@@ -1075,7 +1075,7 @@ public class StrawberryPlayer : NeverendingPlayer<StrawberryWorld, StrawberryEnv
 		}
 
 		if (fwdCollision) {
-			character.ResolveCollision(n, collision.relativeVelocity);
+			character.ResolveCollision(normal, collision.relativeVelocity);
 		}
 	}
 	
