@@ -55,17 +55,17 @@ public class StrawberryCamera : MonoBehaviour
     {
         // The layout assumes a 2:3 aspect; for any other aspect the vertical fov is rescaled from
         // the base value.
-        float w2w = (float)camera.pixelWidth / (float)camera.pixelHeight; // aspect
-        if (Mathf.Abs(w2w - (2.0f / 3.0f)) > 1e-3)
+        float aspect = (float)camera.pixelWidth / (float)camera.pixelHeight;
+        if (Mathf.Abs(aspect - (2.0f / 3.0f)) > 1e-3)
         {
             // tangent of half the base camera fov
-            float tanO2 = Mathf.Tan(baseFov * 0.5f * Mathf.Deg2Rad);
+            float tanHalfFov = Mathf.Tan(baseFov * 0.5f * Mathf.Deg2Rad);
             // new XY ratio
-            float r2r = (2.0f / 3.0f) / w2w;
+            float ratio = (2.0f / 3.0f) / aspect;
             // new fov tangent
-            float tanO2_prime = tanO2 * r2r;
+            float newTanHalfFov = tanHalfFov * ratio;
             // new Y fov
-            camera.fieldOfView = (Mathf.Atan(tanO2_prime) * 2.0f * Mathf.Rad2Deg);
+            camera.fieldOfView = (Mathf.Atan(newTanHalfFov) * 2.0f * Mathf.Rad2Deg);
         }
     }
 
