@@ -50,10 +50,10 @@ public class SpringFlowerCoin : MonoBehaviour
     {
         if(null != bonusInstance)
         {
-            StrawberryPoolObject spo = bonusInstance.GetComponent<StrawberryPoolObject>();
+            StrawberryPoolObject poolObject = bonusInstance.GetComponent<StrawberryPoolObject>();
 
             // Returns the coin to its pool rather than destroying it.
-            spo.PoolCollection.Free(spo);
+            poolObject.PoolCollection.Free(poolObject);
             bonusInstance= null;
         }
     }

@@ -219,11 +219,11 @@ public class StrawberryBonus : IntrusiveListNode<StrawberryBonus>
       {
         // Each branch spawns a pooled copy at the visible instance's pose and sends StartGoingUp,
         // which drives the fly-away animation, sound and effects on that copy.
-        StrawberryPoolObject o = (StrawberryPoolObject) StrawberryTrack.Instance.Instantiate(StrawberryObjects.BonusFruit);
-        o.transform.position = placeholder.GetInstance().transform.position;
-        o.transform.rotation = placeholder.GetInstance().transform.rotation;
-        o.transform.localScale = placeholder.GetInstance().transform.localScale;
-        o.gameObject.SendMessage("StartGoingUp", type);
+        StrawberryPoolObject copy = (StrawberryPoolObject) StrawberryTrack.Instance.Instantiate(StrawberryObjects.BonusFruit);
+        copy.transform.position = placeholder.GetInstance().transform.position;
+        copy.transform.rotation = placeholder.GetInstance().transform.rotation;
+        copy.transform.localScale = placeholder.GetInstance().transform.localScale;
+        copy.gameObject.SendMessage("StartGoingUp", type);
       }
       break;
 
@@ -232,11 +232,11 @@ public class StrawberryBonus : IntrusiveListNode<StrawberryBonus>
         //ADD PLAYER STATISTICS AFTER TAKEN DOUBLE BONUS TRACKED
         StrawberryFeats.Instance.TrackEvent(StrawberryFeats.Event.TakeBoost, (int) type, 1, false);
 
-        StrawberryPoolObject o = (StrawberryPoolObject) StrawberryTrack.Instance.Instantiate(StrawberryObjects.BonusDoubleFruits);
-        o.transform.position = placeholder.GetInstance().transform.position;
-        o.transform.rotation = placeholder.GetInstance().transform.rotation;
-        o.transform.localScale = placeholder.GetInstance().transform.localScale;
-        o.gameObject.SendMessage("StartGoingUp", type);
+        StrawberryPoolObject copy = (StrawberryPoolObject) StrawberryTrack.Instance.Instantiate(StrawberryObjects.BonusDoubleFruits);
+        copy.transform.position = placeholder.GetInstance().transform.position;
+        copy.transform.rotation = placeholder.GetInstance().transform.rotation;
+        copy.transform.localScale = placeholder.GetInstance().transform.localScale;
+        copy.gameObject.SendMessage("StartGoingUp", type);
         // Starts the doubling of fruit across the track after the pickup effect is spawned.
         StrawberryTrack.Instance.StartDoublingFruits();
       }
@@ -245,11 +245,11 @@ public class StrawberryBonus : IntrusiveListNode<StrawberryBonus>
       case Type.Butterfly:
       {        
         StrawberryFeats.Instance.TrackEvent(StrawberryFeats.Event.TakeBoost, (int) type, 1, false);
-        StrawberryPoolObject o = (StrawberryPoolObject) StrawberryTrack.Instance.Instantiate(StrawberryObjects.BonusButterfly);
-        o.transform.position = placeholder.GetInstance().transform.position;
-        o.transform.rotation = placeholder.GetInstance().transform.rotation;
-        o.transform.localScale = placeholder.GetInstance().transform.localScale;
-        o.gameObject.SendMessage("StartGoingUp", type);
+        StrawberryPoolObject copy = (StrawberryPoolObject) StrawberryTrack.Instance.Instantiate(StrawberryObjects.BonusButterfly);
+        copy.transform.position = placeholder.GetInstance().transform.position;
+        copy.transform.rotation = placeholder.GetInstance().transform.rotation;
+        copy.transform.localScale = placeholder.GetInstance().transform.localScale;
+        copy.gameObject.SendMessage("StartGoingUp", type);
         // Butterfly reveals the bonuses on the "AirBonuses" layer.
         StrawberryTrack.Instance.ShowAirBonuses();
       }
@@ -259,11 +259,11 @@ public class StrawberryBonus : IntrusiveListNode<StrawberryBonus>
       {
         //ADD PLAYER STATISTICS AFTER WATERING CAN TAKEN BONUS TRACKED
         StrawberryFeats.Instance.TrackEvent(StrawberryFeats.Event.TakeBoost, (int) type, 1, false);
-        StrawberryPoolObject o = (StrawberryPoolObject) StrawberryTrack.Instance.Instantiate(StrawberryObjects.BonusWateringCan);
-        o.transform.position = placeholder.GetInstance().transform.position;
-        o.transform.rotation = placeholder.GetInstance().transform.rotation;
-        o.transform.localScale = placeholder.GetInstance().transform.localScale;
-        o.gameObject.SendMessage("StartGoingUp", type);
+        StrawberryPoolObject copy = (StrawberryPoolObject) StrawberryTrack.Instance.Instantiate(StrawberryObjects.BonusWateringCan);
+        copy.transform.position = placeholder.GetInstance().transform.position;
+        copy.transform.rotation = placeholder.GetInstance().transform.rotation;
+        copy.transform.localScale = placeholder.GetInstance().transform.localScale;
+        copy.gameObject.SendMessage("StartGoingUp", type);
       }
       break;
       
@@ -287,17 +287,17 @@ public class StrawberryBonus : IntrusiveListNode<StrawberryBonus>
       
       case Type.StickerPack:
       {
-        StrawberryPoolObject o = (StrawberryPoolObject) StrawberryTrack.Instance.Instantiate(StrawberryObjects.BonusStickerPack);
-        o.transform.position = placeholder.GetInstance().transform.position;
-        o.transform.rotation = placeholder.GetInstance().transform.rotation;
-        o.transform.localScale = placeholder.GetInstance().transform.localScale;
-        o.gameObject.SendMessage("StartGoingUp", type);
+        StrawberryPoolObject copy = (StrawberryPoolObject) StrawberryTrack.Instance.Instantiate(StrawberryObjects.BonusStickerPack);
+        copy.transform.position = placeholder.GetInstance().transform.position;
+        copy.transform.rotation = placeholder.GetInstance().transform.rotation;
+        copy.transform.localScale = placeholder.GetInstance().transform.localScale;
+        copy.gameObject.SendMessage("StartGoingUp", type);
         
         StrawberryStickersManager.Instance.OnStickerTaken();
         
-        StrawberryPoolObject p = (StrawberryPoolObject) StrawberryTrack.Instance.Instantiate(StrawberryObjects.FxBonusPackTaken);
+        StrawberryPoolObject fx = (StrawberryPoolObject) StrawberryTrack.Instance.Instantiate(StrawberryObjects.FxBonusPackTaken);
         // The burst is placed at the bonus root, not at the floating visible instance.
-        p.transform.position = transform.position;
+        fx.transform.position = transform.position;
       }
       break;
     }

@@ -71,8 +71,8 @@ public class StrawberryBonusGfx : IntrusiveListNode<StrawberryBonusGfx>
         transform.position = startPosition + Vector3.up * y + Vector3.up * offsetY;
         if (rotateWhileFloating)
         {
-          Quaternion r1 = Quaternion.AngleAxis(data.angularVelocity * elapsed, Vector3.up);
-          transform.rotation = r1 * startRotation;
+          Quaternion spin = Quaternion.AngleAxis(data.angularVelocity * elapsed, Vector3.up);
+          transform.rotation = spin * startRotation;
         }
       }
       break;
@@ -114,13 +114,13 @@ public class StrawberryBonusGfx : IntrusiveListNode<StrawberryBonusGfx>
       {
         float t = TimeManager.Instance.MasterSource.TotalTime - startDoublingTime;
         float y = Mathf.Cos(phase + elapsed * data.frequency) * data.amplitude;
-        Quaternion r = Quaternion.AngleAxis(data.angularVelocity * elapsed, Vector3.up);
+        Quaternion spin = Quaternion.AngleAxis(data.angularVelocity * elapsed, Vector3.up);
         // Doubling rises 0.3 units and grows from 1 to 1.65 over 0.65 s; popping stays level and
         // grows from 0 to 1.5.
         offsetY = (bonusPopping) ? 0.0f : DALTETEC.Math.DALTETECEasing.EaseOutBounce(t, 0.0f, 0.3f, 0.65f);
         float scale = DALTETEC.Math.DALTETECEasing.EaseOutBounce(t, (bonusPopping) ? 0.0f : 1.0f, (bonusPopping) ? 1.5f : 0.65f, 0.65f);
         transform.position = startPosition + Vector3.up * y + Vector3.up * offsetY;
-        transform.rotation = r * startRotation;
+        transform.rotation = spin * startRotation;
         transform.localScale = startLocalScale * scale;
         
         // Past the animation end, values snap to their final numbers so the bounce does not leave

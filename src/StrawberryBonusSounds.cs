@@ -14,9 +14,9 @@ public class StrawberryBonusSounds : MonoBehaviour
   /// <summary>
   /// Receives the bonus type from the StartGoingUp message.
   /// </summary>
-  private void StartGoingUp (StrawberryBonus.Type t)
+  private void StartGoingUp (StrawberryBonus.Type bonusType)
   {
-    PlayScoreBonusSound(t);
+    PlayScoreBonusSound(bonusType);
   }
   
   private void StartDoubling ()
@@ -29,10 +29,10 @@ public class StrawberryBonusSounds : MonoBehaviour
     PlayDoublingSound();
   }
 
-  private void PlayScoreBonusSound (StrawberryBonus.Type t)
+  private void PlayScoreBonusSound (StrawberryBonus.Type bonusType)
   {
     // Rainbow and WateringCan have no case, so the clip from the last play is reused.
-    switch (t)
+    switch (bonusType)
     {
       case StrawberryBonus.Type.DoubleFruits:
       case StrawberryBonus.Type.Butterfly:
