@@ -201,9 +201,7 @@ public class StrawberryAchievements : Manager<StrawberryAchievements>
 	{
 		// The cast comes before the division so it is not integer division: 3 of 5 gives 0.6, not
 		// 0.
-		float progress = (float)featData.count / featData.total;
-
-		UpdateProgress(featData.id, progress);
+		UpdateProgress(featData.id, (float)featData.count / featData.total);
 	}
 
 	private void Awake()

@@ -72,7 +72,7 @@ public class StrawberryGame : Manager<StrawberryGame>
 		
 		state = GameState.Running;
 		//Quit offgame music
-		((Component)Manager<UIRoot>.Get ()).gameObject.GetComponent<StrawberryInterfaceSounds> ().StopOffgameMusic ();
+		Manager<UIRoot>.Get ().gameObject.GetComponent<StrawberryInterfaceSounds> ().StopOffgameMusic ();
 		
 		//play InGame Music:
 		gameObject.GetComponent<StrawberryIngameSounds> ().PlayIngameMusic ();

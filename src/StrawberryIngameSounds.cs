@@ -122,8 +122,7 @@ public class StrawberryIngameSounds : MonoBehaviour
 
 			// Clamped because elapsed time can go past the duration, where the linear ease would
 			// overshoot the target.
-			float vol = Mathf.Clamp01 (DALTETECEasing.EaseNone (currentTime, ingameMusicVolStart, ingameMusicVolEnd - ingameMusicVolStart, ingameMusicFadeDuration));
-			ingameMusicSource.volume = vol;
+			ingameMusicSource.volume = Mathf.Clamp01 (DALTETECEasing.EaseNone (currentTime, ingameMusicVolStart, ingameMusicVolEnd - ingameMusicVolStart, ingameMusicFadeDuration));
 
 			if (currentTime >= ingameMusicFadeDuration)
 			{
