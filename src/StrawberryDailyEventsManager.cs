@@ -103,11 +103,11 @@ public class StrawberryDailyEventsManager : Manager<StrawberryDailyEventsManager
 		}
 		
 		DateTime lastDay = EncryptedPlayerPrefs.GetUtcDate(kLastDayKey);
-		bool firstTimeToday = false;
+		bool firstSessionEver = false;
 		
 		if (lastDay.Ticks == 0)
 		{
-			firstTimeToday = true;
+			firstSessionEver = true;
 		}
 		
 		bool wasValidSessionBegin = EncryptedPlayerPrefs.GetInt(kLastDayValidKey, 0) == 1;
@@ -131,7 +131,7 @@ public class StrawberryDailyEventsManager : Manager<StrawberryDailyEventsManager
 		if (dayOfYearDelta <= 0) return;
 		
 		// The first ever session does not force a mission refresh or news badges.
-		if (dayOfYearDelta >= 1 && firstTimeToday == false)
+		if (dayOfYearDelta >= 1 && firstSessionEver == false)
 		{
 			forceActiveMissionsUpdate = true;
 			newsBadgdesActive = true;

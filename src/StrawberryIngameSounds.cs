@@ -118,13 +118,13 @@ public class StrawberryIngameSounds : MonoBehaviour
 	{
 		if (ingameMusicFading)
 		{
-			float currentTime = TimeManager.Instance.MasterSource.TotalTime - ingameMusicFadeTime;
+			float elapsed = TimeManager.Instance.MasterSource.TotalTime - ingameMusicFadeTime;
 
 			// Clamped because elapsed time can go past the duration, where the linear ease would
 			// overshoot the target.
-			ingameMusicSource.volume = Mathf.Clamp01 (DALTETECEasing.EaseNone (currentTime, ingameMusicVolStart, ingameMusicVolEnd - ingameMusicVolStart, ingameMusicFadeDuration));
+			ingameMusicSource.volume = Mathf.Clamp01 (DALTETECEasing.EaseNone (elapsed, ingameMusicVolStart, ingameMusicVolEnd - ingameMusicVolStart, ingameMusicFadeDuration));
 
-			if (currentTime >= ingameMusicFadeDuration)
+			if (elapsed >= ingameMusicFadeDuration)
 			{
 				ingameMusicFading = false;
 			}
@@ -148,14 +148,14 @@ public class StrawberryIngameSounds : MonoBehaviour
 		
 		if (crossFading)
 		{
-			float currentTime = TimeManager.Instance.MasterSource.TotalTime - crossFadeStartTime;
+			float elapsed = TimeManager.Instance.MasterSource.TotalTime - crossFadeStartTime;
 			
 			// Incoming ambience fades in over 5 seconds while the outgoing one fades out in 1
 			// second from the volume it had. Example: at 0.5 s, from full volume, they are 0.1 and 0.5.
-			envMusicSource0.volume = Mathf.Clamp01 (DALTETECEasing.EaseNone (currentTime, 0.0f, 1.0f, 5.0f));
-			envMusicSource1.volume = Mathf.Clamp01 (DALTETECEasing.EaseNone (currentTime, envMusicVolStart, -envMusicVolStart, 1.0f));
+			envMusicSource0.volume = Mathf.Clamp01 (DALTETECEasing.EaseNone (elapsed, 0.0f, 1.0f, 5.0f));
+			envMusicSource1.volume = Mathf.Clamp01 (DALTETECEasing.EaseNone (elapsed, envMusicVolStart, -envMusicVolStart, 1.0f));
 			
-			if (currentTime >= 5.0f)
+			if (elapsed >= 5.0f)
 			{
 				SoundsManager.Instance.StopSource (envMusicSource1);
 				envMusicSource1.clip = null;

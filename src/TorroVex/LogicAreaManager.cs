@@ -45,10 +45,10 @@ namespace TorroVex
 			UIPage page = UIManager.Instance.ActivePage;
 			if (null != page)
 			{
-				UILogicArea logicBlock = page.gameObject.GetComponent<UILogicArea>();
-				if (null != logicBlock)
+				UILogicArea logicArea = page.gameObject.GetComponent<UILogicArea>();
+				if (null != logicArea)
 				{
-					newLogicArea = logicBlock.pageLogicArea;
+					newLogicArea = logicArea.pageLogicArea;
 				}
 			}
 			

@@ -89,12 +89,12 @@ namespace TorroVex
 						// The evade tilt eases out to 12 degrees in the direction opposite the
 						// evade over 0.2 s, then eases back over 0.2 s. After 0.4 s the rotation
 						// resets.
-						float normalized = -12f * evadeLeftOrRight;
+						float maxTilt = -12f * evadeLeftOrRight;
 						
-						float x = diff <= 0.2f ? DALTETEC.Math.DALTETECEasing.EaseInQuad(diff, 0f, normalized, 0.2f) :
-													DALTETEC.Math.DALTETECEasing.EaseOutQuad(diff - 0.2f, normalized, -normalized, 0.2f);
+						float tilt = diff <= 0.2f ? DALTETEC.Math.DALTETECEasing.EaseInQuad(diff, 0f, maxTilt, 0.2f) :
+													DALTETEC.Math.DALTETECEasing.EaseOutQuad(diff - 0.2f, maxTilt, -maxTilt, 0.2f);
 						
-						transform.rotation = Quaternion.AngleAxis(x, Vector3.forward);
+						transform.rotation = Quaternion.AngleAxis(tilt, Vector3.forward);
 					}
 				} 
 				break;

@@ -236,7 +236,7 @@ namespace TorroVex
 			// Sorting order that draws the tap hand above the sticker; it is used only for
 			// TapToAttach.
 			const int staticsOverSticker = 65;
-			int arrowLayer			     = 22;
+			int handSortingOrder = 22;
 			
 			switch(action)
 			{
@@ -274,7 +274,7 @@ namespace TorroVex
 						break;
 				case TutorialActions.TapToAttach:
 					{
-						arrowLayer = staticsOverSticker;
+						handSortingOrder = staticsOverSticker;
 						
 						startTapScale = 0.5f;
 						endTapScale = 0.6f;
@@ -284,7 +284,7 @@ namespace TorroVex
 						PlaceHand(startPos);
 						haveToTap = true;
 						
-						hand.GetComponent<SpriteRenderer>().sortingOrder = arrowLayer;
+						hand.GetComponent<SpriteRenderer>().sortingOrder = handSortingOrder;
 					}
 						break;
 				case TutorialActions.DragStickerDecoration:
@@ -415,8 +415,8 @@ namespace TorroVex
 
 		public void SetColorToKeys(Transform arrowsUsed)
 		{
-			SpriteRenderer[] arrowsKeys = arrowsUsed.GetComponentsInChildren<SpriteRenderer>();
-			foreach(SpriteRenderer arrowKey in arrowsKeys)
+			SpriteRenderer[] keyRenderers = arrowsUsed.GetComponentsInChildren<SpriteRenderer>();
+			foreach(SpriteRenderer arrowKey in keyRenderers)
 			{
 				arrowKey.color = Color.white;
 				if(arrowKey.transform.parent.name == blinkTarget.name)
