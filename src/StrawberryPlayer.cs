@@ -263,8 +263,8 @@ public class StrawberryPlayer : NeverendingPlayer<StrawberryWorld, StrawberryEnv
 			if (character.IsOnButterfly() || character.IsOnRainbowBridge() || character.IsWateringCanActive()) {
 				return rb.position;
 			} else {
-				Vector3 pos = Vector3.zero, t = Vector3.zero;
-				trackData.Token.TrackBranch.EvaluateAt(trackData.TrackPosition, currentTrasversal, out pos, out t);
+				Vector3 pos = Vector3.zero, tangent = Vector3.zero;
+				trackData.Token.TrackBranch.EvaluateAt(trackData.TrackPosition, currentTrasversal, out pos, out tangent);
 				pos.y = character.GetGroundPosition().y;
 				return pos;
 			}
@@ -288,9 +288,9 @@ public class StrawberryPlayer : NeverendingPlayer<StrawberryWorld, StrawberryEnv
 			// The camera follows 80% of the side offset, smoothed over 0.08 s at no more than 80
 			// units per second.
 			currentTrasversal = Mathf.SmoothDamp(currentTrasversal, trackData.Trasversal*0.8f, ref trasversalVelocity, 0.08f, 80f, dt);
-			Vector3 pos = Vector3.zero, t = Vector3.zero;
-			trackData.Token.TrackBranch.EvaluateAt(trackData.TrackPosition, currentTrasversal, out pos, out t);
-			return Matrix4x4.TRS(pos, Quaternion.LookRotation(t, Vector3.up), Vector3.one);
+			Vector3 pos = Vector3.zero, tangent = Vector3.zero;
+			trackData.Token.TrackBranch.EvaluateAt(trackData.TrackPosition, currentTrasversal, out pos, out tangent);
+			return Matrix4x4.TRS(pos, Quaternion.LookRotation(tangent, Vector3.up), Vector3.one);
 		} else {
 			return Matrix4x4.TRS(transform.position, transform.rotation, Vector3.one);
 		}
