@@ -265,8 +265,7 @@ public class StrawberryCamera : MonoBehaviour
     // Event receptors: match those from StrawberryPlayer.cs
     private void StartGame(StrawberryGame.StartGameFlags flags)
     {
-        // Bit 0 of the flags requests the start scene.
-        showStartScene = (1 == ((int)flags & (int)StrawberryGame.StartGameFlags.WithStartScene));
+        showStartScene = (flags & StrawberryGame.StartGameFlags.WithStartScene) == StrawberryGame.StartGameFlags.WithStartScene;
     }
     private void StartRunning()
     {

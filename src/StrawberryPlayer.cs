@@ -384,8 +384,7 @@ public class StrawberryPlayer : NeverendingPlayer<StrawberryWorld, StrawberryEnv
 			lastInputIds[i] = i;
 		}
 		disabledInputs = 0x0;
-		// Flag bit 0x2 marks a start from the second-chance offer.
-		startingFromSaveMe = (int)StrawberryGame.StartGameFlags.FromSaveMe == ((int)flags & (int)StrawberryGame.StartGameFlags.FromSaveMe);
+		startingFromSaveMe = (flags & StrawberryGame.StartGameFlags.FromSaveMe) == StrawberryGame.StartGameFlags.FromSaveMe;
 		
 		if ((flags & StrawberryGame.StartGameFlags.WithStartScene) == StrawberryGame.StartGameFlags.WithStartScene) {
 			GetComponentInChildren<StrawberryShopItem>().SetupForStartScene();
