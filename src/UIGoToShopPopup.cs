@@ -17,7 +17,7 @@ public class UIGoToShopPopup : MonoBehaviour
 		uiManager = UIManager.Instance;
 		uiRoot = UIRoot.Instance;
 		//This button when you pop up
-		UIButton shopButton = ((UIButton)transform.FindChild("PopupElements/ShopButton").GetComponent<UIButton>());
+		UIButton shopButton = transform.FindChild("PopupElements/ShopButton").GetComponent<UIButton>();
 		//It's necessary to make a explicit reset to this button to put it in the correct mode
 		shopButton.State = UIButton.StateType.Normal;
 		

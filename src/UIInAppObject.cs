@@ -35,10 +35,10 @@ public class UIInAppObject : MonoBehaviour
 	/// </summary>
 	void Awake()
 	{
-		inAppDescription = (UITextField) transform.FindChild("InAppTexts/InAppDescription").GetComponent<UITextField>();
+		inAppDescription = transform.FindChild("InAppTexts/InAppDescription").GetComponent<UITextField>();
 		
-		buyButton = (UIButton) transform.FindChild("ShopPopupButton").GetComponent<UIButton>(); 		//Necesary to add touch functions 
-		inAppCost = (UITextField) buyButton.transform.FindChild("PriceText").GetComponent<UITextField>();;
+		buyButton = transform.FindChild("ShopPopupButton").GetComponent<UIButton>(); 		//Necesary to add touch functions 
+		inAppCost = buyButton.transform.FindChild("PriceText").GetComponent<UITextField>();
 	
 		inAppCheck = transform.FindChild("InAppCheck").gameObject;
 		// Only the check object is disabled; disabling the parent would hide the whole item.
@@ -46,9 +46,9 @@ public class UIInAppObject : MonoBehaviour
 		
 		if(buttonType == InAppButtonType.Premium)
 		{
-			inAppTitle = (UITextField) transform.FindChild("InAppTitleText").GetComponent<UITextField>();
+			inAppTitle = transform.FindChild("InAppTitleText").GetComponent<UITextField>();
 			
-			inAppDescriptionYellow = (UITextField) transform.FindChild("InAppTexts/InAppDescriptionYellow").GetComponent<UITextField>();
+			inAppDescriptionYellow = transform.FindChild("InAppTexts/InAppDescriptionYellow").GetComponent<UITextField>();
 		}
 	}
 	
@@ -58,7 +58,7 @@ public class UIInAppObject : MonoBehaviour
 	/// </summary>
 	public void SetInAppDesc(string desc){
 		inAppDescription.text = StrawberryDataLoader.Instance.GetLocaleString(desc);
-		((UITextField)inAppDescription.transform.FindChild("tfStroke").GetComponent<UITextField>()).text = inAppDescription.text;;
+		inAppDescription.transform.FindChild("tfStroke").GetComponent<UITextField>().text = inAppDescription.text;
 		
 		inAppCost.text = "---";
 	}
@@ -70,10 +70,10 @@ public class UIInAppObject : MonoBehaviour
 		if(buttonType == InAppButtonType.Premium)
 		{
 			inAppTitle.text = StrawberryDataLoader.Instance.GetLocaleString(title);
-			((UITextField)inAppTitle.transform.FindChild("tfStroke").GetComponent<UITextField>()).text = inAppTitle.text;;
+			inAppTitle.transform.FindChild("tfStroke").GetComponent<UITextField>().text = inAppTitle.text;
 			
 			inAppDescriptionYellow.text = StrawberryDataLoader.Instance.GetLocaleString(yellowDescr);
-			((UITextField)inAppDescriptionYellow.transform.FindChild("tfStroke").GetComponent<UITextField>()).text = inAppDescriptionYellow.text;;
+			inAppDescriptionYellow.transform.FindChild("tfStroke").GetComponent<UITextField>().text = inAppDescriptionYellow.text;
 		}
 	}
 
@@ -103,7 +103,7 @@ public class UIInAppObject : MonoBehaviour
 	}  
 	
 	public void SetInAppIcon(Sprite icon, float scaleFactor){
-		SpriteRenderer rend = ((SpriteRenderer)transform.FindChild("InAppIcon").GetComponent<SpriteRenderer>());
+		SpriteRenderer rend = transform.FindChild("InAppIcon").GetComponent<SpriteRenderer>();
 		rend.sprite = icon;
 		rend.transform.localScale = Vector3.one * scaleFactor;
 	}
@@ -126,7 +126,7 @@ public class UIInAppObject : MonoBehaviour
 		SetInAppIconFromPrefab(iconPref,1);
 	}
 	public void SetBestValue(bool bestValue){
-		((UITextField)transform.FindChild("BestValue/tfBestValue").GetComponent<UITextField>()).text = StrawberryDataLoader.Instance.GetLocaleString("best_value");
+		transform.FindChild("BestValue/tfBestValue").GetComponent<UITextField>().text = StrawberryDataLoader.Instance.GetLocaleString("best_value");
 		transform.FindChild("BestValue").gameObject.SetActive(bestValue);
 	}
 	
@@ -139,7 +139,7 @@ public class UIInAppObject : MonoBehaviour
 			inAppCost.gameObject.SetActive(false);
 		}
 		
-		((UITextField)transform.FindChild("ComingSoon/tfComingSoon").GetComponent<UITextField>()).text = StrawberryDataLoader.Instance.GetLocaleString("shop_coming_soon");;
+		transform.FindChild("ComingSoon/tfComingSoon").GetComponent<UITextField>().text = StrawberryDataLoader.Instance.GetLocaleString("shop_coming_soon");
 		transform.FindChild("ComingSoon").gameObject.SetActive(isComingSoon);
 	}
 	
