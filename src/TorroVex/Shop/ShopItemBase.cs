@@ -81,7 +81,7 @@ namespace TorroVex.Shop
 				owned = true;
 
 				// refresh itemstate
-				ItemState itemState = (ItemState)0;
+				ItemState itemState = ItemState.None;
 
 				if(locked) { itemState |= ItemState.Locked; }
 
@@ -96,7 +96,7 @@ namespace TorroVex.Shop
 
 		public virtual void SaveData(StreamedPersistentData syncData)
 		{
-			ItemState itemState = (ItemState)0;
+			ItemState itemState = ItemState.None;
 
 			if(locked) { itemState |= ItemState.Locked; }
 

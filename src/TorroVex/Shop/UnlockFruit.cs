@@ -135,9 +135,9 @@ namespace TorroVex.Shop
 			// is then unlocked without a starting dress.
 			Dress dress = null;
 
-			StrawberryDataLoader instance = StrawberryDataLoader.Instance;
-			if (instance != null)
-				dress = instance.GetDressFromId (firstDress);
+			StrawberryDataLoader dataLoader = StrawberryDataLoader.Instance;
+			if (dataLoader != null)
+				dress = dataLoader.GetDressFromId (firstDress);
             
 			// An owned starting dress is only equipped; an unowned one is bought with the same
 			// currency passed into this purchase.
@@ -160,20 +160,20 @@ namespace TorroVex.Shop
 			EncryptedPlayerPrefs.SetInt ("fju", (int)fruitType);
 
 			// set new tag
-			int value = EncryptedPlayerPrefs.GetInt ("ndf", 0);
+			int newDressFlags = EncryptedPlayerPrefs.GetInt ("ndf", 0);
 			// One bit per fruit type in a 32-bit mask; the & 31 wraps types 32 and above, so type
 			// 33 shares bit 1 with type 1.
-			value = value | (1 << (((int)fruitType) & 31));
-			EncryptedPlayerPrefs.SetInt ("ndf", value);
+			newDressFlags = newDressFlags | (1 << (((int)fruitType) & 31));
+			EncryptedPlayerPrefs.SetInt ("ndf", newDressFlags);
 		}
 
 		public void CheckDressOwnership ()
 		{
 			Dress dress = null;
 
-			StrawberryDataLoader instance = StrawberryDataLoader.Instance;
-			if (instance != null)
-				dress = instance.GetDressFromId (firstDress);
+			StrawberryDataLoader dataLoader = StrawberryDataLoader.Instance;
+			if (dataLoader != null)
+				dress = dataLoader.GetDressFromId (firstDress);
             
 			if (dress != null && !dress.owned) {
 				// Buys the starting dress against a throwaway zero balance so the player's own
@@ -192,13 +192,13 @@ namespace TorroVex.Shop
 
 		public override void ReloadData ()
 		{
-			bool previousValue = unlocked;
+			bool wasUnlocked = unlocked;
 
 			base.ReloadData ();
 
 			// Unlocking only ever goes forward: if a reload reads false after true, the true value
 			// is kept and written back.
-			if (previousValue && !unlocked) {
+			if (wasUnlocked && !unlocked) {
 				unlocked = true;
 				EncryptedPlayerPrefs.SetBool (id + "_unlocked", unlocked);
 			}
