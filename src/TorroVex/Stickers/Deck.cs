@@ -244,8 +244,8 @@ public class Deck
         }
     }
     public void ReloadData() {
-        foreach (Sticker d in stickersById.Values) {
-            d.ReloadData();
+        foreach (Sticker s in stickersById.Values) {
+            s.ReloadData();
         }
         foreach (StickerDecoration d in decorationsById.Values) {
             d.ReloadData();

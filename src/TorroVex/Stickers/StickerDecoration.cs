@@ -212,15 +212,15 @@ namespace TorroVex.Stickers
 
 		public int Place (string deckId, int pageIndex, Vector2 position)
 		{
-			var origin = placingDatas.Length;
-			Array.Resize (ref placingDatas, origin + 1);
+			var newIndex = placingDatas.Length;
+			Array.Resize (ref placingDatas, newIndex + 1);
 			// The new decoration gets the next offset for its page from the manager, so it draws
 			// above those already there.
-			placingDatas [origin] = new PlacingData { deckId = deckId, pageIndex = pageIndex, position = position, sortingOrderOffset = StrawberryStickersManager.Instance.GetNextSortingOrderOffset (deckId, pageIndex) };
+			placingDatas [newIndex] = new PlacingData { deckId = deckId, pageIndex = pageIndex, position = position, sortingOrderOffset = StrawberryStickersManager.Instance.GetNextSortingOrderOffset (deckId, pageIndex) };
 
 			// The returned index stays valid only until an earlier entry is removed, because
 			// Remove shifts later entries down.
-			return origin;
+			return newIndex;
 		}
 
 		public void Move (int index, Vector2 position)
