@@ -1011,23 +1011,23 @@ public class UIShopPage : MonoBehaviour
         // Once the fruit is unlocked, the coin button shows the dress price. Before that it shows
         // the unlock price.
         int unlockprice = shopManager.IsSelectedFruitUnlocked() ? selDress.price : shopManager.GetUnlockPrice();
-        TorroVex.Shop.UnlockFruit unlockfp = shopManager.GetSelectedUnlockFruit();
+        TorroVex.Shop.UnlockFruit unlockFruit = shopManager.GetSelectedUnlockFruit();
         // A locked, available fruit that has an in-app pack gets the pack buttons instead of the
         // plain coin button.
-        bool ismember = !unlockfp.owned && !unlockfp.comingSoon && unlockfp.hasPack;
-        bool activeB = (!selDress.owned || !shopManager.IsSelectedFruitUnlocked()) && !ismember;
+        bool showPackButtons = !unlockFruit.owned && !unlockFruit.comingSoon && unlockFruit.hasPack;
+        bool showBuyButton = (!selDress.owned || !shopManager.IsSelectedFruitUnlocked()) && !showPackButtons;
 
 
-        if (ismember)
+        if (showPackButtons)
         {
             // A pack that can also be bought with coins shows both a coin price and a store price.
             // Otherwise only the store button is shown.
-            if (unlockfp.buyable)
+            if (unlockFruit.buyable)
             {
-                activeB = false;
+                showBuyButton = false;
                 BuyButtonsGroup.SetActive(true);
                 BuyButtonsGroup.transform.FindChild("BuyButton").GetComponentsInChildren<UITextField>(true)[0].text = unlockprice.ToString();
-                InAppUtils.Product p = InAppUtils.GetProductFromName(unlockfp.pack.id);
+                InAppUtils.Product p = InAppUtils.GetProductFromName(unlockFruit.pack.id);
                 if (p != null)
                 {
                     BuyButtonsGroup.transform.FindChild("BuyInAppCharButton").GetComponentsInChildren<UITextField>(true)[0].text = p.price;
@@ -1040,8 +1040,8 @@ public class UIShopPage : MonoBehaviour
             }
             else
             {
-                btBuyInAppChar.gameObject.SetActive(ismember);
-                InAppUtils.Product p = InAppUtils.GetProductFromName(unlockfp.pack.id);
+                btBuyInAppChar.gameObject.SetActive(showPackButtons);
+                InAppUtils.Product p = InAppUtils.GetProductFromName(unlockFruit.pack.id);
                 if (p != null)
                 {
                     btBuyInAppChar.transform.GetComponentInChildren<UITextField>().text = p.price;
@@ -1053,7 +1053,7 @@ public class UIShopPage : MonoBehaviour
             }
         }
 
-        SetBuyButton(activeB, unlockprice);
+        SetBuyButton(showBuyButton, unlockprice);
     }
     private void SetBuyButton(bool active, int price = 0)
     {
@@ -1068,7 +1068,7 @@ public class UIShopPage : MonoBehaviour
         btBuyAllChars.gameObject.SetActive(false);
         BuyCharAndPuppyObj.SetActive(active);
         bool activeButtonItem = active;
-        bool btActive = false;
+        bool buyButtonDisabled = false;
 
         if (active == true)
         {
@@ -1085,7 +1085,7 @@ public class UIShopPage : MonoBehaviour
                         // On the fruit page, a box for a coming-soon fruit has no buy button. A
                         // box for a locked fruit shows the button in its disabled state.
                         activeButtonItem = !shopManager.IsFruitComingSoon(selectedFruitBox.fruitType);
-                        btActive = !shopManager.IsFruitUnlocked(selectedFruitBox.fruitType);
+                        buyButtonDisabled = !shopManager.IsFruitUnlocked(selectedFruitBox.fruitType);
                         break;
                     }
 
@@ -1094,11 +1094,11 @@ public class UIShopPage : MonoBehaviour
                         BuyButtonsGroup.SetActive(false);
                         btBuyInAppChar.gameObject.SetActive(false);
                         activeButtonItem = false;
-                        btActive = !shopManager.IsFruitUnlocked(shopManager.GetSelectedPuppySkin().fruitType);
+                        buyButtonDisabled = !shopManager.IsFruitUnlocked(shopManager.GetSelectedPuppySkin().fruitType);
                         // For a locked fruit's puppy, the combined character-and-puppy pack offer
                         // replaces the single buttons, unless that fruit is coming soon.
-                        BuyCharAndPuppyObj.SetActive(btActive && !shopManager.IsFruitComingSoon(shopManager.GetSelectedPuppySkin().fruitType));
-                        if(!btActive && !shopManager.GetSelectedPuppySkin().owned )
+                        BuyCharAndPuppyObj.SetActive(buyButtonDisabled && !shopManager.IsFruitComingSoon(shopManager.GetSelectedPuppySkin().fruitType));
+                        if(!buyButtonDisabled && !shopManager.GetSelectedPuppySkin().owned )
                         {
                             BuyButtonsGroup.SetActive(true);
                         }
@@ -1130,14 +1130,14 @@ public class UIShopPage : MonoBehaviour
                     }
 
                 default:
-                    btActive = false;
+                    buyButtonDisabled = false;
                     break;
             }
 
             btBuyItem.gameObject.SetActive(activeButtonItem && !BuyCharAndPuppyObj.activeInHierarchy);
             // A disabled buy button still appears. Tapping its disabled twin shows the "not owned"
             // popup.
-            btBuyItem.State = btActive ? UIButton.StateType.Disabled : UIButton.StateType.Enabled;
+            btBuyItem.State = buyButtonDisabled ? UIButton.StateType.Disabled : UIButton.StateType.Enabled;
         }
         else
         {
@@ -1145,7 +1145,7 @@ public class UIShopPage : MonoBehaviour
         }
 
         // The disabled twin is shown only where the normal button is visible but disabled.
-        btDisabledBuyItem.gameObject.SetActive(activeButtonItem && btActive && !BuyCharAndPuppyObj.activeInHierarchy);
+        btDisabledBuyItem.gameObject.SetActive(activeButtonItem && buyButtonDisabled && !BuyCharAndPuppyObj.activeInHierarchy);
     }
     private void SetupCharAndPuppyButton()
     {
@@ -1434,14 +1434,14 @@ public class UIShopPage : MonoBehaviour
 
     // Add a coming soon or a new tag at a specific index (which is fruitIndex essentially)
     // Get appropriately localized content
-    private void AddTag(TagTypes tt, int index)
+    private void AddTag(TagTypes tagType, int index)
     {
         TagObject tagObj = null;
         Vector3 offset = Vector3.zero;
         float x = 0.0f;
         float y = 1.1f;
         float z = -2f;
-        switch (tt)
+        switch (tagType)
         {
             case TagTypes.tagNew:
                 x = 0.4f;
@@ -1482,8 +1482,7 @@ public class UIShopPage : MonoBehaviour
 
         for (int i = 0, l = boostsData.Length; i < l; ++i)
         {
-            GameObject obj = Instantiate(boostObjectPrefab) as GameObject;
-            UIBoostObject boostUIObj = obj.GetComponent<UIBoostObject>();
+            UIBoostObject boostUIObj = (Instantiate(boostObjectPrefab) as GameObject).GetComponent<UIBoostObject>();
             boostUIObj.InitBoostUI(boostsData[i], boostsUIObjects);
             boostUIObj.transform.position = boostScroller.transform.TransformPoint(new Vector3(0f, i * -boostObjectHeight));
             boostScroller.AddElement(boostUIObj.transform);
@@ -1779,9 +1778,9 @@ public class UIShopPage : MonoBehaviour
             DestroyImmediate(selectedFruitBox.gameObject);
             selectedFruitBox = null;
         }
-        StrawberryShopItem sb = box.Clone();
-        sb.PlaceInShop();
-        selectedFruitBox = sb.GetComponent<StrawberryFruitBox>();
+        StrawberryShopItem boxClone = box.Clone();
+        boxClone.PlaceInShop();
+        selectedFruitBox = boxClone.GetComponent<StrawberryFruitBox>();
         // The clone is given the original's box data, so prices, quantities and purchases refer to
         // the scroller item.
         selectedFruitBox.boxData = box.GetComponent<StrawberryFruitBox>().boxData;
@@ -1792,7 +1791,7 @@ public class UIShopPage : MonoBehaviour
         box.GetComponent<StrawberryFruitBox>().boxData.OnRemovedFromShop();
 
         // Flying fruits start from this clone's position.
-        startFruitsPosition = sb.transform.position;
+        startFruitsPosition = boxClone.transform.position;
     }
 
     // General Scroller handling
@@ -1875,15 +1874,14 @@ public class UIShopPage : MonoBehaviour
                 {
                     if (shopManager != null)
                     {
-                        List<StrawberryFruitBox> scrollerBoxes2 = shopManager.GetFruitBoxes();
-                        for (int i = 0; i < scrollerBoxes2.Count; ++i)
+                        List<StrawberryFruitBox> fruitBoxes = shopManager.GetFruitBoxes();
+                        for (int i = 0; i < fruitBoxes.Count; ++i)
                         {
-                            if (scrollerBoxes2[i] == null)
+                            if (fruitBoxes[i] == null)
                                 continue;
 
-                            StrawberryShopItem scrollerBoxes = scrollerBoxes2[i].GetComponent<StrawberryShopItem>();
-                            scrollerBoxes.DetachFromScroller();
-                            scrollerBoxes2[i].gameObject.SetActive(false);
+                            fruitBoxes[i].GetComponent<StrawberryShopItem>().DetachFromScroller();
+                            fruitBoxes[i].gameObject.SetActive(false);
                         }
                     }
 
