@@ -406,7 +406,7 @@ public class UIStickerBookPage : MonoBehaviour
 		scrollerDecoPressed = null;
 	}
 	
-	private void CheckMvementForPageDecoration(Vector2 delta, int fingerId)
+	private void CheckMovementForPageDecoration(Vector2 delta, int fingerId)
 	{
 		float minDelta = 0.2f * UIManager.screenDpi;
 		float sqrMinDelta = minDelta * minDelta;
@@ -637,8 +637,8 @@ public class UIStickerBookPage : MonoBehaviour
 			// check if the page was tapped
 			bool clickOnSticker = false;
 			int i = 0;
-			int c = UnityEngine.Input.touchCount;
-			for(; i < c; ++i) {
+			int touchCount = UnityEngine.Input.touchCount;
+			for(; i < touchCount; ++i) {
 				Touch touch = UnityEngine.Input.GetTouch(i);
 				if (touch.phase != TouchPhase.Began) {
 					continue;
@@ -1303,9 +1303,9 @@ public class UIStickerBookPage : MonoBehaviour
 		coinIconPrefab = baseCoin.gameObject;
 
 		pageAnimated.gameObject.SetActive(false);
-		Renderer pageAnimatedRendered = pageAnimated.gameObject.GetComponentsInChildren<Renderer>(true)[0];
-		pageAnimatedRendered.sortingOrder = 60;
-		pageMaterial = pageAnimatedRendered.sharedMaterial;
+		Renderer pageAnimatedRenderer = pageAnimated.gameObject.GetComponentsInChildren<Renderer>(true)[0];
+		pageAnimatedRenderer.sortingOrder = 60;
+		pageMaterial = pageAnimatedRenderer.sharedMaterial;
 		pageClip = pageAnimated.clip.name;
 
 		Renderer[] loadingRenderers = loadingObj.gameObject.GetComponentsInChildren<Renderer>(true);
@@ -1373,7 +1373,7 @@ public class UIStickerBookPage : MonoBehaviour
 					if (scrollerDecoFromScroller) {
 						CheckMovementForScrollerDecoration(delta, touchPoint.fingerId);
 					} else {
-						CheckMvementForPageDecoration(delta, touchPoint.fingerId);
+						CheckMovementForPageDecoration(delta, touchPoint.fingerId);
 					}
 				}
 				// The scroller offset is forced back every touch frame while a press or drag holds
