@@ -14,9 +14,9 @@ public class UIGoToStickerBookFlash : Manager<UIGoToStickerBookFlash>
 	{		
 		// Set before the page switch so the sticker book opens in picking mode.
 		UIStickerBookPage.PickingSticker = true;
-		UIStickerBookPage sticker = UIRoot.Instance.gameObject.GetComponentsInChildren<UIStickerBookPage>(true)[0];
+		UIStickerBookPage stickerBookPage = UIRoot.Instance.gameObject.GetComponentsInChildren<UIStickerBookPage>(true)[0];
 		
-		sticker.GoAttachSticker(stickerToAttach);		
+		stickerBookPage.GoAttachSticker(stickerToAttach);		
 		UIManager.Instance.GoToPage("StickerBookPage");
 	}
 	
@@ -27,13 +27,13 @@ public class UIGoToStickerBookFlash : Manager<UIGoToStickerBookFlash>
 		// Starts hidden; OnEnable plays the effect each time it is shown again.
 		gameObject.SetActive(false);
 		
-		SpriteRenderer sr = gameObject.GetComponent<SpriteRenderer>();
-		ParticleSystemRenderer[] fxsr = fx.gameObject.GetComponentsInChildren<ParticleSystemRenderer>(true);
-		foreach(ParticleSystemRenderer csr in fxsr)
+		SpriteRenderer flashRenderer = gameObject.GetComponent<SpriteRenderer>();
+		ParticleSystemRenderer[] fxRenderers = fx.gameObject.GetComponentsInChildren<ParticleSystemRenderer>(true);
+		foreach(ParticleSystemRenderer fxRenderer in fxRenderers)
 		{
 			// Draws the particles one step above the flash sprite so they are not hidden behind
 			// it.
-			csr.sortingOrder = sr.sortingOrder + 1;
+			fxRenderer.sortingOrder = flashRenderer.sortingOrder + 1;
 		}
 	}
 	

@@ -224,11 +224,11 @@ public class UIStickerPack : IntrusiveListNode<UIStickerPack>, IPoolObject<UISti
 				// THIS IS A HACK TO MAKE THE TRANSITION BETWEEN THE 
 				// AUTO-OPENING AND THE STICKER PACK'S OPENING ANIMATION
 				// BE SMOOTH MOVEMENT-WISE
-				Transform an = pack.packAnimation.transform.FindChild("joint01/joint02").transform;
+				Transform joint = pack.packAnimation.transform.FindChild("joint01/joint02").transform;
 				// The opening model is placed at a fixed offset and rotation from the pack's
 				// joint, so it takes over from the pose where the pack animation stopped.
-				pack.packOpeningAnimation.transform.position = an.TransformPoint (new Vector3 (-0.7941869f, 9.581179e-05f, -0.005409241f));
-				pack.packOpeningAnimation.transform.rotation = an.rotation * Quaternion.Euler(-90f, -270f, 0);
+				pack.packOpeningAnimation.transform.position = joint.TransformPoint (new Vector3 (-0.7941869f, 9.581179e-05f, -0.005409241f));
+				pack.packOpeningAnimation.transform.rotation = joint.rotation * Quaternion.Euler(-90f, -270f, 0);
 
 				pack.packAnimation.gameObject.SetActive(false);
 				pack.packOpeningAnimation.gameObject.SetActive (true);

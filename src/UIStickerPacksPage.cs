@@ -455,9 +455,9 @@ public class UIStickerPacksPage : MonoBehaviour {
 			for (int i = 0; i < bonusCount; i++) {
 
 				StickerBonus newBonus = new StickerBonus ();
-				bool coins = Random.Range (1, 100) <= StrawberryStickersManager.Instance.bonusCoinProbability;
+				bool isCoinBonus = Random.Range (1, 100) <= StrawberryStickersManager.Instance.bonusCoinProbability;
 
-				if (!coins) {
+				if (!isCoinBonus) {
 					newBonus.bonusType = StrawberryBonus.Type.Fruit;
 					newBonus.fruitType = Manager<StrawberryShopItemsManager>.Get ().GetRandomUnlockedFruit ();
 				} else {
@@ -922,15 +922,15 @@ public class UIStickerPacksPage : MonoBehaviour {
 
 		stk.Picked = true;
 		
-		UIGoToStickerBookFlash postPot = UIGoToStickerBookFlash.Instance;
+		UIGoToStickerBookFlash stickerBookFlash = UIGoToStickerBookFlash.Instance;
 		
 		if(stk.HasSticker()) {
 			Sticker theSticker = stk.GetSticker();
 
 			if(!stk.IsDouble()) {
 
-				postPot.stickerToAttach = theSticker;
-				postPot.gameObject.SetActive(true);
+				stickerBookFlash.stickerToAttach = theSticker;
+				stickerBookFlash.gameObject.SetActive(true);
 
 				collectBtn.gameObject.SetActive(false);
 				tfDescription.gameObject.SetActive(false);
@@ -1049,10 +1049,10 @@ public class UIStickerPacksPage : MonoBehaviour {
 			
 			// Any coins gained while away (for example, after a purchase) go into the pending
 			// counters. If cards remain, the method returns early and does not deal a new pack.
-			int remainingCoins = StrawberryPersistentData.Instance.GetTotalCoins() - coinsAtEnd;
+			int coinsGainedWhileAway = StrawberryPersistentData.Instance.GetTotalCoins() - coinsAtEnd;
 			
-			if(remainingCoins > 0) {
-				AdjustStickerCounters(remainingCoins);
+			if(coinsGainedWhileAway > 0) {
+				AdjustStickerCounters(coinsGainedWhileAway);
 			}
 
 			UpdateStickerUI();
@@ -1192,10 +1192,10 @@ public class UIStickerPacksPage : MonoBehaviour {
 				case TouchPhase.Ended:
 				case TouchPhase.Canceled:
 					
-					Vector2 tout = touch.position - swipeStartPos;
+					Vector2 swipeDelta = touch.position - swipeStartPos;
 					
 					// Only a rightward swipe within 15 degrees of horizontal opens the pack.
-					if(tout.sqrMagnitude >= minTouchMagnitude && Mathf.Abs(Vector2.Angle(Vector2.right, tout)) < 15) {
+					if(swipeDelta.sqrMagnitude >= minTouchMagnitude && Mathf.Abs(Vector2.Angle(Vector2.right, swipeDelta)) < 15) {
 						
 						swiping = false;
 						detectSwipe = true;
@@ -1337,7 +1337,7 @@ public class UIStickerPacksPage : MonoBehaviour {
 	//-------------------------------------
 	private void OnAndroidBackButtonRelease() {
 
-		StrawberryTutorialManager stm = Manager<StrawberryTutorialManager>.Get ();
+		StrawberryTutorialManager tutorialManager = Manager<StrawberryTutorialManager>.Get ();
 
 		if(backBtn.gameObject.activeInHierarchy && backBtn.State == UIButton.StateType.Enabled) {
 			this.Signal_OnBackButtonRelease(backBtn);
@@ -1348,7 +1348,7 @@ public class UIStickerPacksPage : MonoBehaviour {
 		else if(sellBtn.gameObject.activeInHierarchy && sellBtn.State == UIButton.StateType.Enabled) {
 			this.Signal_OnCollectButtonRelease(sellBtn);
 		}
-		else if(null != stm && stm.stickerTutorialActive) {
+		else if(null != tutorialManager && tutorialManager.stickerTutorialActive) {
 			Manager<UIRoot>.Get().Android_OpenQuitDialog();
 		}
 	}
