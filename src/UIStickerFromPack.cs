@@ -90,11 +90,11 @@ public class UIStickerFromPack : IntrusiveListNode<UIStickerFromPack>, IPoolObje
     protected Vector3 p0, p1, p2;
     protected BoxCollider2D box;
     protected Vector3 s0, s1, s2;
-    protected Quaternion[] r = new Quaternion[3];
+    protected Quaternion[] wobblePoses = new Quaternion[3];
     protected Quaternion r0, r1, r2;
-    protected Vector3[] p = new Vector3[3];
-    protected int ri;
-    protected float rt;
+    protected Vector3[] bobOffsets = new Vector3[3];
+    protected int wobbleIndex;
+    protected float wobbleSegmentStart;
     protected bool isDouble;
     protected int startCounterValue;
     protected int endCounterValue;
@@ -114,25 +114,25 @@ public class UIStickerFromPack : IntrusiveListNode<UIStickerFromPack>, IPoolObje
         transform.localScale = s0;
         // The wobble cycles through three poses: tilted left, tilted right, then the resting
         // rotation, which is also the pose the fly-in ends on.
-        r[0] = Quaternion.Euler(-8.0f, -6.0f, 0.0f) * rot; r[1] = Quaternion.Euler(-8.0f, 6.0f, 0.0f) * rot; r[2] = rot;
+        wobblePoses[0] = Quaternion.Euler(-8.0f, -6.0f, 0.0f) * rot; wobblePoses[1] = Quaternion.Euler(-8.0f, 6.0f, 0.0f) * rot; wobblePoses[2] = rot;
         // The bob offsets go -0.075, 0, +0.075 above p2, stepping one per second together with the
         // rotation poses.
-        p[0] = Vector3.up * (-0.075f); p[1] = Vector3.up * 0.0f; p[2] = Vector3.up * (0.075f);
-        ri = 0;
+        bobOffsets[0] = Vector3.up * (-0.075f); bobOffsets[1] = Vector3.up * 0.0f; bobOffsets[2] = Vector3.up * (0.075f);
+        wobbleIndex = 0;
     }
     protected void Rotate()
     {
-        // rt marks the start of the current one-second segment; Mathf.Clamp01 holds the pose at
+        // wobbleSegmentStart marks the start of the current one-second segment; Mathf.Clamp01 holds the pose at
         // the segment end if a frame runs long.
-        float t = TimeManager.time - rt;
-        transform.position = p2 + Vector3.Lerp(p[ri], p[(ri + 1) % 3], Mathf.Clamp01(t));
-        transform.localRotation = Quaternion.Slerp(r[ri], r[(ri + 1) % 3], Mathf.Clamp01(t));
+        float t = TimeManager.time - wobbleSegmentStart;
+        transform.position = p2 + Vector3.Lerp(bobOffsets[wobbleIndex], bobOffsets[(wobbleIndex + 1) % 3], Mathf.Clamp01(t));
+        transform.localRotation = Quaternion.Slerp(wobblePoses[wobbleIndex], wobblePoses[(wobbleIndex + 1) % 3], Mathf.Clamp01(t));
         if (t >= 1.0f)
         {
-            ri = (ri + 1) % 3;
+            wobbleIndex = (wobbleIndex + 1) % 3;
             // Carries any overshoot into the next segment, so t = 1.2 starts the next one 0.2
             // seconds in instead of dropping the extra time.
-            rt = TimeManager.time - t + 1.0f;
+            wobbleSegmentStart = TimeManager.time - t + 1.0f;
         }
     }
 
@@ -325,7 +325,7 @@ public class UIStickerFromPack : IntrusiveListNode<UIStickerFromPack>, IPoolObje
         // Restarts the wobble segment on re-enable so time spent disabled does not skip or jump
         // poses.
         if (box != null)
-            rt = TimeManager.time;
+            wobbleSegmentStart = TimeManager.time;
     }
 
 	void Update()
@@ -351,17 +351,17 @@ public class UIStickerFromPack : IntrusiveListNode<UIStickerFromPack>, IPoolObje
 				transform.position = Vector3.Lerp(p1, p2, t);
 				// Eases from the current rotation rather than a fixed start, so the card turns
 				// toward the resting pose while it travels.
-				transform.localScale = Vector3.Lerp(s1, s2, t); transform.localRotation = Quaternion.Lerp(transform.localRotation, r[2], t);
+				transform.localScale = Vector3.Lerp(s1, s2, t); transform.localRotation = Quaternion.Lerp(transform.localRotation, wobblePoses[2], t);
 			}
 			else
 			{
 				transform.position = p2;
-				transform.localScale = s2; transform.localRotation = r[2];
-				// Runs once: adding the collider flips isMoving to false, and rt starts the wobble
+				transform.localScale = s2; transform.localRotation = wobblePoses[2];
+				// Runs once: adding the collider flips isMoving to false, and wobbleSegmentStart starts the wobble
 				// from this moment.
 				box = gameObject.AddComponent<BoxCollider2D>();
 				box.size = background.renderer.bounds.size;
-                rt = TimeManager.time;
+                wobbleSegmentStart = TimeManager.time;
 			}
 		}
 		else
