@@ -83,9 +83,9 @@ public class UIMovableManager : Manager<UIMovableManager> {
     protected UIMovableObject GetMovableObject(Vector2 worldPos) {
         // Returns the first hit carrying a UIMovableObject; later hits are skipped, so overlapping
         // movables pick by physics result order.
-        int objs = Physics2D.OverlapPointNonAlloc(worldPos, movablesBuffer, UIManager.Instance.uiLayers);
+        int hitCount = Physics2D.OverlapPointNonAlloc(worldPos, movablesBuffer, UIManager.Instance.uiLayers);
         UIMovableObject ret = null;
-        for(int i = 0; i < objs; ++i) {
+        for(int i = 0; i < hitCount; ++i) {
             UIMovableObject mo = movablesBuffer[i].gameObject.GetComponent<UIMovableObject>();
             if(null == mo)
                 continue;
@@ -106,9 +106,9 @@ public class UIMovableManager : Manager<UIMovableManager> {
     protected bool IsMovableObjectInContainer(Vector3 pos) {
         // True when the drop point overlaps the destination collider; requires
         // SetSpriteDestination to have been called.
-        int objs = Physics2D.OverlapPointNonAlloc(pos, movablesBuffer, UIManager.Instance.uiLayers);
+        int hitCount = Physics2D.OverlapPointNonAlloc(pos, movablesBuffer, UIManager.Instance.uiLayers);
         bool ret = false;
-        for(int i = 0; i < objs; ++i) {
+        for(int i = 0; i < hitCount; ++i) {
             if(movablesBuffer[i].gameObject == this.spriteDestination.gameObject)
                 ret = true;
         }

@@ -38,11 +38,11 @@ public class UISalesPopup : MonoBehaviour
 
 	private void Signal_OnShopRelease(UIButton button)
 	{
-		UIManager uIManager = Manager<UIManager>.Get();
+		UIManager uiManager = Manager<UIManager>.Get();
 		Manager<UIRoot>.Get().GetComponent<StrawberryInterfaceSounds>().PlayClick();
-		uIManager.PopPopup();
+		uiManager.PopPopup();
 		// Popup is popped before navigating to the store page.
-		uIManager.GoToPage("InAppPage");
+		uiManager.GoToPage("InAppPage");
 	}
 
 	private void OnAndroidBackButtonRelease()
