@@ -86,7 +86,7 @@ public class UICookBook : MonoBehaviour
 		startScaleTime = -1f;
 		recipeFlower.transform.localScale = Vector3.zero;
 		
-		((GameObject)transform.FindChild("TopRightAnchor/CoinsElements").gameObject).SetActive(false);
+		transform.FindChild("TopRightAnchor/CoinsElements").gameObject.SetActive(false);
 	}
 
 	private void UpdateTutorialStep()
@@ -236,7 +236,7 @@ public class UICookBook : MonoBehaviour
 		for(int i=0;i<activeRecipes.Count;++i)
 		{
 			UICookBookRecipe uiCakeElement = ((GameObject)Instantiate(uiRecipePrefab)).GetComponent<UICookBookRecipe>();
-			((GameObject)uiCakeElement.transform.FindChild("Cake/CakeButton").gameObject).GetComponent<UIButton>().onReleaseEvent.AddTarget(this.gameObject,"Signal_OnCakeButtonRelease");
+			uiCakeElement.transform.FindChild("Cake/CakeButton").gameObject.GetComponent<UIButton>().onReleaseEvent.AddTarget(this.gameObject,"Signal_OnCakeButtonRelease");
 			uiCakeElement.AttachCake(activeRecipes[i]);
 			uiCakeElement.FillIngredients();
 			uiCakeElement.SetGlowVisiblity(Manager<StrawberryRecipesManager>.Get().RecipeIsDoable(activeRecipes[i].GetIngredients()));
@@ -316,7 +316,7 @@ public class UICookBook : MonoBehaviour
 	
 	void Awake()
 	{
-		tfCoins = ((UITextField)transform.FindChild("TopRightAnchor/CoinsElements/tfCoins").GetComponent<UITextField>());
+		tfCoins = transform.FindChild("TopRightAnchor/CoinsElements/tfCoins").GetComponent<UITextField>();
 
 		recipeScroller		= gameObject.GetComponentInChildren<UIScroller>();
 		recipeFlower		= transform.FindChild("UpAnchor/Icons/flower_cookbook").gameObject ;
@@ -324,7 +324,7 @@ public class UICookBook : MonoBehaviour
 		tutorialPlaceholder = transform.FindChild("TutorialPlaceholder");
 
 		// desactivate by default plus button
-		((GameObject)transform.FindChild("TopRightAnchor/CoinsElements/PlusButton").gameObject).SetActive(false);
+		transform.FindChild("TopRightAnchor/CoinsElements/PlusButton").gameObject.SetActive(false);
 
 		startFlowerScale 	= recipeFlower.transform.localScale;
 		scale 				= 0f;

@@ -189,8 +189,8 @@ public class UIRewardPage : MonoBehaviour
                 ++activeObjects;
                 float deltaTime = Mathf.Clamp(TimeManager.Instance.MasterSource.TotalTime - objSet[i].startAnimTime, 0.0f, t);
 
-                float currentPosY = (float)DALTETECEasing.EaseOutCubic(deltaTime, startPosition.y, endPosition.y - startPosition.y, t);
-                float currentPosX = (float)DALTETECEasing.EaseOutCubic(deltaTime, startPosition.x, endPosition.x - startPosition.x, t);
+                float currentPosY = DALTETECEasing.EaseOutCubic(deltaTime, startPosition.y, endPosition.y - startPosition.y, t);
+                float currentPosX = DALTETECEasing.EaseOutCubic(deltaTime, startPosition.x, endPosition.x - startPosition.x, t);
                 objSet[i].obj.transform.position = new Vector3(currentPosX, currentPosY);
 
                 float currentScale = 1.0f;
@@ -200,17 +200,17 @@ public class UIRewardPage : MonoBehaviour
                 float ra = deltaTime / t;
                 if (ra <= 0.5f)
                 {
-                    currentScale = (float)DALTETECEasing.EaseOutCubic(ra, startScale, middleScale - startScale, 0.5f);
+                    currentScale = DALTETECEasing.EaseOutCubic(ra, startScale, middleScale - startScale, 0.5f);
                 }
                 else
                 {
-                    currentScale = (float)DALTETECEasing.EaseOutCubic(ra - 0.5f, middleScale, endScale - middleScale, 0.5f);
+                    currentScale = DALTETECEasing.EaseOutCubic(ra - 0.5f, middleScale, endScale - middleScale, 0.5f);
                 }
 
                 objSet[i].obj.transform.localScale = Vector3.one * currentScale;
 
                 objSet[i].rndr.color = new Color(1.0f, 1.0f, 1.0f,
-                    (float)DALTETECEasing.EaseInOutCubic(deltaTime, 1.0f, -1.0f, t));
+                    DALTETECEasing.EaseInOutCubic(deltaTime, 1.0f, -1.0f, t));
 
                 // Disable it if reached the end position
                 if (deltaTime >= t)
@@ -238,12 +238,12 @@ public class UIRewardPage : MonoBehaviour
                 ++activeObjects;
                 float deltaTime = Mathf.Clamp(TimeManager.Instance.MasterSource.TotalTime - objSet[i].startAnimTime, 0.0f, t);
 
-                float currentPosY = (float)DALTETECEasing.EaseOutCubic(deltaTime, startPosition.y, endPosition.y - startPosition.y, t);
-                float currentPosX = (float)DALTETECEasing.EaseOutCubic(deltaTime, startPosition.x, endPosition.x - startPosition.x, t);
+                float currentPosY = DALTETECEasing.EaseOutCubic(deltaTime, startPosition.y, endPosition.y - startPosition.y, t);
+                float currentPosX = DALTETECEasing.EaseOutCubic(deltaTime, startPosition.x, endPosition.x - startPosition.x, t);
                 objSet[i].obj.transform.position = new Vector3(currentPosX, currentPosY);
 
                 objSet[i].rndr.color = new Color(1.0f, 1.0f, 1.0f, 
-                    (float)DALTETECEasing.EaseInOutCubic(deltaTime, 1.0f, -1.0f, t));
+                    DALTETECEasing.EaseInOutCubic(deltaTime, 1.0f, -1.0f, t));
 
                 // Disable it if reached the end position
                 if (deltaTime >= t)
@@ -276,7 +276,7 @@ public class UIRewardPage : MonoBehaviour
         }
 
         float deltaTime = Mathf.Clamp(now - startBlinkTime, 0.0f, blinkInterval);
-        blinkScale = (float)DALTETECEasing.EaseOutSine(deltaTime, startScale, scaleChange, blinkInterval);
+        blinkScale = DALTETECEasing.EaseOutSine(deltaTime, startScale, scaleChange, blinkInterval);
         if (deltaTime >= blinkInterval)
         {
             // The sign is flipped by exact comparison against 0.2, so scaleChange must only ever
@@ -458,7 +458,7 @@ public class UIRewardPage : MonoBehaviour
                 // A negative deltaTime during the one-second wait is clamped to 0, so the panels
                 // hold their start positions. The rows panel always stays exactly shiftXChange
                 // ahead of the moving panel.
-                float panelPosition = (float)DALTETECEasing.EaseInCubic(Mathf.Max(0.0f, deltaTime), startPanelPosition.x, shiftXChange, shiftTime);
+                float panelPosition = DALTETECEasing.EaseInCubic(Mathf.Max(0.0f, deltaTime), startPanelPosition.x, shiftXChange, shiftTime);
                 shiftingPanel.localPosition = new Vector3(panelPosition, startPanelPosition.y, 0.0f);
                 rowsPanel.localPosition = new Vector3(panelPosition + shiftXChange, startRowsPanelPosition.y, 0.0f);
             }
@@ -530,7 +530,7 @@ public class UIRewardPage : MonoBehaviour
         // the cake panel or shop panel. That way they slide in together with the offer.
         buttonsParent.parent = transform;
         buttonsParent.localPosition = Vector3.zero;
-        UILayoutAndScaling[] layouts = (UILayoutAndScaling[])buttonsParent.GetComponentsInChildren<UILayoutAndScaling>(true);
+        UILayoutAndScaling[] layouts = buttonsParent.GetComponentsInChildren<UILayoutAndScaling>(true);
         for (int i = 0; i < layouts.Length; ++i)
         {
             // Layout scaling is turned off on the buttons so that the positions set below are not
@@ -1047,8 +1047,8 @@ public class UIRewardPage : MonoBehaviour
             // The step time falls from 0.024 s at 10 or fewer items to 0.008 s at 200 or more. For
             // example, 105 fruits sits halfway along that range, giving a step of 0.016 s. This
             // keeps large hauls from counting for too long.
-            fruitsCountDt = Mathf.Lerp(0.024f, 0.008f, Mathf.Clamp01(Mathf.InverseLerp(10.0f, 200.0f, (float)localCurrentFruits)));
-            coinsCountDt = Mathf.Lerp(0.024f, 0.008f, Mathf.Clamp01(Mathf.InverseLerp(10.0f, 200.0f, (float)localCurrentCoins)));
+            fruitsCountDt = Mathf.Lerp(0.024f, 0.008f, Mathf.Clamp01(Mathf.InverseLerp(10.0f, 200.0f, localCurrentFruits)));
+            coinsCountDt = Mathf.Lerp(0.024f, 0.008f, Mathf.Clamp01(Mathf.InverseLerp(10.0f, 200.0f, localCurrentCoins)));
 
 			Manager<UIRoot>.Get().GetComponent<StrawberryInterfaceSounds>().PlayReward();
         }

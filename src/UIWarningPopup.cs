@@ -11,8 +11,8 @@ public class UIWarningPopup : MonoBehaviour
 	/// </summary>
 	private void Awake()
 	{
-		okButton = ((GameObject)transform.FindChild("PopupElements/OkButton").gameObject).GetComponent<UIButton>();
-		UITextField warningText = ((GameObject)transform.FindChild("PopupElements/WarningText").gameObject).GetComponent<UITextField>();
+		okButton = transform.FindChild("PopupElements/OkButton").gameObject.GetComponent<UIButton>();
+		UITextField warningText = transform.FindChild("PopupElements/WarningText").gameObject.GetComponent<UITextField>();
         warningText.text = StrawberryDataLoader.Instance.GetLocaleString("popup_areyousure");
 	}
 
