@@ -24,12 +24,12 @@ public class UIHelpPopup : MonoBehaviour
 	/// what lies under it; nine-slices need ApplyParameters for the new order to take effect.
 	/// </summary>
 	void Awake () {
-		SpriteRenderer[] sr = gameObject.GetComponentsInChildren<SpriteRenderer>(true);
-		foreach(SpriteRenderer r in sr) {
+		SpriteRenderer[] sprites = gameObject.GetComponentsInChildren<SpriteRenderer>(true);
+		foreach(SpriteRenderer r in sprites) {
 			r.sortingOrder += 2;
 		}
-		UINineSlice[] ns = gameObject.GetComponentsInChildren<UINineSlice>(true);
-		foreach(UINineSlice n in ns) {
+		UINineSlice[] nineSlices = gameObject.GetComponentsInChildren<UINineSlice>(true);
+		foreach(UINineSlice n in nineSlices) {
 			n.sortingOrder += 2;
 			n.ApplyParameters();
 		}

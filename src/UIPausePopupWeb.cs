@@ -127,19 +127,19 @@ public class UIPausePopupWeb : MonoBehaviour
     /// </summary>
     private void Awake()
     {
-        SpriteRenderer[] list = gameObject.GetComponentsInChildren<SpriteRenderer>(true);
+        SpriteRenderer[] sprites = gameObject.GetComponentsInChildren<SpriteRenderer>(true);
 
-        for (int i = 0; i < list.Length; ++i)
+        for (int i = 0; i < sprites.Length; ++i)
         {
-            list[i].sortingOrder += 2;
+            sprites[i].sortingOrder += 2;
         }
 
-        UINineSlice[] list2 = gameObject.GetComponentsInChildren<UINineSlice>(true);
+        UINineSlice[] nineSlices = gameObject.GetComponentsInChildren<UINineSlice>(true);
 
-        for (int i = 0; i < list2.Length; ++i)
+        for (int i = 0; i < nineSlices.Length; ++i)
         {
-            list2[i].sortingOrder += 2;
-            list2[i].ApplyParameters();
+            nineSlices[i].sortingOrder += 2;
+            nineSlices[i].ApplyParameters();
         }
     }
 
