@@ -119,10 +119,10 @@ public class UILanguageSelector : MonoBehaviour {
                 dataLoader.ForceChangeLanguage(defaultLanguage);
             }
 
-            UIStorePanel stotre = FindObjectOfType<UIStorePanel>();
-            if (stotre != null)
+            UIStorePanel store = FindObjectOfType<UIStorePanel>();
+            if (store != null)
             {
-                stotre.FillPanel();
+                store.FillPanel();
             }
 
             if (Manager<UIManager>.Get().ActivePageName.Equals("StartPage"))

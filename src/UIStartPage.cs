@@ -56,8 +56,8 @@ public class UIStartPage : MonoBehaviour {
     Vector2 parallaxOffset = Vector2.zero;
     
     private void RefreshAdsVideoButton() {
-        bool chek = StrawberryCoinsServiceManager.Instance.IsFreeCoinsVideoAvailable() && !Manager<StrawberryTutorialManager>.Get().firstTimeTutorial && !Manager<StrawberryTutorialManager>.Get().stickerTutorialActive;
-        videoButton.transform.parent.gameObject.SetActive(chek);
+        bool showVideoButton = StrawberryCoinsServiceManager.Instance.IsFreeCoinsVideoAvailable() && !Manager<StrawberryTutorialManager>.Get().firstTimeTutorial && !Manager<StrawberryTutorialManager>.Get().stickerTutorialActive;
+        videoButton.transform.parent.gameObject.SetActive(showVideoButton);
     }
 
     public void UpdatePacksCounter() {
@@ -259,10 +259,10 @@ public class UIStartPage : MonoBehaviour {
 		// whatever the tutorial state.
 		newsButton.gameObject.SetActive(false);
 
-        UIRoot rootPage = Manager<UIRoot>.Get();
+        UIRoot uiRoot = Manager<UIRoot>.Get();
 
-        rootPage.ShowDailyBonusPopup();
-        rootPage.GiveDailyMissions();
+        uiRoot.ShowDailyBonusPopup();
+        uiRoot.GiveDailyMissions();
 
         stickerBookButton.transform.FindChild("notificationsBadge/text").GetComponent<UITextField>().text = StrawberryPersistentData.Instance.GetStickerPacksCount().ToString();
         stickerBookButton.transform.FindChild("notificationsBadge").gameObject.SetActive(StrawberryPersistentData.Instance.GetStickerPacksCount() > 0);
@@ -270,10 +270,10 @@ public class UIStartPage : MonoBehaviour {
         stickerBookButton.gameObject.animation.Stop();
 
         missionsButton.transform.FindChild("notificationsBadge/text").GetComponent<UITextField>().text = UIRoot.Instance.GetActiveMissionsNumber().ToString();
-        missionsButton.transform.FindChild("notificationsBadge").gameObject.SetActive(rootPage.GetActiveMissionsNumber() > 0);
+        missionsButton.transform.FindChild("notificationsBadge").gameObject.SetActive(uiRoot.GetActiveMissionsNumber() > 0);
         missionsButton.gameObject.animation.Stop();
 
-        if (rootPage.GetActiveMissionsNumber() > 0 && !Manager<StrawberryTutorialManager>.Get().stickerTutorialActive) {
+        if (uiRoot.GetActiveMissionsNumber() > 0 && !Manager<StrawberryTutorialManager>.Get().stickerTutorialActive) {
             missionsButton.gameObject.animation.Play();
         }
         if (StrawberryPersistentData.Instance.GetStickerPacksCount() > 0 && !Manager<StrawberryTutorialManager>.Get().stickerTutorialActive) {
@@ -281,12 +281,12 @@ public class UIStartPage : MonoBehaviour {
         }
 
         //one more run
-        UIManager managerPage = Manager<UIManager>.Get();
+        UIManager uiManager = Manager<UIManager>.Get();
         // The one-more-run popup is offered only during the sticker tutorial, and only once the
         // cooklab tutorial is finished.
         if (!Manager<StrawberryTutorialManager>.Get().cooklabTutorialActive && Manager<StrawberryTutorialManager>.Get().stickerTutorialActive)
         {
-            managerPage.PushPopup("OneMoreRunPopup");            
+            uiManager.PushPopup("OneMoreRunPopup");            
         }
         
         TorroVex.Shop.Pack pack = StrawberryDataLoader.Instance.GetPack("purchase_all_chars");
@@ -296,12 +296,12 @@ public class UIStartPage : MonoBehaviour {
         // InitPopup gets false. Needs the "sop" flag and the all-characters pack not owned.
         if (!isStarting && !pack.owned && (sp >= 0) && showSalePopup)
         {
-            managerPage.PushPopup("SalePopup");
+            uiManager.PushPopup("SalePopup");
             // FrontPopup is read right after PushPopup, so it relies on the push making SalePopup
             // the front popup.
-            managerPage.FrontPopup.GetComponent<UISalesPopup>().InitPopup(sp > 0);
+            uiManager.FrontPopup.GetComponent<UISalesPopup>().InitPopup(sp > 0);
         }
-        rootPage.BounceInappButton(inAppButton);
+        uiRoot.BounceInappButton(inAppButton);
 
     }
 
