@@ -29,15 +29,15 @@ public class UICompleteMissionsPopup : MonoBehaviour
 		StrawberryMissions.Mission[] missions = new StrawberryMissions.Mission[3];
 		StrawberryMissions.Instance.GetActiveMissions(ref missions);
 		
-		int missionCompleted = 0;
+		int missionsInProgress = 0;
 		
 		int missionToShow = StrawberryTrack.Instance.GetMissionToShowIndex();
 
-		// Despite its name, missionCompleted counts valid missions still short of their target n.
+		// Counts the valid missions still short of their target n.
 		for(int i=0;i<missions.Length;++i)
 		{
 			if(missions[i].isValid && missions[i].count < missions[i].n)
-				missionCompleted++;
+				missionsInProgress++;
 		}
 
 		missionPanel.SetState(StrawberryMissions.MissionStates.InProgress);
@@ -57,7 +57,7 @@ public class UICompleteMissionsPopup : MonoBehaviour
 		prizes.transform.localScale = Vector3.one;
 		// Missions not counted above select the prize: none gives the character's fruit, one gives
 		// coins, two gives the packet. Any other count leaves the previous sprite.
-		switch(missions.Length-missionCompleted)
+		switch(missions.Length-missionsInProgress)
 		{
 			case 0:
 				prizes.sprite = Manager<UIDatas>.Get().GetFruitSprite(Manager<StrawberryShopItemsManager>.Get().GetSelectedCharacterFruit());

@@ -23,7 +23,7 @@ public class UIIngameMissionsPanel : MonoBehaviour
 	protected StrawberryMissions missionsManager;
 	protected bool shouldBeActive = false;
 	private int currentPrizeAnimIndex;
-	private int currentPrizeType = -1;
+	private int lastStartedPrizeIndex = -1;
 	
 	protected Vector3 startPosition,finalPosition;
 	
@@ -192,16 +192,14 @@ public class UIIngameMissionsPanel : MonoBehaviour
 		// Entered once per prize and once more after the last one, which ends the sequence.
 		if(currentPrizeAnimIndex < currentPrizes.Length)
 		{
-			StrawberryInterfaceSounds uIRSound = Manager<UIRoot>.Get().GetComponent<StrawberryInterfaceSounds>();
-					
-			uIRSound.PlayReward();
+			Manager<UIRoot>.Get().GetComponent<StrawberryInterfaceSounds>().PlayReward();
 			
 			// Kept in step with currentPrizeAnimIndex but clamped, so it always indexes a valid
 			// prize while a reward animation runs.
-			currentPrizeType++;
-			if(currentPrizeType >= currentPrizes.Length)
+			lastStartedPrizeIndex++;
+			if(lastStartedPrizeIndex >= currentPrizes.Length)
 			{
-				currentPrizeType = currentPrizes.Length-1;
+				lastStartedPrizeIndex = currentPrizes.Length-1;
 			}
 			
 			addingObjectsTimer = TimeManager.Instance.MasterSource.TotalTime;
@@ -393,7 +391,7 @@ public class UIIngameMissionsPanel : MonoBehaviour
 		
 		PlayExitAnim();
 		
-		currentPrizeType = -1;
+		lastStartedPrizeIndex = -1;
 	}
 	
 	/// <summary>
@@ -402,7 +400,7 @@ public class UIIngameMissionsPanel : MonoBehaviour
 	/// </summary>
 	private void FillMissionData()
 	{
-		currentPrizeType = -1;
+		lastStartedPrizeIndex = -1;
 		currentPrizeAnimIndex = 0;
 		missionsManager = StrawberryMissions.Instance;
 		StrawberryMissions.Mission[] missions = null;
@@ -571,7 +569,7 @@ public class UIIngameMissionsPanel : MonoBehaviour
 
         UIPopup popup = Manager<UIManager>.Get().FrontPopup;
 
-        UIMissionsPopup uIDailyPopup = popup == null ? null : popup.GetComponent<UIMissionsPopup>();
+        UIMissionsPopup missionsPopup = popup == null ? null : popup.GetComponent<UIMissionsPopup>();
 
         if (adding)
         {
@@ -606,29 +604,28 @@ public class UIIngameMissionsPanel : MonoBehaviour
                     missionsPage.counterAnim.Play("stickerPackFruitsPanelEnter");
                 }
 
-                // Indexed by currentPrizeType, not currentPrizeAnimIndex, because the index was
+                // Indexed by lastStartedPrizeIndex, not currentPrizeAnimIndex, because the index was
                 // already advanced above and may now equal the array length.
-                if (currentPrizes[currentPrizeType].type == UIDailyBonusPopup.DailyPrizesTypes.Fruits)
+                if (currentPrizes[lastStartedPrizeIndex].type == UIDailyBonusPopup.DailyPrizesTypes.Fruits)
                 {
                     tfTotalPrize.text = localTotal.ToString();
                     // Popup is assumed to be in front here; this dereference has no null check
                     // unlike the bar update below.
-                    uIDailyPopup.OnPrize(1);
+                    missionsPopup.OnPrize(1);
                 }
-                else if (currentPrizes[currentPrizeType].type == UIDailyBonusPopup.DailyPrizesTypes.Coins)
+                else if (currentPrizes[lastStartedPrizeIndex].type == UIDailyBonusPopup.DailyPrizesTypes.Coins)
                 {
                     tfTotalPrize.text = localTotal.ToString();
-                    uIDailyPopup.OnPrize(2);
+                    missionsPopup.OnPrize(2);
                 }
                 else
                 {
-                    uIDailyPopup.OnPrize(3);
+                    missionsPopup.OnPrize(3);
                 }
 
                 missionCompletedFX.Play();
 
-                StrawberryInterfaceSounds uIRSound = Manager<UIRoot>.Get().GetComponent<StrawberryInterfaceSounds>();
-                uIRSound.StopReward();
+                Manager<UIRoot>.Get().GetComponent<StrawberryInterfaceSounds>().StopReward();
             }
 
             // Releases one floating object every 0.15 s of elapsed time; when all ten are in
@@ -672,14 +669,14 @@ public class UIIngameMissionsPanel : MonoBehaviour
 
         // Bar is split into thirds matching the prize order: fruit fills 0 to 0.33, coins 0.33 to
         // 0.66, the pack 0.66 to 1.
-        if (currentPrizeType >= 0)
+        if (lastStartedPrizeIndex >= 0)
         {
-            if (currentPrizes[currentPrizeType].type == UIDailyBonusPopup.DailyPrizesTypes.Fruits)
+            if (currentPrizes[lastStartedPrizeIndex].type == UIDailyBonusPopup.DailyPrizesTypes.Fruits)
             {
                 barValueTo = 0.33f * barFill;
                 barValue = barValueTo;
             }
-            else if (currentPrizes[currentPrizeType].type == UIDailyBonusPopup.DailyPrizesTypes.Coins)
+            else if (currentPrizes[lastStartedPrizeIndex].type == UIDailyBonusPopup.DailyPrizesTypes.Coins)
             {
                 barValueTo = 0.33f + 0.33f * barFill;
                 barValue = barValueTo;
@@ -695,10 +692,10 @@ public class UIIngameMissionsPanel : MonoBehaviour
             }
         }
 
-        if (uIDailyPopup != null)
+        if (missionsPopup != null)
         {
             barValue = UnityEngine.Mathf.MoveTowards(barValue, barValueTo, TimeManager.Instance.MasterSource.DeltaTime * 0.34f);
-            uIDailyPopup.UpdateBar(barValue);
+            missionsPopup.UpdateBar(barValue);
         }
 
         UIRewardPage.UpdateAnimatedObject(animatedObjects, startPosition, finalPosition, scale1, scale2, scale3, floatingObjectAnimTime);

@@ -82,8 +82,7 @@ public class UIMissionsPopup : MonoBehaviour {
         tfMissionsProgress.text = "" + (int)(value*100) + "%";
         // Before OnEnable captures fullBarWidth it is -1, so a call then would give a negative
         // width.
-        float scaleX = value * fullBarWidth;
-        bar.width = scaleX;
+        bar.width = value * fullBarWidth;
     }
     
     public void OnPrize(int prizeId) {
@@ -138,11 +137,11 @@ public class UIMissionsPopup : MonoBehaviour {
     /// </summary>
     private void OnEnable() {
 
-        string _activePageName = Manager<UIManager>.Get().ActivePageName;
+        string activePageName = Manager<UIManager>.Get().ActivePageName;
         // Only set up while the in-game or missions page is active; on other pages the texts and
         // bar stay as they were.
-        if (_activePageName != "IngamePage" &&
-            _activePageName != "MissionsPage")
+        if (activePageName != "IngamePage" &&
+            activePageName != "MissionsPage")
         return;
 
         if(fullBarWidth<0) {
