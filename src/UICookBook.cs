@@ -50,16 +50,16 @@ public class UICookBook : MonoBehaviour
 	{
 		StrawberryGame.Instance.TryRestoreFromCloud();
 
-		string cb = string.Empty;
+		string menuName = string.Empty;
 		switch(StrawberryRecipesManager.Instance.GetCurrentCookbookType())
 		{
-			case StrawberryRecipesManager.CookbookTypes.CupCakes:	cb = "cookbook_cupcakes"; break;
-			case StrawberryRecipesManager.CookbookTypes.Cakes:		cb = "cookbook_cakes"; 	  break;
-			case StrawberryRecipesManager.CookbookTypes.IceCreams:	cb = "cookbook_icecream";break;
-			case StrawberryRecipesManager.CookbookTypes.SuperCakes:	cb = "cookbook_special_cakes";break;
+			case StrawberryRecipesManager.CookbookTypes.CupCakes:	menuName = "cookbook_cupcakes"; break;
+			case StrawberryRecipesManager.CookbookTypes.Cakes:		menuName = "cookbook_cakes"; 	  break;
+			case StrawberryRecipesManager.CookbookTypes.IceCreams:	menuName = "cookbook_icecream";break;
+			case StrawberryRecipesManager.CookbookTypes.SuperCakes:	menuName = "cookbook_special_cakes";break;
 		}
 		if(StrawberryOmniataManager.Instance!= null)
-			StrawberryOmniataManager.Instance.TrackUiMenu(cb);
+			StrawberryOmniataManager.Instance.TrackUiMenu(menuName);
 
 		StrawberryGame.Instance.DisableCamera();
 
@@ -226,7 +226,7 @@ public class UICookBook : MonoBehaviour
 
 		// One element spacing equals the popup background width times the screen scaling, in world
 		// units.
-		float scalingX = uiRecipePrefab.transform.FindChild("CakePopupElements/PopupBG").GetComponent<UINineSlice>().width * UIManager.Instance.GetScaling(recipeScroller.gameObject.transform.lossyScale,UILayoutAndScaling.ScalingType.ResolutionIndependentScaleScreenMinXY).x;
+		float spacingX = uiRecipePrefab.transform.FindChild("CakePopupElements/PopupBG").GetComponent<UINineSlice>().width * UIManager.Instance.GetScaling(recipeScroller.gameObject.transform.lossyScale,UILayoutAndScaling.ScalingType.ResolutionIndependentScaleScreenMinXY).x;
 		
 		// The last recipe is centred unless the last viewed one is found in the list.
 		int idxToBeCentered = activeRecipes.Count-1;
@@ -242,7 +242,7 @@ public class UICookBook : MonoBehaviour
 			uiCakeElement.SetGlowVisiblity(Manager<StrawberryRecipesManager>.Get().RecipeIsDoable(activeRecipes[i].GetIngredients()));
 			uiCakeElement.SetFruitButtonState(!Manager<StrawberryTutorialManager>.Get().firstTimeTutorial);
 			// Elements are laid out leftwards, each one spacing further in negative X.
-			uiCakeElement.transform.position = recipeScroller.transform.TransformPoint(new Vector3(i*-scalingX,0f,0f));
+			uiCakeElement.transform.position = recipeScroller.transform.TransformPoint(new Vector3(i*-spacingX,0f,0f));
 			recipeScroller.AddElement(uiCakeElement.transform);
 			activeRecipesObjects.Add(uiCakeElement);
 
@@ -259,7 +259,7 @@ public class UICookBook : MonoBehaviour
 
 		recipeScroller.snapStartXInterval = 0;
 		recipeScroller.snapEndXInterval = activeRecipes.Count-1;
-		recipeScroller.snapSpace = new Vector2(scalingX,0f); // snapping is done on scaleless space, so you have to give this values yourself
+		recipeScroller.snapSpace = new Vector2(spacingX,0f); // snapping is done on scaleless space, so you have to give this values yourself
 		// On the first tutorial run, shown only once thanks to the saved flag, the scroller starts
 		// at the first cake and eases across to the target with inputs blocked.
 		if(EncryptedPlayerPrefs.GetInt("alpha_show_cakes", 0) == 0 && Manager<StrawberryTutorialManager>.Get().firstTimeTutorial)
@@ -341,28 +341,28 @@ public class UICookBook : MonoBehaviour
 		int i = 0;
 		// Divides by 95% of a spacing so the distance ratio reaches 1 a bit before a full step;
 		// for example a 200 spacing gives about 1/190.
-		float inverseOv = 1f/(recipeScroller.snapSpace.x * 0.95f);
+		float inverseSpacing = 1f/(recipeScroller.snapSpace.x * 0.95f);
 		// Recipes more than 1.5 spacings from centre are deactivated, so only about three stay
 		// active.
-		float maxOv = recipeScroller.snapSpace.x * 1.5f;
+		float maxDistance = recipeScroller.snapSpace.x * 1.5f;
 
 		foreach(UICookBookRecipe recipe in activeRecipesObjects)
 		{
 			float localX = recipeScroller.transform.InverseTransformPoint(recipe.transform.position).x;
-			float ov = Mathf.Abs(localX);
-			bool outside = recipe.gameObject.activeInHierarchy;
-			if(outside && ov > maxOv)
+			float distance = Mathf.Abs(localX);
+			bool isActive = recipe.gameObject.activeInHierarchy;
+			if(isActive && distance > maxDistance)
 			{
 				recipe.gameObject.SetActive(false);
-				outside = false;
+				isActive = false;
 			}
-			else if(!outside && ov <= maxOv)
+			else if(!isActive && distance <= maxDistance)
 			{
-				outside = true;
+				isActive = true;
 				recipe.gameObject.SetActive(true);
 			}
 			
-			if(outside)
+			if(isActive)
 			{
 				int len = activeRecipesObjects.Count-1;
 
@@ -371,7 +371,7 @@ public class UICookBook : MonoBehaviour
 
 				// First and last recipes get ratio 0, keeping their buttons unclipped at the ends
 				// of the list.
-				recipe.CenterButtonsInScreen(extremeCase ? 0f : (ov * inverseOv), localX);
+				recipe.CenterButtonsInScreen(extremeCase ? 0f : (distance * inverseSpacing), localX);
 			}
 			i++;
 		}

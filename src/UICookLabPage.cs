@@ -114,24 +114,24 @@ public class UICookLabPage : MonoBehaviour
 		tfCoins.text = StrawberryPersistentData.Instance.GetTotalCoins().ToString();
 		
 		// Per-cookbook cake scale; kinds not listed keep 0.85.
-		float scale = 0.85f; //do not change this value again, it don't match with the paint boxes
+		float cakeScale = 0.85f; //do not change this value again, it don't match with the paint boxes
 		switch(Manager<StrawberryRecipesManager>.Get().GetCurrentCookbookType()) {
 		case StrawberryRecipesManager.CookbookTypes.CupCakes:
 			coinsGained.transform.localPosition = coinsGainedStartPosition;
-			scale = 0.85f; //do not change this value again, it don't match with the paint boxes
+			cakeScale = 0.85f; //do not change this value again, it don't match with the paint boxes
 			break;
 		case StrawberryRecipesManager.CookbookTypes.SuperCakes:
 			// Super cakes push the reward panel 0.3 units lower.
 			coinsGained.transform.localPosition = coinsGainedStartPosition - Vector3.up * 0.3f;
-			scale = 0.9f;
+			cakeScale = 0.9f;
 			break;
 		case StrawberryRecipesManager.CookbookTypes.Cakes:
 			coinsGained.transform.localPosition = coinsGainedStartPosition;
-			scale = 0.9f;
+			cakeScale = 0.9f;
 			break;
 		case StrawberryRecipesManager.CookbookTypes.IceCreams:
 			coinsGained.transform.localPosition = coinsGainedStartPosition;
-			scale = 1f;
+			cakeScale = 1f;
 			break;
 		default:
 			break;
@@ -143,7 +143,7 @@ public class UICookLabPage : MonoBehaviour
 		// hides it again.
 		currentCake.transform.parent = transform.FindChild("CakePlaceholder");
 		currentCake.transform.localPosition = Vector3.zero;
-		currentCake.transform.localScale = Vector3.one * scale;
+		currentCake.transform.localScale = Vector3.one * cakeScale;
 		currentCake.StartCookLab();
 		
 		if(!currentCake.IsAlreadyShown()) {
