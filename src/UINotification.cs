@@ -1,8 +1,8 @@
 using UnityEngine;
 
 /// <summary>
-/// Timed notification that enters, waits, then exits; the clip is driven by hand through time1 and
-/// never by the animation's own speed.
+/// Timed notification that enters, waits, then exits; the clip is driven by hand through clipTime
+/// and never by the animation's own speed.
 /// </summary>
 [RequireComponent (typeof(Animation))]
 [RequireComponent (typeof(UIPopup))]
@@ -39,12 +39,12 @@ public class UINotification : MonoBehaviour {
     public float GetNotificationDurationTime() {
         // Maps the smaller saved time from 0.2 to kExitTime onto 0..1; for example time 0.925
         // gives 0.5.
-        return Mathf.InverseLerp(0.2f, kExitTime, Mathf.Min(time0, time1));
+        return Mathf.InverseLerp(0.2f, kExitTime, Mathf.Min(clipTimeBeforeExit, clipTime));
     }
 
     public void ResetTime() {
         // 0.2 restarts timing at the start of the waiting window.
-        time0 = time1 = 0.2f;
+        clipTimeBeforeExit = clipTime = 0.2f;
     }
 
     protected UIPopup popup;
@@ -61,7 +61,7 @@ public class UINotification : MonoBehaviour {
             this.anim.Stop();
         }
         // Both times start at zero so the first enable samples the clip's first frame.
-        time0 = time1 = 0f;
+        clipTimeBeforeExit = clipTime = 0f;
 		
         this.popup.onRemoveFromStack.AddTarget(gameObject, "UINotification_OnRemoveFromStack");
 
@@ -74,8 +74,8 @@ public class UINotification : MonoBehaviour {
 
     protected Animation anim;
     protected string clip;
-    protected float time1;
-    protected float time0;
+    protected float clipTime;
+    protected float clipTimeBeforeExit;
     
     protected Transform cakePrevParent;
     protected Vector3 cakePrevLocalPos;
@@ -87,7 +87,7 @@ public class UINotification : MonoBehaviour {
     void OnEnable() {
         // Speed zero freezes the clip so LateUpdate can set its time directly each frame.
         this.anim.Play(this.clip);
-        this.anim[this.clip].time = time1;
+        this.anim[this.clip].time = clipTime;
         this.anim[this.clip].speed = 0;
         this.anim.Sample();
 
@@ -135,11 +135,11 @@ public class UINotification : MonoBehaviour {
     
     void LateUpdate() {
         if (anim.isPlaying) {
-            bool b = false;
+            bool skipToExit = false;
             
             // A tap skips to the exit only during the waiting window, and only while this popup is
             // in front.
-            if (time1 > 0.2f && time1 <= kExitTime &&
+            if (clipTime > 0.2f && clipTime <= kExitTime &&
                 this.popup == UIManager.Instance.FrontPopup)
             {
                 for(int i = 0, count = Input.touchCount; i < count; ++i) {
@@ -148,44 +148,44 @@ public class UINotification : MonoBehaviour {
                     case TouchPhase.Began:
                         // Taps on a button do not dismiss, so buttons in the notification still
                         // work.
-                        b = !UIManager.Instance.IsButtonUnder(touch.position);
+                        skipToExit = !UIManager.Instance.IsButtonUnder(touch.position);
                         break;
                     default:
                         break;
                     }
-                    if(b) break;
+                    if(skipToExit) break;
                 }
             }
 
             float length = anim[clip].length;
-            float prev = time1;
+            float prev = clipTime;
 
-            // time0 stops following once the exit starts, so the duration getter stays at its last
-            // waiting value.
-            if (time1 < kExitTime)
-                time0 = time1;
-            if (b) {
+            // clipTimeBeforeExit stops following once the exit starts, so the duration getter stays
+            // at its last waiting value.
+            if (clipTime < kExitTime)
+                clipTimeBeforeExit = clipTime;
+            if (skipToExit) {
                 if (!isSaveMe) StrawberryTrack.Instance.OnNotificationClosed();
-                time1 = kExitTime;
+                clipTime = kExitTime;
             } else {
-                time1 += TimeManager.Instance.MasterSource.DeltaTime * speed;
+                clipTime += TimeManager.Instance.MasterSource.DeltaTime * speed;
             }
             
 
             // Clamped to the clip length so sampling never passes the end.
-            anim[clip].time = Mathf.Min(length, time1);
+            anim[clip].time = Mathf.Min(length, clipTime);
             
-            if (prev <= kEnterTime && time1 > kEnterTime) {
+            if (prev <= kEnterTime && clipTime > kEnterTime) {
                 UIRoot.Instance.gameObject.GetComponent<StrawberryInterfaceSounds>().PlayNotificationPopup();
             }
-            if (prev <= kExitTime && time1 > kExitTime) {
+            if (prev <= kExitTime && clipTime > kExitTime) {
                 UIRoot.Instance.gameObject.GetComponent<StrawberryInterfaceSounds>().PlayNotificationPopup();
                 gameObject.SendMessage("OnNotificationExit", SendMessageOptions.DontRequireReceiver);
             }
             
-            // After the end the popup is popped and time1 rewinds for the next use.
-            if (time1 >= length) {
-                time1 = 0;
+            // After the end the popup is popped and clipTime rewinds for the next use.
+            if (clipTime >= length) {
+                clipTime = 0;
                 UIManager.Instance.PopPopup();
             }
         }
@@ -196,7 +196,7 @@ public class UINotification : MonoBehaviour {
 	/// </summary>
     void UINotification_OnRemoveFromStack(UIPopup self) {
         // Rewinds so the next show starts from the beginning.
-        time1 = 0.0f;
+        clipTime = 0.0f;
     }
 
 	#region AndroidBackButton

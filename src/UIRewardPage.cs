@@ -194,17 +194,17 @@ public class UIRewardPage : MonoBehaviour
                 objSet[i].obj.transform.position = new Vector3(currentPosX, currentPosY);
 
                 float currentScale = 1.0f;
-                // ra is the fraction of the flight completed, from 0 to 1. Each half of the scale
-                // curve is eased over a duration of 0.5 in those same units. For example, at ra
-                // 0.75 the icon is halfway from middleScale to endScale.
-                float ra = deltaTime / t;
-                if (ra <= 0.5f)
+                // progress is the fraction of the flight completed, from 0 to 1. Each half of the
+                // scale curve is eased over a duration of 0.5 in those same units. For example, at
+                // progress 0.75 the icon is halfway from middleScale to endScale.
+                float progress = deltaTime / t;
+                if (progress <= 0.5f)
                 {
-                    currentScale = DALTETECEasing.EaseOutCubic(ra, startScale, middleScale - startScale, 0.5f);
+                    currentScale = DALTETECEasing.EaseOutCubic(progress, startScale, middleScale - startScale, 0.5f);
                 }
                 else
                 {
-                    currentScale = DALTETECEasing.EaseOutCubic(ra - 0.5f, middleScale, endScale - middleScale, 0.5f);
+                    currentScale = DALTETECEasing.EaseOutCubic(progress - 0.5f, middleScale, endScale - middleScale, 0.5f);
                 }
 
                 objSet[i].obj.transform.localScale = Vector3.one * currentScale;
@@ -1088,12 +1088,12 @@ public class UIRewardPage : MonoBehaviour
             // but the timer still advances so launches never pile up.
             while(addingObjectsTimer <= now)
             {
-                AnimatedObject rndrSet = GetFreeAnimatedObject(animatedFruits);
-                if (rndrSet != null)
+                AnimatedObject freeObject = GetFreeAnimatedObject(animatedFruits);
+                if (freeObject != null)
                 {
-                    rndrSet.obj.SetActive(true);
-                    rndrSet.obj.transform.position = startFruitPosition;
-                    rndrSet.startAnimTime = addingObjectsTimer;
+                    freeObject.obj.SetActive(true);
+                    freeObject.obj.transform.position = startFruitPosition;
+                    freeObject.startAnimTime = addingObjectsTimer;
                 }
 
                 addingObjectsTimer += 0.15f;
@@ -1159,12 +1159,12 @@ public class UIRewardPage : MonoBehaviour
             // fruit phase.
             while(addingObjectsTimer <= now)
             {
-                AnimatedObject rndrSet = GetFreeAnimatedObject(animatedCoins);
-                if (rndrSet != null)
+                AnimatedObject freeObject = GetFreeAnimatedObject(animatedCoins);
+                if (freeObject != null)
                 {
-                    rndrSet.obj.SetActive(true);
-                    rndrSet.obj.transform.position = startCoinsPosition;
-                    rndrSet.startAnimTime = addingObjectsTimer;
+                    freeObject.obj.SetActive(true);
+                    freeObject.obj.transform.position = startCoinsPosition;
+                    freeObject.startAnimTime = addingObjectsTimer;
                 }
 
                 addingObjectsTimer += 0.15f;
