@@ -11,19 +11,19 @@ using UnityEngine;
         {
             // Tries the full locale code, then its first two letters, then English; the first
             // sprite whose name ends with the suffix wins.
-            string[] suffix = { "_" + StrawberryDataLoader.Instance.GetLocaleCode().ToLower(), "_" + StrawberryDataLoader.Instance.GetLocaleCode().Substring(0, 2).ToLower(), "_en" };
+            string[] suffixes = { "_" + StrawberryDataLoader.Instance.GetLocaleCode().ToLower(), "_" + StrawberryDataLoader.Instance.GetLocaleCode().Substring(0, 2).ToLower(), "_en" };
             SpriteRenderer render = gameObject.GetComponent<SpriteRenderer>();
 
 
             Sprite loc = null;
             int i = 0;
-            while (null == loc && i < suffix.Length)
+            while (null == loc && i < suffixes.Length)
             {
-                string iso = suffix[i];
+                string suffix = suffixes[i];
                 i++;
                 foreach (Sprite spr in sprites)
                 {
-                    if (spr.name.EndsWith(iso, System.StringComparison.InvariantCultureIgnoreCase))
+                    if (spr.name.EndsWith(suffix, System.StringComparison.InvariantCultureIgnoreCase))
                     {
                         loc = spr;
                         break;
