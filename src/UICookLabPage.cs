@@ -786,8 +786,7 @@ public class UICookLabPage : MonoBehaviour
 		tfCakeText1.text = StrawberryDataLoader.Instance.GetLocaleString("recipe_sell_awesome");
 		tfCakeText2.text = StrawberryDataLoader.Instance.GetLocaleString("recipe_sell");
 
-		Transform btSellTextTf = btSell.transform.FindChild("tfSell");
-		btSellTextTf.GetComponent<UITextField>().text = StrawberryDataLoader.Instance.GetLocaleString("button_sell");
+		btSell.transform.FindChild("tfSell").GetComponent<UITextField>().text = StrawberryDataLoader.Instance.GetLocaleString("button_sell");
 
 		okButton.gameObject.SetActive(true);
 		resetCakeButton.gameObject.SetActive(true);
