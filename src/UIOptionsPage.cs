@@ -15,11 +15,11 @@ public class UIOptionsPage : MonoBehaviour {
         UITextField tutorialText = transform.FindChild("PopupElements/TutorialText").gameObject.GetComponent<UITextField>();
         tutorialText.text = StrawberryDataLoader.Instance.GetLocaleString("optionscreen_tutorialoptiontext");
         
-        UITextField restoreButton = transform.FindChild("PopupElements/RestoreButton/buttonText").gameObject.GetComponent<UITextField>();
-        restoreButton.text = StrawberryDataLoader.Instance.GetLocaleString("optionscreen_restorepurchasetext");
+        UITextField restoreButtonText = transform.FindChild("PopupElements/RestoreButton/buttonText").gameObject.GetComponent<UITextField>();
+        restoreButtonText.text = StrawberryDataLoader.Instance.GetLocaleString("optionscreen_restorepurchasetext");
         
-        UITextField parentsButton = transform.FindChild("PopupElements/ForParentButton/buttonText").gameObject.GetComponent<UITextField>();
-        parentsButton.text = StrawberryDataLoader.Instance.GetLocaleString("optionscreen_forparentspagetext");
+        UITextField parentsButtonText = transform.FindChild("PopupElements/ForParentButton/buttonText").gameObject.GetComponent<UITextField>();
+        parentsButtonText.text = StrawberryDataLoader.Instance.GetLocaleString("optionscreen_forparentspagetext");
     }
     #endregion
     
