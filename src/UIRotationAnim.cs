@@ -12,7 +12,7 @@ public class UIRotationAnim : MonoBehaviour
 
 	private void Awake()
 	{
-		clockwiseFactor = ((!clockwise) ? 1 : (-1));
+		clockwiseFactor = clockwise ? -1f : 1f;
 	}
 
 	private void Update()
