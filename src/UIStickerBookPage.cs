@@ -1007,7 +1007,7 @@ public class UIStickerBookPage : MonoBehaviour
             StrawberryChartboostManager.Instance.ShowInterstitial(StrawberryChartboostManager.TriggerPoint.StickerbookToStartPage);
             Manager<UIManager>.Get().GoToPage("StartPage");
         } else if (UIRoot.Instance.GetComponentsInChildren<UIStickerPacksPage>(true)[0].StackSize > 0) {
-            UIManager.Instance.GoBack();
+            UIManager.Instance.GoToPage("StickerPacksPage");
         } else if (indexObject.activeInHierarchy) {
             StrawberryChartboostManager.Instance.ShowInterstitial(StrawberryChartboostManager.TriggerPoint.StickerbookToStartPage);
             Manager<UIManager>.Get().GoToPage("StartPage");
@@ -1036,7 +1036,7 @@ public class UIStickerBookPage : MonoBehaviour
 			GoToIndex();
 			Manager<UIManager>.Get().GoToPage("StartPage");
 		} else if (UIRoot.Instance.GetComponentsInChildren<UIStickerPacksPage>(true)[0].StackSize > 0) {
-			UIManager.Instance.GoBack();
+			UIManager.Instance.GoToPage("StickerPacksPage");
 		} else {
 			UIManager.Instance.GoToPage("StickerPacksPage");
 		}

@@ -178,6 +178,47 @@ public class StickersTests : Game
 		NoErrors ();
 	}
 
+	/// <summary>
+	/// A new sticker from a pack with a card left: once it is stuck, the book's Back, and for the next pack its packs
+	/// button, lead back to the packs page, where the card left is taken and the next pack opens.
+	/// </summary>
+	[Fact]
+	public void TheBookGoesBackToThePacksPageWhileItHoldsCards ()
+	{
+		OwnStickersBut ("d1_ladybug", "d1_snail");
+		StrawberryPersistentData.Instance.GiveStickerPack (StrawberryStickersManager.StickerPackType.Big, 2);
+		GoToPacksPage ();
+		Action stickTheNewSticker = () =>
+		{
+			// Three decorations, then the new sticker's card leaves for the book with the special one's left.
+			Assert.Equal (4, OpenPackAndTakeCards ());
+			Assert.True (Within (3f, () => scene.ui.ActivePageName == "StickerBookPage" && book.IsAttachingSticker ()));
+			EngineLoop.AdvanceSeconds (1.5f);
+			TapAt (Vector3.zero);
+			Assert.True (Within (5f, () => !book.isLoading));
+		};
+		Action takeTheCardLeft = () =>
+		{
+			Assert.Equal ("StickerPacksPage", scene.ui.ActivePageName);
+			SceneKit.Tap (SceneKit.ScreenPoint (CardButton ()));
+			Assert.True (Within (8f, () => packs.StackSize == 0));
+		};
+
+		stickTheNewSticker ();
+		Tap ("BackButton");
+		takeTheCardLeft ();
+
+		// The next pack's sticker completes the page; its prize taken, the book's packs button leads to the packs page.
+		stickTheNewSticker ();
+		Assert.True (Within (6f, () => scene.ui.FrontPopup != null && scene.ui.FrontPopup.name == "PageCompletedPopup"));
+		Tap ("BtCollect");
+		Assert.True (Within (8f, () => scene.ui.FrontPopup == null));
+		Tap ("StickerButton");
+		takeTheCardLeft ();
+		Assert.Equal (0, StrawberryPersistentData.Instance.GetStickerPacksCount ());
+		NoErrors ();
+	}
+
 	[Fact]
 	public void CompletesAPageAndCollectsItsPrizeOnce ()
 	{
